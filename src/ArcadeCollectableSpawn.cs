@@ -1,0 +1,30 @@
+using UnityEngine;
+
+public partial class ArcadeCollectableSpawn : MonoBehaviour
+{
+    public bool HasChildSpawn
+    {
+        get
+        {
+            if (transform.childCount == 0)
+            {
+                return false;
+            }
+            else
+            {
+                return true;
+            }
+        }
+    }
+
+    public void Spawn()
+    {
+        GameObject spawnedCollectable = Instantiate(CollectablePrefab, transform);
+    }
+
+    private void OnDrawGizmos()
+    {
+        Gizmos.color = Color.blue;
+        Gizmos.DrawWireMesh(CollectablePrefab.GetComponent<MeshFilter>().sharedMesh, transform.position);
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+using FMODUnity;
+public class FinishLine : MonoBehaviour {
+
+}

@@ -1,0 +1,111 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+using Newtonsoft.Json.Linq;
+
+public class KryptoKittyManager : MonoBehaviour
+{
+    [System.Serializable]
+    public class KittyInformation
+    {
+        public string Name;
+        public Texture2D kittyImage;
+        public Texture TexturePattern;
+        public Sprite StoreSpriteReference;
+    }
+
+    public LocalPlayerProxy PlayerProxy;
+
+    JArray JsonKitties;
+
+    Coroutine m_activeCoroutine;
+
+    public bool IsRefreshing = false;
+    public int AssetsAdded = 0;
+
+    public KryptoKittyColors KittyColors;
+
+    public List<KittyInformation> Kitties;
+
+    // Use this for initialization
+    void Start()
+    {
+        if (Application.isEditor)
+        {
+            gameObject.SetActive(true);
+            RefreshKittys(PlayerProxy.LocalPlayerProfile.BlockchainAddress);
+        }
+        else
+        {
+            gameObject.SetActive(true);
+            RefreshKittys(PlayerProxy.LocalPlayerProfile.BlockchainAddress);
+        }
+    }
+
+
+    public void RefreshKittys(string blockchainAddress)
+    {
+        if (m_activeCoroutine != null)
+        {
+            StopCoroutine(m_activeCoroutine);
+        }
+
+        Kitties = new List<KittyInformation>();
+        m_activeCoroutine = StartCoroutine(GetKitty(blockchainAddress));
+    }
+
+    IEnumerator GetKitty(string blockchainAddress)
+    {
+        string kittyRequest = ("https://api.cryptokitties.co/kitties?offset=&limit=20&owner_wallet_address=" + blockchainAddress);
+        using (UnityWebRequest newWebRequest = UnityWebRequest.Get(kittyRequest))
+        {
+            yield return newWebRequest.SendWebRequest();
+
+            if (newWebRequest.isNetworkError || newWebRequest.isHttpError)
+            {
+                Debug.Log(newWebRequest.error);
+            }
+            else
+            {
+                //Now we need to parse it using newtonsoft library (Json.Net)
+                //We will use JObject to carry object "{" then each item within "," seperated by commas
+                JObject data = JObject.Parse(newWebRequest.downloadHandler.text);
+                //We are now carrying the result of the key results here, which has an array of our kitties. Every item within the array is a kitty with kitty stats.
+                JsonKitties = (JArray)data["results"];
+
+                foreach (JToken kitty in JsonKitties)
+                {
+                    KittyInformation kInfo = new KittyInformation();
+                    kInfo.Name = (string)kitty["name"] ?? (string)kitty["id"];
+                    string imageURL = kitty["image_url"].ToString();
+                    using (UnityWebRequest textureRequest = UnityWebRequestTexture.GetTexture(imageURL))
+                    {
+                        yield return textureRequest.SendWebRequest();
+
+                        if (textureRequest.isNetworkError || textureRequest.isHttpError)
+                        {
+                            Debug.Log(textureRequest.error);
+                            continue;
+                        }
+                        else
+                        {
+                            kInfo.kittyImage = ((DownloadHandlerTexture)textureRequest.downloadHandler).texture;
+
+                            kInfo.kittyImage.filterMode = FilterMode.Point;
+                            kInfo.kittyImage.Apply(false, true);
+
+                            //Color background
+                            kInfo.TexturePattern = KittyColors.GetTextureFromName((string)kitty["background"]);
+
+                            kInfo.StoreSpriteReference = Sprite.Create(kInfo.kittyImage, new Rect(0, 0, kInfo.kittyImage.width, kInfo.kittyImage.height), new Vector2(0.5f, 0.5f));
+                            Kitties.Add(kInfo);
+                        }
+                    }
+                }
+            }
+        }
+
+        yield break;
+    }
+}

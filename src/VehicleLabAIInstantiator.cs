@@ -1,0 +1,34 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public partial class VehicleLabAIInstantiator : MonoBehaviour
+{
+	public void CreateBot ()
+	{
+		NetworkStartPosition temp = FindObjectOfType<NetworkStartPosition> ();
+
+		if (temp == null)
+			return;
+
+		spawn = temp.gameObject;
+
+		if (spawn == null)
+			return;
+
+		var bot = (GameObject)Instantiate(BotPrefab, null);
+		Debug.Log (spawn);
+
+		bot.transform.position = spawn.transform.position;
+
+		SpawnedBots.Add (bot);
+	}
+
+	public void RemoveBot ()
+	{
+		if (SpawnedBots.Count > 0)
+		{
+			Destroy (SpawnedBots [0]);
+			SpawnedBots.RemoveAt (0);
+		}
+	}
+}

@@ -1,0 +1,59 @@
+using UnityEngine;
+using EdyCommonTools;
+
+public partial class VehicleLabBotsUI : MonoBehaviour
+{
+    public VehicleDrive Drive;
+    public VehicleAim Aim;
+    public VehicleLabCamera cam;
+    Vector2 m_orbitStartAngle;
+
+    public float AngleRateH = 1f;
+    public float AngleRateV = 1f;
+
+    public float JumpImpulse = 100f;
+
+    public float CalculateGroundDist(Vector3 pivotInWorld)
+    {
+        float camDist = Geom.RayFracToPlane(
+            pivotInWorld, -transform.up,
+            Vector3.zero, Vector3.up);
+
+        Vector3 camHandle = pivotInWorld + (-transform.up) * camDist;
+        DebugRender.DrawLine(pivotInWorld, camHandle, Color.white, 5f, 0f);
+        return camDist;
+    }
+
+    void Update()
+    {
+        Drive.gameObject.SetActive(true);
+
+        if (Input.GetMouseButtonDown(1))
+        {
+            m_orbitStartAngle.x = cam.AngleH;
+            m_orbitStartAngle.y = cam.AngleV;
+            m_orbitStartMousePos = Input.mousePosition;
+        }
+
+        if (Input.GetMouseButton(1))
+        {
+            Vector3 diff = Input.mousePosition - m_orbitStartMousePos;
+            cam.AngleH = m_orbitStartAngle.x + diff.x * AngleRateH;
+            cam.AngleV = m_orbitStartAngle.y - diff.y * AngleRateV;
+            DrivePanel.SetActive(false);
+            Drive.Drive = false;
+        }
+        else
+        {
+            DrivePanel.SetActive(true);
+        }
+
+        cam.Distance -= Input.mouseScrollDelta.y;
+    }
+
+    public void Jump1()
+    {
+        Rigidbody rb = Drive.GetComponent<Rigidbody>();
+        rb.AddForce(Vector3.up * JumpImpulse, ForceMode.Impulse);
+    }
+}

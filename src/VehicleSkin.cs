@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+
+
+public class VehicleSkin : MonoBehaviour
+{
+}

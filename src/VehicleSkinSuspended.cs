@@ -1,0 +1,42 @@
+using UnityEngine;
+using EdyCommonTools;
+
+public partial class VehicleSkinSuspended : MonoBehaviour
+{
+    VehicleDrive m_drive;
+    float m_dist;
+    void Start()
+    {
+        m_drive = this.GetComponentInParent<VehicleDrive>();
+        if (!m_drive)
+            return;
+
+        m_originInVehicle = m_drive.transform.InverseTransformPoint(transform.position);
+        m_dist = 0;
+    }
+
+    void Update()
+    {
+        if (!m_drive)
+            return;
+
+        Vector3 originInWorld = m_drive.transform.TransformPoint(m_originInVehicle);
+        float camDist = m_drive.CalculateGroundDist(originInWorld);
+
+        if (camDist < 0)
+        {
+            camDist = 0;
+        }
+
+        if (camDist > m_dist)
+        {
+            m_dist = Mathf.Lerp(m_dist, camDist, Time.deltaTime / 0.1f);
+        }
+        else
+        {
+            m_dist = camDist;
+        }
+
+        transform.position = originInWorld - m_drive.transform.up * m_dist;
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+
+public class VehicleSuspensionProvider : MonoBehaviour
+{
+    public IVehicleSuspensionProvider provider;
+}
