@@ -24,6 +24,8 @@ public partial class AIControl : MonoBehaviour
     }
 
     public Transform PrimaryLevelPath;
+    public Transform PathLocation;
+    private GameObject m_localPlayerVehicle;
     private VehicleDrive m_vehicleDrive;
     private VehiclePower m_vehiclePower;
     private bool isStuck;
@@ -46,6 +48,7 @@ public partial class AIControl : MonoBehaviour
     public List<Transform> primaryNodes;
     private bool pathsFound;
     public int currentNode;
+    public Vector3 nodeAimOffset;
     private bool m_trackIsPrepared;
     private ArcadeCollectable currentCrytalChase;
     private PowerGiver[] m_powerGivers;
@@ -178,7 +181,7 @@ public partial class AIControl : MonoBehaviour
         {
             for(int i = 0; i < m_powerGivers.Length; i++)
             {
-                if(m_powerGivers[i].CurrentReadyState != PowerGiver.ReadyState.Inactive)
+                if(m_powerGivers[i].CurrentReadyState != PowerGiver.WroomState.Depleted)
                 {
                     Vector3 direction = transform.position - m_powerGivers[i].transform.position;
                     float angle = Vector3.Angle(transform.forward, direction);

@@ -13,6 +13,8 @@ public partial class ARCameraTransform : MonoBehaviour
     public Camera TrackedARCamera;
     public Camera TargetCamera;
     public Text DebugLinkText;
+    public GameObject ContentFrameCube;
+    public GameObject PlacementCube;
 
     public void ToggleTransform()
     {

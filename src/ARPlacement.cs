@@ -15,9 +15,12 @@ public partial class ARPlacement : MonoBehaviour
     public ARPointCloudManager CloudManager;
     public Camera TrackedARCamera;
     public Camera ContentCamera;
+    public GameObject PlacementCubeProbe;
+    public GameObject PlacementCube;
 
     private DistHist m_distHist;
     private List<Vector3> m_featurePointsListTemp = new List<Vector3>();
+    private Vector3[] m_featurePoints = new Vector3[0];
 
     public float m_currentChosenDist;
     private ARPlacementHelper m_helper;

@@ -18,6 +18,10 @@ public class ARPlacementHelper
 		return dir;
 	}
 
+	public Vector3[] RaycastFakeFeaturePoints(float distMax) {
+		return RaycastFakeFeaturePoints(distMax, 256);
+	}
+
 	public Vector3[] RaycastFakeFeaturePoints(float distMax, int raycastCount) {
 		int layer = (1 << LayerMask.NameToLayer("Default"));
 

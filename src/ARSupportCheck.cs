@@ -2,6 +2,8 @@ using UnityEngine;
 
 public partial class ARSupportCheck : MonoBehaviour
 {
+    public GameObject Denied;
+
     // Start is called before the first frame update
     void Start()
     {

@@ -12,6 +12,17 @@ public partial class ARTrackingUI : MonoBehaviour
     public Text ContentCameraCoordsText;
     public Camera ContentCamera;
 
+    public Color Color_Red;
+    public Color Color_Orange;
+    public Color Color_Yellow;
+    public Color Color_Green;
+
+    public GameObject Feedback_NotAvailable;
+    public GameObject Feedback_Initializing;
+    public GameObject Feedback_ExcessiveMotion;
+    public GameObject Feedback_InsufficentFeatures;
+    public GameObject Feedback_Normal;
+
     public ARTrackingUI() {
         Color_Red    = Color.red;
         Color_Orange = new Color(255f/255f, 128f/255f, 0f/255f, 1f);

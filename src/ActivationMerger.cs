@@ -2,6 +2,8 @@ using UnityEngine;
 
 public partial class ActivationMerger : MonoBehaviour
 {
+    public GameObject Target;
+
     private void Awake()
     {
 

@@ -4,6 +4,7 @@ public partial class ActivationProxy : MonoBehaviour
 {
 	public bool Enable = true;
 	public bool Disable = true;
+	public GameObject Target;
 
 	void set(bool state)
 	{

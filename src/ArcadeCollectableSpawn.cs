@@ -2,6 +2,8 @@ using UnityEngine;
 
 public partial class ArcadeCollectableSpawn : MonoBehaviour
 {
+    public GameObject CollectablePrefab;
+
     public bool HasChildSpawn
     {
         get

@@ -10,6 +10,7 @@ public partial class ArcadeScore : MonoBehaviour
 	{
 		public string	Name;
 		public int		Score;
+		public GameObject	Vehicle;
 	}
 
 	public List<ArcadeRacer>		Racers;

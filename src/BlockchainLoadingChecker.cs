@@ -8,6 +8,7 @@ public partial class BlockchainLoadingChecker : MonoBehaviour
     public BlockchainManager BlockManager;
     public KryptoKittyManager KittyManager;
     public TextMeshProUGUI AddressInfoText;
+    public GameObject AdressInformationObject;
 
     private bool m_assetsIsUpForGrab;
     private bool m_addingAssets;

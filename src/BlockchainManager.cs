@@ -17,6 +17,7 @@ public partial class BlockchainManager : MonoBehaviour
     }
 
     public LocalPlayerProxy PlayerProxy;
+    public GameObject BlockchainInputObject;
 
     private JArray JsonBlockchainVehicles;
 

@@ -14,6 +14,7 @@ public partial class BlockchainWalletSaver : MonoBehaviour
     public TMP_InputField AddressInputField;
     public TextMeshProUGUI PlaceholderText;
     public TextMeshProUGUI AddressInfoText;
+    public GameObject AdressInformationObject;
 
     private bool m_assetsIsUpForGrab;
     private bool m_addingAssets;

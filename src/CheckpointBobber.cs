@@ -6,6 +6,7 @@ public partial class CheckpointBobber: MonoBehaviour
     public float Freq = 1;
 
     float m_startTime;
+    Vector3 m_startPos;
 
     void Start()
     {

@@ -14,10 +14,13 @@ public partial class ColorPurchase : MonoBehaviour {
 
     public LocalPlayerProxy PlayerProxy;
     public TextMeshProUGUI ConfirmationText;
+    public GameObject ConfirmationObject;
+    public GameObject CannotAffordObject;
     
     [System.Serializable]
     public partial class ColorPurchaseSettings {
         public string ColorID;
+        public GameObject ColorObject;
         public Image LockImage;
         public bool Free;
         public int Cost;

@@ -21,6 +21,9 @@ public partial class DailyChallenge : MonoBehaviour {
     public TextMeshProUGUI ProgressText;
     public Button StartButton;
     public TextMeshProUGUI StartText;
+    public GameObject NoChallengeAvailableObject;
+    public GameObject StartedTextObject;
+    public GameObject RewardTextObject;
 
     public enum ChallangeTypes {
         None,

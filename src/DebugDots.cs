@@ -14,6 +14,9 @@ public partial class DebugDots : MonoBehaviour
 	public int MaxDotCount; // max num of dots to draw in one frame
 	private int m_dotCount; // index of current dot
 
+	private Vector3[] m_pos;
+	private Color[] m_color;
+
 	private Vector2[] m_uv;
 	private int[] m_index;
 

@@ -6,6 +6,8 @@ using UnityEngine;
 public partial class DebugLinePositions : MonoBehaviour {
 	public Transform FromPos;
 	public Transform ToPos;
+	public Color FromColor;
+	public Color ToColor;
 
 	public float PixelWidth;
 

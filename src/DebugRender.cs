@@ -17,9 +17,27 @@ public partial class DebugRender : MonoBehaviour
 	public int MaxLineCount; // max num of lines to draw in one frame
 	private int m_lineCount; // index of current line
 
+	private Vector3[] m_pos;
+	private Color[] m_color;
+	private List<PersistantLine> m_persistantLines;
+
 	private int[] m_index;
 
 	private static DebugRender s_instance;
+
+	public struct DebugLine
+	{
+		public Vector3 startWorld, endWorld;
+		public Color startColor, endColor;
+		public float startWidthPx, endWidthPx, duration;
+	}
+
+	class PersistantLine
+	{
+		public Vector3 startWorld, endWorld;
+		public Color startColor, endColor;
+		public float startWidthScreenPx, endWidthScreenPx, startTime, endTime;
+	}
 
 
 

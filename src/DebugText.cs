@@ -10,6 +10,8 @@ using UnityEngine;
 public partial class DebugText : MonoBehaviour
 {
 	private static DebugText m_instance;
+	public GameObject TemplateText;
+	private List<GameObject> m_active;
 
 	// N.B. Using TextMesh is not a good idea for the performance since
 	// TextMesh is default to high resolution font.

@@ -17,6 +17,9 @@ public partial class DevTrackSelection : MonoBehaviour {
 
   public TrackManager TrackManager;
   public QuickplayManager QuickplayManager;
+  public GameObject TrackButtonTemplate;
+  public GameObject BuildTracksContainer;
+  public GameObject ServerTracksContainer;
 
   private void Awake() {
     // The template is hidden first because each clone copies its active state. AddTrackButton then

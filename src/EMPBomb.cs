@@ -10,6 +10,9 @@ public class EMPBomb : PowerUp
     float scaledMaxAttenuationForPlaced;
     float scaledMaxAttenuationForActivated;
 
+    GameObject m_user;
+    public GameObject ImpactEffect;
+
     FMOD.Studio.EventInstance EmpBombPlacedEventInstance;
     FMOD.Studio.EventInstance EmpBombActivatedEventInstance;
 

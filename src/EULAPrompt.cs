@@ -11,6 +11,8 @@ public partial class EULAPrompt : MonoBehaviour
 {
     public Button AcceptButton;
     public Button DeclineButton;
+    public GameObject EULAObject;
+    public GameObject CannotProceedConfirmation;
     ObjectStateManager m_parentStateMachine = null;
     /// <summary>
     /// Used for initialization

@@ -11,6 +11,7 @@ public partial class EmblemManager : MonoBehaviour
 {
     public LocalPlayerProxy PlayerProxy;
     public Image EmblemPromptEmblemImage;
+    public GameObject NewEmblemPromptUI;
     public Sprite CurrentEquipedEmblem;
     public Sprite Level1Emblem;
     public Sprite Level5Emblem;

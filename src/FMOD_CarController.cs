@@ -72,6 +72,7 @@ public partial class FMOD_CarController : MonoBehaviour
 
     private FMOD_MusicManager musicManager;
     FMOD_BankManager bankManager;
+    private GameObject vehicleSkinRoot;
 
     bool m_hasGroupChannel;
     bool waitingToStart = true;

@@ -14,6 +14,8 @@ public partial class FMOD_CrowdControl : MonoBehaviour
         public float distanceToPlayerCar;
         public FMOD_CarController remoteCarController;
         public int indexNumber;
+        public GameObject objPos;
+        public UnityEngine.Color gizmoColor;
 
         public RemoteCar(GameObject newObjPos, float newDistanceToPlayerCar, FMOD_CarController newCarController, int newIndexNumber, UnityEngine.Color newGizmoColor)
         {

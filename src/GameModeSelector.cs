@@ -11,6 +11,8 @@ public partial class GameModeSelector : MonoBehaviour
 {
     public Modes CurrentMode;
     public ObjectStateManager AppState;
+    public GameObject CampaignOffline;
+    public GameObject QuickplayOnline;
     [HideInInspector]
     public string CurrentConfirmText;
     public TextMeshProUGUI ConfirmText;

@@ -4,8 +4,11 @@ public partial class HookAttack : MonoBehaviour
 {
 	public LineRenderer HookLine;
 	public LayerMask HookLayerMask;
+	public Transform HookStart;
+	public Transform HookEnd;
 
 	private VehicleDrive m_shooter;
+	private GameObject m_target;
 
 	private ActiveVehiclesTracker m_vehiclesTracker;
 	private float m_curDistToNearestVehicle;

@@ -12,6 +12,7 @@ public partial class ImageBlinking : MonoBehaviour
     public Image ImageToBlink;
     public int AmountOfBlinks = 5;
     public float BlinkInterval = 0.5f;
+    public Color BlinkColor;
 
     //Timers
     float m_blinkTimer = 0.0f;
@@ -19,6 +20,7 @@ public partial class ImageBlinking : MonoBehaviour
     /* Keep track of the amont of blinks */
     int m_currentBlinkAmount = 0;
     bool m_canBlink = false;
+    Color m_previousColor;
 
     public ImageBlinking()
     {

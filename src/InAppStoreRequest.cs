@@ -12,6 +12,9 @@ public partial class InAppStoreRequest : MonoBehaviour
 {
     public Purchaser InAppPurchaseManager;
     public TextMeshProUGUI LoadingText;
+    public GameObject Granted;
+    public GameObject Denied;
+    public GameObject InitializeLoading;
     bool m_storeIsActive;
 
     float m_timer = 0.0f;

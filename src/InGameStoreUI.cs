@@ -11,7 +11,20 @@ public partial class InGameStoreUI : MonoBehaviour
 {
     public LocalPlayerProxy PlayerProxy;
     public Transform Scroller;
+    public GameObject TrackStoreItemPrefab;
+    public GameObject VehicleStoreItemPrefab;
+    public GameObject OwnedBookmark;
+    public GameObject NotOwnedBookmark;
+    public GameObject SideWhitespacePrefab;
+    public GameObject BuyConfirmation;
+    public GameObject NotAffordableObject;
+    public GameObject ICloudPermissionDeniedObject;
+    public Color SelectedItemColor;
+    public Color BackgroundColor;
+    protected List<GameObject> m_items;
     protected StoreItemUI m_currentSelectedItem;
+    protected GameObject CurrentSelectedStatsObject;
+    protected Color m_appliedSkinColor;
     public TextMeshProUGUI ConfirmationText;
 
     protected void OnEnable()

@@ -7,6 +7,7 @@ public partial class KryptoKittyColors : MonoBehaviour
     public partial class KittyColorInformation
     {
         public string Name;
+        public Color Color;
 
         public KittyColorInformation()
         {

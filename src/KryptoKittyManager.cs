@@ -12,6 +12,9 @@ public class KryptoKittyManager : MonoBehaviour
         public string Name;
         public Texture2D kittyImage;
         public Texture TexturePattern;
+        public Color PrimaryColor;
+        public Color SecondaryColor;
+        public Color EyeColor;
         public Sprite StoreSpriteReference;
     }
 

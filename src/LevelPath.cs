@@ -3,6 +3,8 @@ using UnityEngine;
 
 public partial class LevelPath : MonoBehaviour {
 
+	public Color lineColor;
+
 	private Transform[] m_nodes;
 	public Transform[] Nodes {
 		get {

@@ -25,6 +25,7 @@ public partial class LocalPlayerProxy : MonoBehaviour
     public OffscreenIndicator LocalCheckpointIndicator;
 
     private VehicleDrive m_localVehicleDrive;
+    private GameObject m_localVehicle;
     private VehicleLapProgress m_localVehicleProgress;
 
     public LapAndPosition ActiveLapAndPosition

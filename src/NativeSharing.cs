@@ -8,6 +8,7 @@ public partial class NativeSharing : MonoBehaviour
 {
     public TMP_InputField TextInputField;
     public LocalPlayerProxy PlayerProxy;
+    public GameObject UIObject;
 
     public Texture2D ShareImage;
     public string ShareImageName = "share";

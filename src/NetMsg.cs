@@ -58,6 +58,18 @@ public class NetMsg
     //New msgs in the quickplay namespace
     public static class Quickplay
     {
+        public enum MsgType
+        {
+            JOIN_TIMEOUT = 60,
+            PLAYERTRACKLIST = 61,
+            CONTENT_SELECTED = 62,
+            READY_TO_RACE = 65,
+            START_RACE = 66,
+            FINISHED_RACE = 67,
+            END_RACE = 68,
+            POWER_UP = 69,
+        }
+
         public class PowerUpMsg : MessageBase
         {
             //To:Client

@@ -8,6 +8,7 @@ public partial class ObjectStateManager : MonoBehaviour
     partial class State
     {
         public string name;
+        public GameObject obj;
         public float enterTime;
         public float leaveTime;
     }
@@ -16,6 +17,7 @@ public partial class ObjectStateManager : MonoBehaviour
     public UnityEvent OnStateChange;
 
     public bool OnlyRunAtStart;
+    public GameObject StartStateObject;
 
     List<State> m_stateHistory;
 

@@ -17,6 +17,7 @@ public partial class PowerGiver : MonoBehaviour {
     public float GrowTime = 3;
     private float m_growingTimer;
     public WroomState CurrentReadyState;
+    private Vector3 m_startSize;
 
 
     void OnEnable()

@@ -11,6 +11,8 @@ public partial class PowerUI : MonoBehaviour
     private float m_startWidth;
     float m_maxWidth = 220;
     public VehiclePower m_localPower;
+    public GameObject PowerAvailableObject;
+    public GameObject NonAvailableObject;
 
     private bool m_canShowButton;
 

@@ -6,6 +6,7 @@ public class PowerUp : MonoBehaviour {
     protected LocalPlayerProxy m_playerProxy;
     protected ActiveVehiclesTracker m_vehicleTracker;
     protected QuickplayManager m_quickplayMan;
+    protected GameObject playerCar;
     public int PlayerUserIndex;
     
     public virtual void Start()

@@ -51,6 +51,7 @@ public class PowerUpSystem : ScriptableObject
         public string ID = Guid.NewGuid().ToString();
         public PowerRegister Power;
         public Sprite Sprite;
+        public GameObject Prefab;
         public PowerDirection DirectionOfPower;
     }
 }

@@ -9,6 +9,8 @@ public partial class ProjectileKnockUpAttack : PowerUp
 
     public float ProjectileSpeed = 10;
     public float KnockUpForce = 5;
+    public GameObject Target;
+    public GameObject ImpactEffectPrefab;
     public override void Start()
     {
         base.Start();

@@ -12,6 +12,7 @@ public partial class Purchaser : MonoBehaviour, IStoreListener
     public Text Purchase250CrystalsTextMesh;
     public Text Purchase600CrystalsTextMesh;
     public Text Purchase2500CrystalsTextMesh;
+    public GameObject LoadingObject;
 
     private static IStoreController m_StoreController; // The Unity Purchasing system.
     private static IExtensionProvider m_StoreExtensionProvider; // The store-specific Purchasing subsystems.

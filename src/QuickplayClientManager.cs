@@ -226,7 +226,7 @@ public class QuickplayClientManager
 
         if (m_parent.OnClientStartRace != null)
         {
-            m_parent.OnClientStartRace();
+            m_parent.OnClientStartRace.Invoke();
         }
 
         m_parent.RaceTime.StartRace(s_StartRace.RaceNetworkStartTime, s_StartRace.CountdownDuration);
@@ -259,7 +259,7 @@ public class QuickplayClientManager
 
         if (m_parent.OnClientEndRace != null)
         {
-            m_parent.OnClientEndRace();
+            m_parent.OnClientEndRace.Invoke();
         }
     }
 

@@ -12,6 +12,7 @@ public partial class QuickplayLobbyUI : MonoBehaviour
     public EmblemManager EmblemMan;
     public LocalPlayerProxy PlayerProxy;
     public Transform TrackContent;
+    public GameObject MultiplayerTrackPickUIObject;
     public Image SelectedTrackLoadImage;
 
     public Text[] PlayerNameText;
@@ -22,6 +23,9 @@ public partial class QuickplayLobbyUI : MonoBehaviour
 
     public Button StartRaceButton;
     public Button DevTrackSelectButton;
+    public GameObject DevTrackSelection;
+    public GameObject DetailsContainer;
+    public GameObject StatusContainer;
 
     public bool ShowDetails;
 
@@ -239,6 +243,7 @@ public partial class QuickplayLobbyUI : MonoBehaviour
     }
     public partial class TrackPickerUIObject
     {
+        public GameObject TrackPickUIObject;
         public MultiplayerTrackPickUI TrackPickUI;
         public TrackDesc Desc;
     }

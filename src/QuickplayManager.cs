@@ -1,4 +1,4 @@
-using NetMsg.Quickplay;
+using static NetMsg.Quickplay;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
@@ -64,6 +64,9 @@ public class QuickplayManager : NetworkManager
     public Text ClientSideText;
 
     public QuickplaySlot[] Slots;
+
+    public QuickplaySlot PlayerLobbyPrefab;
+    public GameObject PlayerVehiclePrefab;
 
     public UnityEvent OnClientRestartMatchmaking;
     public UnityEvent OnClientReturnHome;
@@ -170,7 +173,7 @@ public class QuickplayManager : NetworkManager
             }
         }
 
-        if (serverSide != null && serverSide.State == QuickplayServerManager.States.WaitForClientSelection)
+        if (serverSide != null && serverSide.State == QuickplayServerManager.States.WaitForAllJoinedAndTrackSelected)
         {
             m_refreshTimer += Time.deltaTime;
             if (m_refreshTimer > m_matchListRefreshTime)
@@ -217,7 +220,7 @@ public class QuickplayManager : NetworkManager
             if (serverSide != null)
             {
                 ServerSideText.text = "Server: " + serverSide.State.ToString();
-                if (serverSide.State == QuickplayServerManager.States.WaitForClientSelection)
+                if (serverSide.State == QuickplayServerManager.States.WaitForAllJoinedAndTrackSelected)
                     ServerSideText.text += " " + serverSide.RemainingTimeToJoin.ToString("0.00") + "s";
             }
             else
@@ -268,7 +271,7 @@ public class QuickplayManager : NetworkManager
         SelectedTrackMsg trackMsg = new SelectedTrackMsg();
         trackMsg.TrackID = this.LocalPlayerProxy.PackResManager.GetTrackDescByName(trackName).ID;
 
-        client.connection.Send(MsgType.SelectedTrack, trackMsg);
+        client.connection.Send(NetMsg.TrackSelected, trackMsg);
     }
 
     public void SendPowerUpEvent(string powerID, int userIndex)
@@ -277,7 +280,7 @@ public class QuickplayManager : NetworkManager
         var powerUpMsg = new PowerUpMsg();
         powerUpMsg.PowerID = powerID;
         powerUpMsg.UserIndex = userIndex;      
-        client.Send(MsgType.PowerUp, powerUpMsg);
+        client.Send(NetMsg.PowerUp, powerUpMsg);
     }
 
     public void SignalFinishedRace()
@@ -395,7 +398,7 @@ public class QuickplayManager : NetworkManager
         {
             Debug.Log("[QPMan] OnServerAddPlayer: no more players for this connection. Rejected!");
             EmptyMessage msg = new EmptyMessage();
-            connection.Send(MsgType.LobbyAddPlayerFailed, msg);
+            connection.Send(UnityEngine.Networking.MsgType.LobbyAddPlayerFailed, msg);
             return;
         }
 
@@ -405,7 +408,7 @@ public class QuickplayManager : NetworkManager
     public override void OnServerRemovePlayer(NetworkConnection connection, PlayerController player)
     {
         Debug.Log("[QPMan] OnServerRemovePlayer");
-        uint slotIndex = player.gameObject.GetComponent<QuickplaySlot>().Index;
+        int slotIndex = player.gameObject.GetComponent<QuickplaySlot>().Index;
         serverSide.RemovePlayer(slotIndex);
         base.OnServerRemovePlayer(connection, player);
     }

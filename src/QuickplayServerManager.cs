@@ -1,4 +1,4 @@
-using NetMsg.Quickplay;
+using static NetMsg.Quickplay;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -55,9 +55,22 @@ public partial class QuickplaySlot : NetworkBehaviour {
 
     [SyncVar(hook = "OnSkinID")]
     public string PlayerVehicleSkinID;
+    [SyncVar(hook = "OnSkinColor")]
+    public Color PlayerVehicleSkinColor;
 
     [SyncVar(hook = "OnKittyTexturePattern")]
     public string PlayerKittyVehicleTexturePatternName;
+    [SyncVar(hook = "OnKittyPrimaryColor")]
+    public Color PlayerKittyVehiclePrimaryColor;
+    [SyncVar(hook = "OnKittySecondaryColor")]
+    public Color PlayerKittyVehicleSecondaryColor;
+    [SyncVar(hook = "OnKittyEyeColor")]
+    public Color PlayerKittyVehicleEyeColor;
+
+    [SyncVar]
+    public GameObject LobbyPlayer;
+    [SyncVar]
+    public GameObject PlayerVehicle;
 
     [SyncVar]
     public float RaceFinishDuration = 0.0f;
@@ -446,6 +459,7 @@ public partial class QuickplaySlot : NetworkBehaviour {
     /// </summary>
     public GameObject NetworkLobbyPlayer {
         get { return LobbyPlayer; }
+        set { SetSyncVarGameObject(value, ref LobbyPlayer, 1024u, ref ___LobbyPlayerNetId); }
     }
 
     /// <summary>
@@ -453,6 +467,7 @@ public partial class QuickplaySlot : NetworkBehaviour {
     /// </summary>
     public GameObject NetworkPlayerVehicle {
         get { return PlayerVehicle; }
+        set { SetSyncVarGameObject(value, ref PlayerVehicle, 2048u, ref ___PlayerVehicleNetId); }
     }
 
     /// <summary>

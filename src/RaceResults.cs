@@ -28,6 +28,10 @@ public partial class RaceResults : MonoBehaviour {
         public TextMeshPro TimeText;
 
         public Transform VehicleTransform;
+
+        public GameObject PlayerVehicle;
+
+        public GameObject PlacementNumberObject;
     }
 
     public ExpAndCurrencyGainUI ExpAndCurrencyGain;
@@ -35,6 +39,7 @@ public partial class RaceResults : MonoBehaviour {
     [SerializeField]
     public List<RankNumbers> PlacementIndex;
     public ResultSlot[] ResultSlots;
+    public GameObject PlayerVehiclePrefab;
 
     private LocalPlayerProxy m_playerProxy;
 

@@ -2,6 +2,7 @@ using UnityEngine;
 
 public partial class ShopButton : MonoBehaviour
 {
+	public GameObject[] GameShopObjects;
 	private bool isOpen = false;
 	void Start()
 	{

@@ -7,6 +7,11 @@ using UnityEngine;
 public partial class SimpleMoveExample : MonoBehaviour
 {
 	public float Speed;
+	public Vector3 BoundingVolume;
+
+	private Vector3 m_originalPosition;
+	private Vector3 m_previous;
+	private Vector3 m_target;
 
 	public SimpleMoveExample()
 	{

@@ -7,6 +7,7 @@ public partial class SingleplayerCinematic : MonoBehaviour
     public Camera MainCamera;
     public Camera CinematicCamera;
     private VehicleDrive[] m_vehicles;
+    private Vector3 m_cameraMoveDir;
 
     private void OnEnable()
     {

@@ -11,6 +11,10 @@ public partial class SingleplayerDifficulty : MonoBehaviour
 	}
 	public SingleplayerRewards Rewards;
 	public Difficulty CurrentSelectedTrackDifficulty;
+	public Color PressedButtonColor;
+	public GameObject EasyButton;
+	public GameObject NormalButton;
+	public GameObject HardButton;
 	private Image m_previousDifficultyButtonPressed;
 	private Image m_currentDifficultyButtonPressed;
 

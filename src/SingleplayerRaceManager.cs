@@ -14,6 +14,14 @@ public partial class SingleplayerRaceManager : MonoBehaviour
 	public ObjectStateManager			OfflineCampaignStateManager;
 	public ObjectStateManager			AppStateManager;
 	public ActiveVehiclesTracker		ActiveVehicles;
+	public GameObject					RaceObject;
+	public GameObject					LoadObject;
+	public GameObject					ResultObject;
+	public GameObject					HomeObject;
+	public GameObject					ContinueButtonObject;
+	public GameObject					PlayerVehiclePrefab;
+	public GameObject					BotPrefab;
+	public List<Color>					AIColors = new List<Color>();
 
 	[System.Serializable]
 	public partial class FinishedVehicleInfo
@@ -21,6 +29,8 @@ public partial class SingleplayerRaceManager : MonoBehaviour
 		public float		Time;
 		public VehicleDesc	VehicleDesc;
 		public string		Name;
+		public GameObject	Vehicle;
+		public Color		VehicleColor;
 		
 
 	}

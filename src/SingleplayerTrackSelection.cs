@@ -10,11 +10,13 @@ public partial class SingleplayerTrackSelection : InGameStoreUI
     {
         public bool Owned;
         public TrackDesc TrackDesc;
+        public GameObject Track;
     }
     public SingleplayerTrackInformation TrackInformation;
     public SingleplayerDifficulty Difficulty;
     public SingleplayerRewards Rewards;
     public SingleplayerTrackSetting CurrentSelectedTrackSetting;
+    public GameObject PlaceARButtonObject;
 
     private TrackDesc m_descTryingToProcess = null;
     private TrackDesc m_trackTryingToBuy = null;

@@ -17,6 +17,7 @@ public struct CloudPlayerPref
         this.Value = value;
     }
 }
+public enum CloudPrefType { String, Int, Float }
 /// <summary>
 /// Manage all the social platforms
 /// </summary>

@@ -2,6 +2,11 @@ using UnityEngine;
 
 public partial class SpeakerJumpTrigger : MonoBehaviour
 {
+    public GameObject boomboxSpeaker;
+    public GameObject boopPositionCharge;
+    public GameObject boopPositionUp;
+    public Vector3 resetDone;
+    public Vector3 resetPos;
     private Rigidbody rb;
 
     void Start() {

@@ -3,6 +3,7 @@ using UnityEngine;
 
 public partial class SpectatorMode : MonoBehaviour
 {
+    public List<GameObject> DisableObjectsInSpectatorMode = new List<GameObject>();
 
     private static SpectatorMode m_instance;
 

@@ -7,6 +7,8 @@ public partial class SteeringSaver : MonoBehaviour
     public Image JoystickImage;
     public Image CameraImage;
     public Image TouchImage;
+    public Color ButtonPressColor;
+    public Color ButtonStartColor;
     
     private Image[] m_allImages;
 

@@ -4,6 +4,8 @@ public partial class SteeringUIEnabler : MonoBehaviour
 {
     public LocalPlayerProxy PlayerProxy;
     public VehicleDrive Drive;
+    public GameObject JoystickObject;
+    public GameObject DriveButtonObject;
 
     private void OnEnable()
     {

@@ -15,4 +15,5 @@ public partial class StoreItemUI : MonoBehaviour
     public RectTransform SpeedStats;
     public RectTransform GripStats;
     public RectTransform ControlStats;
+    public GameObject VehicleStatsObject;
 }

@@ -5,6 +5,8 @@ public partial class TimeoutTransition
 {
     public float TimeoutDuration;
 
+    public GameObject TargetStateObject;
+
     public ObjectStateManager StateManClock;
 
     public ObjectStateManager StateMan;

@@ -3,6 +3,9 @@ using KartGame.KartSystems;
 
 public partial class TutorialScene : MonoBehaviour
 {
+    public GameObject DisableDuringMainscene;
+    public GameObject PlayerVehicle;
+
     private TutorialProxyInMainScene m_proxy;
 
     private void Awake()

@@ -11,6 +11,7 @@ public partial class UIAppStateTransition : MonoBehaviour
     public Image TransitionImage;
     public TextMeshProUGUI TransitionText;
     public float TransitionTime = 1.0f;
+    public Color FadeColor;
     public RectTransform LoadSpinner;
     private float rotateSpeed = 200.0f;
 

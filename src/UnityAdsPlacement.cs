@@ -8,6 +8,7 @@ public partial class UnityAdsPlacement : MonoBehaviour
     public string placementId = "video";
     public string placementRewardId = "rewardedVideo";
     public LocalPlayerProxy PlayerProxy;
+    public GameObject AdRaycastBlocker;
 
     private ShowResult adResult = ShowResult.Skipped;
     private bool adClosed = false;

@@ -16,6 +16,10 @@ public partial class VehicleAim : MonoBehaviour {
 	private bool  m_aimValid = false;
 	private float m_aimDist = 0.0f;
 	private float m_aimDistFrac = 0.0f;
+	private Vector3 m_aimPos;
+	private Vector3 m_aimDir;
+	private Vector3 m_aimPlaneNormal = Vector3.up;
+	private Vector3 m_startScreenPos;
 	public float GroundDist;
 
 	public float m_startAngle = 0.0f;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using UnityEngine.Events;
 
 public partial class VehicleCollision : MonoBehaviour {
 	public enum CollisionType {
@@ -7,6 +8,25 @@ public partial class VehicleCollision : MonoBehaviour {
 		Wall,
 		Opponent
 	}
+
+	[System.Serializable]
+	public class CollisionDesc {
+		public LayerMask layers;
+		public float impulseMin = 0.0f;
+		public float impulseMax = 1.0f;
+		public Color color;
+		public UnityEvent OnEnter = new UnityEvent();
+		public UnityEvent OnStay = new UnityEvent();
+		public UnityEvent OnExit = new UnityEvent();
+
+		public bool Matches(GameObject go) {
+			return go != null && (layers.value & (1 << go.layer)) != 0;
+		}
+	}
+
+	public CollisionDesc Ground = new CollisionDesc();
+	public CollisionDesc Wall = new CollisionDesc();
+	public CollisionDesc Opponent = new CollisionDesc();
 
 	Dictionary<CollisionType, CollisionState> m_states;
 
@@ -65,6 +85,9 @@ public partial class VehicleCollision : MonoBehaviour {
 
 	partial class CollisionState {
 		public float impulseFrac = 0.0f;
+		public CollisionDesc desc;
+		public Vector3 impulseSum;
+		public Vector3 impulseSumPrev;
 
 		public CollisionState(CollisionDesc _desc) {
 			desc = _desc;

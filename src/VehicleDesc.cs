@@ -10,6 +10,7 @@ public partial class VehicleDesc : ScriptableObject {
 	public int Cost;
 	public bool OwnFromBeginning;
 	public string ID = Guid.NewGuid().ToString();
+	public GameObject Prefab;
 
 	[Header("Make sure no more or less than 9 attribute points are placed")]
 	[Range(1, 5)]

@@ -11,6 +11,7 @@ public partial class VehicleEffects : MonoBehaviour
 	float DriftFrac;
 	float Driftsign;
 	float m_relDriftFrac;
+	Vector3 m_relDriftDir;
 
 	public Vector3 RelativeDriftDir {  get { return m_relDriftDir; } }
 	public float RelativeDriftFrac { get { return m_relDriftFrac; } }

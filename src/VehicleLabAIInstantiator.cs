@@ -1,8 +1,13 @@
 using UnityEngine;
 using UnityEngine.Networking;
+using System.Collections.Generic;
 
 public partial class VehicleLabAIInstantiator : MonoBehaviour
 {
+	public GameObject spawn;
+	public GameObject BotPrefab;
+	public List<GameObject> SpawnedBots = new List<GameObject>();
+
 	public void CreateBot ()
 	{
 		NetworkStartPosition temp = FindObjectOfType<NetworkStartPosition> ();

@@ -7,6 +7,8 @@ public partial class VehicleLabBotsUI : MonoBehaviour
     public VehicleAim Aim;
     public VehicleLabCamera cam;
     Vector2 m_orbitStartAngle;
+    Vector3 m_orbitStartMousePos;
+    public GameObject DrivePanel;
 
     public float AngleRateH = 1f;
     public float AngleRateV = 1f;

@@ -8,6 +8,10 @@ public partial class VehicleLabSkinSwapper : MonoBehaviour
 	public int CurrentSkinIndex;
 	public Text SkinNameText;
 	public float SkinScale = 1.5f;
+	public GameObject DefaultSkinPrefab;
+
+	private GameObject[] m_skinPrefabs;
+	private GameObject m_currentSkin;
 
 	void Start()
 	{

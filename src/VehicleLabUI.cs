@@ -7,6 +7,8 @@ using UnityEngine;
 
 public partial class VehicleLabUI : MonoBehaviour {
     private Vector2 m_orbitStartAngle;
+    private Vector3 m_orbitStartMousePos;
+    public GameObject DrivePanel;
     public VehicleDrive Drive;
     public VehicleAim Aim;
     public VehicleLabCamera cam;

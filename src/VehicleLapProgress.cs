@@ -14,6 +14,7 @@ public partial class VehicleLapProgress : MonoBehaviour
 	public float TotalTrackDist;
 	public float TraversedTrackDist;
 	public float DistMax = 10.0f;
+	public Vector3 CurrentNearestPoint;
 
 	private CheckpointManager m_checkpointManager;
 

@@ -11,6 +11,9 @@ public partial class VehicleNetSync : NetworkBehaviour
 	public VehicleDrive drive;
 	public VehicleAim aim;
 	public VehicleLapProgress progress;
+	public GameObject LocalPlayerIndicator;
+
+	VehicleNetState m_netState;
 
 	int m_simulationCount;
 	public int BytesPerSecond;

@@ -5,6 +5,7 @@ public partial class VehicleSkinSuspended : MonoBehaviour
 {
     VehicleDrive m_drive;
     float m_dist;
+    Vector3 m_originInVehicle;
     void Start()
     {
         m_drive = this.GetComponentInParent<VehicleDrive>();

@@ -7,10 +7,16 @@ public partial class VehicleSkinSwapper : MonoBehaviour
 
     [HideInInspector]
     public string AppliedSkinID;
+    [HideInInspector]
+    public GameObject CurrentSkin;
 
     public Transform VehicleSkinParent;
 
     Texture m_appliedKittyTexturePattern;
+    Color m_appliedSkinColor;
+    Color m_appliedKittyPrimaryColor;
+    Color m_appliedKittySecondaryColor;
+    Color m_appliedKittyEyeColor;
     public bool SetSkinOnUpdate = true;
     public float SkinScale = 1.5f;
 

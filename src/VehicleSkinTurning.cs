@@ -9,6 +9,7 @@ public partial class VehicleSkinTurning : MonoBehaviour
 
     private VehicleDrive m_drive;
     private Quaternion m_startRot;
+    private GameObject m_parent;
 
     void Start ()
     {

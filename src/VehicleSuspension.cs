@@ -6,6 +6,8 @@ public partial class VehicleSuspension : MonoBehaviour
     public VehicleDrive Vehicle;
     public bool HasContact;
     public float CompressionFrac;
+    public Vector3 ContactNormal;
+    public Vector3 ContactPoint;
 
     void FixedUpdate()
     {

@@ -1,0 +1,5 @@
+// Importance of a SimpleAndroidNotifications notification (values the project uses).
+namespace Assets.SimpleAndroidNotifications.Enums
+{
+    public enum NotificationImportance { Max }
+}

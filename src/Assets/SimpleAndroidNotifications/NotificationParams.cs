@@ -1,0 +1,22 @@
+// Settings of one local notification for the SimpleAndroidNotifications plug-in (filled with an object initialiser).
+using System;
+using UnityEngine;
+using Assets.SimpleAndroidNotifications.Enums;
+
+namespace Assets.SimpleAndroidNotifications
+{
+    public class NotificationParams
+    {
+        public int Id;
+        public TimeSpan Delay;
+        public string Title;
+        public string Message;
+        public bool Sound;
+        public bool Vibrate;
+        public NotificationIcon SmallIcon;
+        public Color SmallIconColor;
+        public NotificationExecuteMode ExecuteMode;
+        public NotificationImportance Importance;
+        public string CallbackData;
+    }
+}
