@@ -2,7 +2,6 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-[Collection("Engine")]
 public class ObjectStateManagerTests
 {
     [Fact]

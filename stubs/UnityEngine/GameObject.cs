@@ -89,6 +89,7 @@ namespace UnityEngine
             foreach (var c in m_components) if (c is T t && !c.m_destroyed) return t;
             return default;
         }
+        public T[] GetComponents<T>() => m_components.FindAll(c => c is T && !c.m_destroyed).ConvertAll(c => (T)(object)c).ToArray();
         public Component GetComponent(Type type)
         {
             foreach (var c in m_components) if (type.IsInstanceOfType(c) && !c.m_destroyed) return c;

@@ -1,0 +1,115 @@
+// The typed commands of the start: click/down/up/drag/type PATH, key NAME, wait SECONDS, show [PATH], quit.
+// PATH is a "/"-separated path of object names from a scene root, as GameObject.Find takes it.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class Commands
+{
+    readonly TextWriter m_out;
+    public bool QuitRequested { get; private set; }
+
+    public Commands(TextWriter output) { m_out = output; }
+
+    // Runs one command; returns the seconds the loop should wait before the next one.
+    public float Execute(string line)
+    {
+        line = line.Trim();
+        if (line.Length == 0 || line.StartsWith("#")) return 0f;
+        int space = line.IndexOf(' ');
+        string verb = space < 0 ? line : line.Substring(0, space);
+        string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+        switch (verb)
+        {
+            case "quit": QuitRequested = true; return 0f;
+            case "wait": return float.Parse(rest, CultureInfo.InvariantCulture);
+            case "show": m_out.Write(Show(rest)); return 0f;
+            case "key": Input.SetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); return 0f;
+        }
+        string path = rest, arg = "";
+        if (verb == "type" || verb == "drag")
+        {
+            int s = rest.IndexOf(' ');
+            path = s < 0 ? rest : rest.Substring(0, s);
+            arg = s < 0 ? "" : rest.Substring(s + 1);
+        }
+        GameObject go = GameObject.Find(path);
+        if (go == null) { m_out.WriteLine("no active object at " + path); return 0f; }
+        var data = new PointerEventData(null) { position = ScreenPosition(go) };
+        switch (verb)
+        {
+            case "click":
+                foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
+                foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
+                foreach (var h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
+                break;
+            case "down": foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data); break;
+            case "up": foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data); break;
+            case "drag":
+                string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                data.position = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+                foreach (var h in go.GetComponents<IDragHandler>()) h.OnDrag(data);
+                break;
+            case "type":
+                var input = go.GetComponent<TMP_InputField>();
+                var slider = go.GetComponent<Slider>();
+                if (input != null)
+                {
+                    input.text = arg;
+                    input.OnDeselect(data);
+                }
+                else if (slider != null) slider.value = float.Parse(arg, CultureInfo.InvariantCulture);
+                else m_out.WriteLine("nothing to type into at " + path);
+                break;
+            default: m_out.WriteLine("unknown command " + verb); break;
+        }
+        return 0f;
+    }
+
+    static Vector2 ScreenPosition(GameObject go)
+    {
+        var cam = Camera.main;
+        if (go.GetComponent<RectTransform>() != null || cam == null) return go.transform.position;
+        return cam.WorldToScreenPoint(go.transform.position);
+    }
+
+    // The active objects under PATH (every scene root when empty) with their texts, one a line, indented.
+    public static string Show(string path)
+    {
+        var sb = new StringBuilder();
+        if (path.Length > 0)
+        {
+            GameObject go = GameObject.Find(path);
+            if (go == null) return "no active object at " + path + "\n";
+            Show(go.transform, 0, sb);
+        }
+        else
+            for (int i = 0; i < UnityEngine.SceneManagement.SceneManager.sceneCount; i++)
+                foreach (var root in UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects())
+                    if (root.activeSelf) Show(root.transform, 0, sb);
+        return sb.ToString();
+    }
+
+    static void Show(Transform t, int depth, StringBuilder sb)
+    {
+        sb.Append(' ', depth * 2).Append(t.name);
+        var tmp = t.GetComponent<TMP_Text>();
+        var text = t.GetComponent<Text>();
+        var input = t.GetComponent<TMP_InputField>();
+        var slider = t.GetComponent<Slider>();
+        var button = t.GetComponent<Button>();
+        if (tmp != null) sb.Append(" \"").Append(tmp.text).Append('"');
+        if (text != null) sb.Append(" \"").Append(text.text).Append('"');
+        if (input != null) sb.Append(" [").Append(input.text).Append(']');
+        if (slider != null) sb.Append(" =").Append(slider.value.ToString("0.##", CultureInfo.InvariantCulture));
+        if (button != null && !button.interactable) sb.Append(" (disabled)");
+        sb.Append('\n');
+        foreach (Transform child in t)
+            if (child.gameObject.activeSelf) Show(child, depth + 1, sb);
+    }
+}

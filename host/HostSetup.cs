@@ -1,0 +1,14 @@
+// What Unity's build settings and Resources folders hold: the registered assets and scenes.
+using StandIn;
+
+public static partial class HostSetup
+{
+    public static void Register()
+    {
+        GameAssets.Register();
+        Engine.RegisterScene(MainScene.Name, MainScene.Build);
+        RegisterScenes();
+    }
+
+    static partial void RegisterScenes();
+}
