@@ -1,4 +1,6 @@
-// The typed commands of the start: click/down/up/drag/type PATH, key NAME, wait SECONDS, show [PATH], quit.
+// The typed commands of the start: click/down/up/drag/type PATH, send PATH METHOD [TEXT] (a native plug-in's
+// SendMessage), key NAME, wait SECONDS, show [PATH], quit; the mouse: mouse X Y (move), press/release BUTTON,
+// scroll DELTA; where PATH (world position and rotation).
 // PATH is a "/"-separated path of object names from a scene root, as GameObject.Find takes it.
 using System;
 using System.Globalization;
@@ -30,15 +32,22 @@ public class Commands
             case "wait": return float.Parse(rest, CultureInfo.InvariantCulture);
             case "show": m_out.Write(Show(rest)); return 0f;
             case "key": Input.SetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); return 0f;
+            case "mouse":
+                string[] mxy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                Input.SetMousePosition(new Vector3(float.Parse(mxy[0], CultureInfo.InvariantCulture), float.Parse(mxy[1], CultureInfo.InvariantCulture), 0f));
+                return 0f;
+            case "press": Input.SetMouseButton(int.Parse(rest), true); return 0f;
+            case "release": Input.SetMouseButton(int.Parse(rest), false); return 0f;
+            case "scroll": Input.SetMouseScrollDelta(new Vector2(0f, float.Parse(rest, CultureInfo.InvariantCulture))); return 0f;
         }
         string path = rest, arg = "";
-        if (verb == "type" || verb == "drag")
+        if (verb == "type" || verb == "drag" || verb == "send")
         {
             int s = rest.IndexOf(' ');
             path = s < 0 ? rest : rest.Substring(0, s);
             arg = s < 0 ? "" : rest.Substring(s + 1);
         }
-        GameObject go = GameObject.Find(path);
+        GameObject go = Find(path);
         if (go == null) { m_out.WriteLine("no active object at " + path); return 0f; }
         var data = new PointerEventData(null) { position = ScreenPosition(go) };
         switch (verb)
@@ -66,9 +75,30 @@ public class Commands
                 else if (slider != null) slider.value = float.Parse(arg, CultureInfo.InvariantCulture);
                 else m_out.WriteLine("nothing to type into at " + path);
                 break;
+            case "send":
+                int m = arg.IndexOf(' ');
+                go.SendMessage(m < 0 ? arg : arg.Substring(0, m), m < 0 ? null : arg.Substring(m + 1));
+                break;
+            case "where": m_out.WriteLine(path + " at " + go.transform.position + " turned " + go.transform.eulerAngles); break;
             default: m_out.WriteLine("unknown command " + verb); break;
         }
         return 0f;
+    }
+
+    // As GameObject.Find; one segment "Name[i]" picks the i-th active child of that name (from 0, as `show` lists
+    // them), for the copies a script instantiates under one parent.
+    public static GameObject Find(string path)
+    {
+        int b = path.IndexOf('['), slash = b < 0 ? -1 : path.LastIndexOf('/', b);
+        if (slash < 0) return GameObject.Find(path);
+        int e = path.IndexOf(']', b), n = int.Parse(path.Substring(b + 1, e - b - 1), CultureInfo.InvariantCulture);
+        var parent = GameObject.Find(path.Substring(0, slash));
+        string name = path.Substring(slash + 1, b - slash - 1), rest = path.Substring(e + 1).TrimStart('/');
+        if (parent != null)
+            foreach (Transform c in parent.transform)
+                if (c.gameObject.activeSelf && c.name == name && n-- == 0)
+                    return rest.Length == 0 ? c.gameObject : c.Find(rest) is Transform t && t.gameObject.activeInHierarchy ? t.gameObject : null;
+        return null;
     }
 
     static Vector2 ScreenPosition(GameObject go)
@@ -84,7 +114,7 @@ public class Commands
         var sb = new StringBuilder();
         if (path.Length > 0)
         {
-            GameObject go = GameObject.Find(path);
+            GameObject go = Find(path);
             if (go == null) return "no active object at " + path + "\n";
             Show(go.transform, 0, sb);
         }
@@ -105,9 +135,14 @@ public class Commands
         var button = t.GetComponent<Button>();
         if (tmp != null) sb.Append(" \"").Append(tmp.text).Append('"');
         if (text != null) sb.Append(" \"").Append(text.text).Append('"');
+        if (t.GetComponent<TextMesh>() is TextMesh mesh) sb.Append(" \"").Append(mesh.text).Append('"');
         if (input != null) sb.Append(" [").Append(input.text).Append(']');
         if (slider != null) sb.Append(" =").Append(slider.value.ToString("0.##", CultureInfo.InvariantCulture));
         if (button != null && !button.interactable) sb.Append(" (disabled)");
+        var image = t.GetComponent<Image>();
+        if (image != null && image.sprite != null) sb.Append(" <").Append(image.sprite.name).Append('>');
+        if (button != null && image != null && image.color != Color.white) sb.Append(" (tinted)");
+        if (t.GetComponent<Animator>() is Animator animator && animator.GetBool("Open")) sb.Append(" (open)");
         sb.Append('\n');
         foreach (Transform child in t)
             if (child.gameObject.activeSelf) Show(child, depth + 1, sb);

@@ -7,7 +7,10 @@ public static partial class HostSetup
     {
         GameAssets.Register();
         Engine.RegisterScene(MainScene.Name, MainScene.Build);
+        Engine.RegisterScene(TutorialSceneBuilder.Name, TutorialSceneBuilder.Build);
         RegisterScenes();
+        VehicleLabScene.Register();
+        DevScenes.Register();
     }
 
     static partial void RegisterScenes();

@@ -12,6 +12,8 @@ public static partial class MainScene
         BuildCampaign();
         BuildQuickplay();
         BuildGarage();
+        BuildAudio();
+        BuildDevTools();
         BuildServices();
     }
 
@@ -20,4 +22,6 @@ public static partial class MainScene
     static partial void BuildQuickplay();
     static partial void BuildGarage();
     static partial void BuildServices();
+    static partial void BuildAudio();
+    static partial void BuildDevTools();
 }

@@ -234,8 +234,8 @@ public partial class AIControl : MonoBehaviour
         switch(Difficulty)
         {
             case SingleplayerDifficulty.Difficulty.Easy:
-                x = Random.Range(-1, 1);
-                z = Random.Range(-1, 1);
+                x = Random.Range(-1f, 1f);
+                z = Random.Range(-1f, 1f);
                 nodeAimOffset = new Vector3(x, 0, z);
                 break;
             case SingleplayerDifficulty.Difficulty.Normal:

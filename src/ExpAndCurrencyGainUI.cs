@@ -215,7 +215,7 @@ public class ExpAndCurrencyGainUI : MonoBehaviour
                     LevelText.text = m_newLevel.ToString();
                 }
             }
-            else if (CurrencyGain <= 0)
+            else if (ExpGain <= 0)
             {
                 ExpGainedText.gameObject.SetActive(false);
             }

@@ -95,6 +95,7 @@ public class FMOD_MusicManager : MonoBehaviour
         else if (raceboxMusicManager != this)
         {
             Destroy(this);
+            return;
         }
         masterMusicEvent = RuntimeManager.CreateInstance("event:/Score/MUS_MasterEvent");
         EventInstance inMenuSnapshot = RuntimeManager.CreateInstance("snapshot:/SNP_InMenu");

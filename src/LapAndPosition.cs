@@ -110,7 +110,7 @@ public class LapAndPosition : MonoBehaviour
 	{
 		progresses.Sort( (a,b) =>
 		{
-			if (a.Slot || b.Slot) {
+			if (a.Slot && b.Slot) {
 				if (a.Slot.FinishedRace || b.Slot.FinishedRace) {
 					return QuickplaySlot.SortRaceFinishPosition( a.Slot, b.Slot );
 				}

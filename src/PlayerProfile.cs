@@ -629,7 +629,8 @@ public class PlayerProfile : MonoBehaviour
         int allTracksPlayed = 0;
         int allDays = 0;
         DateTime d = DateTime.Now;
-        foreach (var track in OwnedTracks)
+        List<OwnedItems> ownedTracks = OwnedTracks;
+        foreach (var track in ownedTracks)
         {
 
             int year = ((d.Year) - (PlayerPrefs.GetInt(track.ItemID + "YearBought")));
@@ -642,9 +643,9 @@ public class PlayerProfile : MonoBehaviour
             allTracksPlayed += allDays;
         }
 
-        foreach (var track in OwnedTracks)
+        foreach (var track in ownedTracks)
         {
-            float fraq = (float)allTracksPlayed / (float)allDays;
+            float fraq = (float)allTracksPlayed / (float)track.DaysOwned;
             var item = new TrackPrefs();
             item.TrackID = track.ItemID;
             item.TrackName = track.ItemName;

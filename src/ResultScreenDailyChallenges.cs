@@ -18,20 +18,21 @@ public class ResultScreenDailyChallenges : MonoBehaviour
 	void Start() {
 		Challenges = FindObjectOfType<DailyChallenge>();
 
-		if (Challenges.ActiveChallenge == null) {
+		var challenge = Challenges.ActiveChallenge;
+		if (challenge == null) {
 			return;
 		}
 
 		Challenges.RefreshChallenges();
 
-		Description_Text.text = Challenges.ActiveChallenge.Description;
+		Description_Text.text = challenge.Description;
 		Progress_Text.text = Challenges.ProgressText.text;
 
 		Debug.Log( "Challenges.IsCompleted(): " + Challenges.IsCompleted() );
 
 		if (Challenges.IsCompleted()) {
-			m_currencyGain = Challenges.ActiveChallenge.KrystalReward;
-			m_expGain = Challenges.ActiveChallenge.ExpReward;
+			m_currencyGain = challenge.KrystalReward;
+			m_expGain = challenge.ExpReward;
 
 			Challenges.ClaimReward();
 

@@ -19,4 +19,9 @@ public class SocialServiceActivator : MonoBehaviour
 
         SocialPlatformsManager.Instance.OnAppStarted();
     }
+
+    void OnApplicationQuit()
+    {
+        SocialPlatformsManager.Instance.UpdateCloudPrefs();
+    }
 }

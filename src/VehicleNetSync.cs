@@ -67,13 +67,13 @@ public partial class VehicleNetSync : NetworkBehaviour
 		m_netState.AimPos = aim.Pos;
 		m_netState.Drive = drive.Drive;
 
-		Cmd_SyncOwningClientToServer (m_netState);
+		CallCmd_SyncOwningClientToServer (m_netState);
 	}
 
 	[Command(channel = 1)]
 	void Cmd_SyncOwningClientToServer( VehicleNetState state ) 
 	{
-		Rpc_SyncServerToNonOwningClients (state);
+		CallRpc_SyncServerToNonOwningClients (state);
 	}
 
 	[ClientRpc(channel = 1)]
@@ -103,4 +103,60 @@ public partial class VehicleNetSync : NetworkBehaviour
     	aim.Pos = state.AimPos;
     	drive.Drive = state.Drive;
     }
+
+    #region RPC Handlers
+    static int kCmdCmd_SyncOwningClientToServer = -1087951067;
+    static int kRpcRpc_SyncServerToNonOwningClients = -1005917870;
+
+    protected static void InvokeCmdCmd_SyncOwningClientToServer(NetworkBehaviour obj, NetworkReader reader) {
+        if (!NetworkServer.active) { Debug.LogError("Command Cmd_SyncOwningClientToServer called on client."); return; }
+        (obj as VehicleNetSync).Cmd_SyncOwningClientToServer(ReadVehicleNetState(reader));
+    }
+
+    protected static void InvokeRpcRpc_SyncServerToNonOwningClients(NetworkBehaviour obj, NetworkReader reader) {
+        if (!NetworkClient.active) { Debug.LogError("RPC Rpc_SyncServerToNonOwningClients called on server."); return; }
+        (obj as VehicleNetSync).Rpc_SyncServerToNonOwningClients(ReadVehicleNetState(reader));
+    }
+
+    public void CallCmd_SyncOwningClientToServer(VehicleNetState state) {
+        if (!NetworkClient.active) { Debug.LogError("Command function Cmd_SyncOwningClientToServer called on server."); return; }
+        if (isServer) { Cmd_SyncOwningClientToServer(state); return; }
+        NetworkWriter writer = new NetworkWriter();
+        writer.Write((short) 0);
+        writer.Write((short) 5);
+        writer.WritePackedUInt32((uint) kCmdCmd_SyncOwningClientToServer);
+        writer.Write(GetComponent<NetworkIdentity>().netId);
+        WriteVehicleNetState(writer, state);
+        SendCommandInternal(writer, 1, "Cmd_SyncOwningClientToServer");
+    }
+
+    public void CallRpc_SyncServerToNonOwningClients(VehicleNetState state) {
+        if (!NetworkServer.active) { Debug.LogError("RPC Function Rpc_SyncServerToNonOwningClients called on client."); return; }
+        NetworkWriter writer = new NetworkWriter();
+        writer.Write((short) 0);
+        writer.Write((short) 2);
+        writer.WritePackedUInt32((uint) kRpcRpc_SyncServerToNonOwningClients);
+        writer.Write(GetComponent<NetworkIdentity>().netId);
+        WriteVehicleNetState(writer, state);
+        SendRPCInternal(writer, 1, "Rpc_SyncServerToNonOwningClients");
+    }
+
+    static void WriteVehicleNetState(NetworkWriter writer, VehicleNetState state) {
+        writer.Write(state.ServerTime); writer.Write(state.Pos); writer.Write(state.Rot); writer.Write(state.LinVelo);
+        writer.Write(state.AngVelo); writer.Write(state.AimPos); writer.Write(state.Drive);
+    }
+
+    static VehicleNetState ReadVehicleNetState(NetworkReader reader) {
+        return new VehicleNetState {
+            ServerTime = reader.ReadSingle(), Pos = reader.ReadVector3(), Rot = reader.ReadVector3(), LinVelo = reader.ReadVector3(),
+            AngVelo = reader.ReadVector3(), AimPos = reader.ReadVector3(), Drive = reader.ReadBoolean()
+        };
+    }
+
+    static VehicleNetSync() {
+        RegisterCommandDelegate(typeof(VehicleNetSync), kCmdCmd_SyncOwningClientToServer, InvokeCmdCmd_SyncOwningClientToServer);
+        RegisterRpcDelegate(typeof(VehicleNetSync), kRpcRpc_SyncServerToNonOwningClients, InvokeRpcRpc_SyncServerToNonOwningClients);
+        NetworkCRC.RegisterBehaviour("VehicleNetSync", 0);
+    }
+    #endregion
 }

@@ -84,7 +84,7 @@ public class VehicleStoreUI : InGameStoreUI {
         {
             RefreshVehicleStore();
         }
-        if (BlockchainAmount < PlayerProxy.BlockchainManager.BlockchainVehicles.Count)
+        if (BlockchainAmount < PlayerProxy.BlockchainManager.BlockchainVehicles.FindAll(v => v.Desc != null).Count)
         {
             RefreshVehicleStore();
         }

@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using UnityEngine;
 
 /// <summary>
@@ -6,7 +7,12 @@ using UnityEngine;
 /// </summary>
 public static class iOSICloudPermission
 {
+    // The native side answers with UnitySendMessage(gameObjectName, callbackName, "true" or "false").
+    [DllImport("__Internal")]
+    static extern void _VerifyICloudPermission(string gameObjectName, string callbackName);
+
     public static void VerifyPermission(string gameObjectName, string callbackName)
     {
+        _VerifyICloudPermission(gameObjectName, callbackName);
     }
 }

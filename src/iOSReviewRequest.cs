@@ -1,6 +1,7 @@
 /*
  * Component exposing a static, parameterless Request entry point.
  */
+using System.Runtime.InteropServices;
 using UnityEngine;
 
 public class iOSReviewRequest : MonoBehaviour
@@ -9,7 +10,11 @@ public class iOSReviewRequest : MonoBehaviour
 	{
 	}
 
+	[DllImport("__Internal")]
+	static extern void _RequestReview();
+
 	public static void Request()
 	{
+		_RequestReview();
 	}
 }

@@ -1,5 +1,6 @@
 // Starts the host's own wiring for a test (fresh engine and data folder, the registered assets and scenes, the
 // main scene) and drives it with the host's typed commands; "wait" runs the loop for that much game time.
+// Each gets its own empty saved-games cloud folder unless it is given one (a device of the same player).
 using System;
 using System.IO;
 using StandIn;
@@ -11,14 +12,16 @@ public class TestHost
 {
     public readonly StringWriter Output = new StringWriter();
     public readonly Commands Commands;
-    public readonly string DataPath;
+    public readonly string DataPath, CloudPath;
 
-    public TestHost(string dataPath = null, bool loadMain = true)
+    public TestHost(string dataPath = null, bool loadMain = true, string cloudPath = null)
     {
         Engine.Reset();
         DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataPath);
         Engine.PersistentDataPath = DataPath;
+        CloudPath = cloudPath ?? Path.Combine(Path.GetTempPath(), "game-test-cloud-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("PLAY_GAMES_CLOUD_PATH", CloudPath);
         HostSetup.Register();
         Commands = new Commands(Output);
         if (loadMain)
@@ -45,6 +48,6 @@ public class TestHost
     public TestHost Restart()
     {
         Engine.Quit();
-        return new TestHost(DataPath);
+        return new TestHost(DataPath, true, CloudPath);
     }
 }

@@ -98,6 +98,13 @@ namespace FMOD
             return RESULT.OK;
         }
         public RESULT setReverbProperties(int instance, float wet) { if (m_data == null) return RESULT.ERR_INVALID_HANDLE; m_data.ReverbWet[instance] = wet; return RESULT.OK; }
+        public RESULT getReverbProperties(int instance, out float wet)
+        {
+            wet = 0f;
+            if (m_data == null) return RESULT.ERR_INVALID_HANDLE;
+            m_data.ReverbWet.TryGetValue(instance, out wet);
+            return RESULT.OK;
+        }
     }
 
     // Metering reads the levels of what plays through this DSP: nothing is played here, so the levels are silence.

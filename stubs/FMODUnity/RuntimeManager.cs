@@ -8,7 +8,7 @@ namespace FMODUnity
 {
     public static class RuntimeManager
     {
-        static FMOD.Studio.System s_studioSystem;
+        internal static FMOD.Studio.System s_studioSystem;
 
         public static FMOD.Studio.System StudioSystem
         {
@@ -16,7 +16,13 @@ namespace FMODUnity
         }
         public static FMOD.System LowlevelSystem { get { return StudioSystem.m_data.LowLevel; } }
 
-        public static EventInstance CreateInstance(string path) { return EventInstance.Create(path); }
+        public static EventDescription GetEventDescription(string path) { return StudioSystem.GetEvent(path); }
+        public static EventInstance CreateInstance(string path)
+        {
+            EventInstance instance;
+            GetEventDescription(path).createInstance(out instance);
+            return instance;
+        }
 
         public static void PlayOneShot(string path, Vector3 position = new Vector3())
         {

@@ -1,6 +1,7 @@
 // Stand-in for the Google Play Games saved-games API, a small working replacement: each snapshot is a file in the "cloud"
-// folder named by the environment variable PLAY_GAMES_CLOUD_PATH (default: PlayGamesCloud under the temp folder), its
-// metadata in a side file. One folder holds one copy of each snapshot, so there are no conflicts to resolve.
+// folder named by the environment variable PLAY_GAMES_CLOUD_PATH (default: the data folder's path + "-cloud"), its
+// metadata in a side file. One folder holds one copy of each snapshot, so there are no conflicts to resolve. Each request
+// is done at once; its callback comes on the next frame, as the plug-in's do (an exception in it is logged).
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -59,9 +60,10 @@ namespace GooglePlayGames.BasicApi.SavedGame
             get
             {
                 string path = Environment.GetEnvironmentVariable("PLAY_GAMES_CLOUD_PATH");
-                return string.IsNullOrEmpty(path) ? Path.Combine(Path.GetTempPath(), "PlayGamesCloud") : path;
+                return string.IsNullOrEmpty(path) ? StandIn.Engine.PersistentDataPath.TrimEnd('/', '\\') + "-cloud" : path;
             }
         }
+        static void Later(Action answer) { StandIn.Lifecycle.Post(answer); }
         static string DataPath(string name) { return Path.Combine(Folder, name + ".bin"); }
         static string MetaPath(string name) { return Path.Combine(Folder, name + ".meta"); }
 
@@ -79,7 +81,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
         public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy,
             Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
         {
-            if (filename == null || !k_ValidName.IsMatch(filename)) { callback(SavedGameRequestStatus.BadInputError, null); return; }
+            if (filename == null || !k_ValidName.IsMatch(filename)) { Later(() => callback(SavedGameRequestStatus.BadInputError, null)); return; }
             SavedGameMetadata meta;
             try
             {
@@ -90,18 +92,18 @@ namespace GooglePlayGames.BasicApi.SavedGame
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is FormatException)
             {
                 PlayGamesPlatform.Log("open " + filename + " failed: " + e.Message);
-                callback(SavedGameRequestStatus.InternalError, null);
+                Later(() => callback(SavedGameRequestStatus.InternalError, null));
                 return;
             }
             PlayGamesPlatform.Log("opened snapshot " + filename);
-            callback(SavedGameRequestStatus.Success, meta);
+            Later(() => callback(SavedGameRequestStatus.Success, meta));
         }
 
         // The played time is unsigned on the service: a negative one is stored as zero.
         public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData,
             Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
         {
-            if (metadata == null || !metadata.IsOpen || updatedBinaryData == null) { callback(SavedGameRequestStatus.BadInputError, null); return; }
+            if (metadata == null || !metadata.IsOpen || updatedBinaryData == null) { Later(() => callback(SavedGameRequestStatus.BadInputError, null)); return; }
             var saved = new SavedGameMetadata {
                 Filename = metadata.Filename,
                 Description = (updateForMetadata.m_description ?? metadata.Description ?? "").Replace('\n', ' '),
@@ -116,25 +118,25 @@ namespace GooglePlayGames.BasicApi.SavedGame
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 PlayGamesPlatform.Log("commit " + saved.Filename + " failed: " + e.Message);
-                callback(SavedGameRequestStatus.InternalError, null);
+                Later(() => callback(SavedGameRequestStatus.InternalError, null));
                 return;
             }
             PlayGamesPlatform.Log("committed snapshot " + saved.Filename + " (" + updatedBinaryData.Length + " bytes)");
-            callback(SavedGameRequestStatus.Success, saved);
+            Later(() => callback(SavedGameRequestStatus.Success, saved));
         }
 
         public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)
         {
-            if (metadata == null || !metadata.IsOpen) { completedCallback(SavedGameRequestStatus.BadInputError, null); return; }
+            if (metadata == null || !metadata.IsOpen) { Later(() => completedCallback(SavedGameRequestStatus.BadInputError, null)); return; }
             byte[] data;
             try { data = File.Exists(DataPath(metadata.Filename)) ? File.ReadAllBytes(DataPath(metadata.Filename)) : new byte[0]; }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 PlayGamesPlatform.Log("read " + metadata.Filename + " failed: " + e.Message);
-                completedCallback(SavedGameRequestStatus.InternalError, null);
+                Later(() => completedCallback(SavedGameRequestStatus.InternalError, null));
                 return;
             }
-            completedCallback(SavedGameRequestStatus.Success, data);
+            Later(() => completedCallback(SavedGameRequestStatus.Success, data));
         }
     }
 }

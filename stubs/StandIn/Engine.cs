@@ -71,8 +71,8 @@ namespace StandIn
                 if (root.m_activeSelf && !root.m_destroyed) Lifecycle.Activate(root);
         }
 
-        // One frame: Start, fixed steps (FixedUpdate then Physics.Simulate), Update, invokes, coroutines,
-        // LateUpdate, end of frame (WaitForEndOfFrame, pending Destroy).
+        // One frame: Start, fixed steps (FixedUpdate then Physics.Simulate), mouse over, Update, invokes, coroutines,
+        // LateUpdate, cameras (OnRenderImage), OnGUI, end of frame (WaitForEndOfFrame, pending Destroy).
         public static void Step(float dt)
         {
             if (RealTime)
@@ -102,10 +102,13 @@ namespace StandIn
                 finally { Time.s_inFixedStep = false; }
             }
             Lifecycle.RunStarts();
+            Lifecycle.Guard(Input.UpdateMouseOver);
             Lifecycle.Broadcast("Update");
             Lifecycle.RunInvokes();
             Lifecycle.RunCoroutines(false);
             Lifecycle.Broadcast("LateUpdate");
+            Camera.RenderAll();
+            Lifecycle.Broadcast("OnGUI");
             Lifecycle.RunCoroutines(true);
             Lifecycle.RunDestroys();
             Input.EndFrame();
@@ -122,25 +125,28 @@ namespace StandIn
             }
         }
 
-        // Application quit: OnApplicationQuit to the live behaviours, then PlayerPrefs are saved.
+        // Application quit: OnApplicationQuit to the live behaviours, every scene torn down (OnDisable, OnDestroy), then PlayerPrefs are saved.
         public static void Quit()
         {
             Lifecycle.Broadcast("OnApplicationQuit", null, false);
+            Lifecycle.UnloadAll();
             PlayerPrefs.Save();
         }
 
         // The application gains or loses focus: OnApplicationFocus(bool) to the live behaviours.
         public static void Focus(bool focused) => Lifecycle.Broadcast("OnApplicationFocus", focused, false);
 
-        // Drops every object, scene, asset, scene builder, invoke, coroutine, pending destroy and the clock.
+        // Drops every object, scene, asset, scene builder, invoke, coroutine, pending destroy, network server and client, the FMOD system and the clock.
         public static void Reset()
         {
+            UnityEngine.Networking.NetworkLoop.ResetAll();
             Lifecycle.Reset();
             s_sceneBuilders.Clear();
             s_assets.Clear();
             Time.Reset();
             PlayerPrefs.Forget();
             Input.Reset();
+            FMODUnity.RuntimeManager.s_studioSystem = default(FMOD.Studio.System);
             s_lastWall = -1;
         }
     }

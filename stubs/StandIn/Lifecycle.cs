@@ -125,8 +125,8 @@ namespace StandIn
                     if (mb.m_onEnabled) Disable(mb);
                     StopCoroutines(mb);
                 }
-            foreach (var child in go.m_transform.m_children.ToArray())
-                if (child.m_gameObject.m_activeSelf) Deactivate(child.m_gameObject);
+            // every child: one switched off by a parent's OnDisable still gets its own OnDisable calls
+            foreach (var child in go.m_transform.m_children.ToArray()) Deactivate(child.m_gameObject);
         }
         static void Enable(MonoBehaviour mb)
         {

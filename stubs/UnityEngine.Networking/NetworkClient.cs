@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Networking.NetworkClient and ClientScene (Unity is not here): the client's connection
-// and handlers, readiness, players, and the client's objects (spawned from registered prefabs when the server
-// is in another peer; the very same objects as the server's in host mode).
+// (TCP to a server, or in-process to the local server in host mode) and handlers, readiness, players, and the
+// client's objects (spawned from registered prefabs from a remote server; the server's own ones in host mode).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Networking.Match;
@@ -33,16 +33,12 @@ namespace UnityEngine.Networking
             return m_Connection.Send(msgType, msg);
         }
 
-        // Connects to a server of this process listening on that port; with none the client is disconnected at once.
+        // Connects over TCP; the Connect handler runs once connected, the Disconnect handler when that fails.
         public void Connect(string serverIp, int serverPort)
         {
             ClientScene.RegisterSystemHandlers(this, false);
-            m_Connection = new NetworkConnection { connectionId = 1, address = serverIp, m_Handlers = m_Handlers };
-            if (!NetworkServer.AcceptInProcess(m_Connection, serverPort))
-            {
-                m_Connection.m_Inbox.Enqueue(null);
-                NetworkLoop.Ensure();
-            }
+            m_Connection = new TcpConnection(serverIp, serverPort) { connectionId = 1, address = serverIp, m_Handlers = m_Handlers };
+            NetworkLoop.Ensure();
         }
         public void Connect(MatchInfo matchInfo) => Connect(matchInfo.address, matchInfo.port);
 
@@ -73,6 +69,8 @@ namespace UnityEngine.Networking
             s_IsActive = false;
             ClientScene.Shutdown();
         }
+
+        internal static void ShutdownAll() { foreach (var client in s_Clients.ToArray()) client.Shutdown(); }
 
         internal static void UpdateClients()
         {

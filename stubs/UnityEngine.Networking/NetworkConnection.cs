@@ -1,11 +1,13 @@
 // Stand-in for UnityEngine.Networking.NetworkConnection and PlayerController (Unity is not here). A connection
-// sends message frames to its peer's inbox; each frame NetworkServer / NetworkClient drain the inboxes and run
-// the registered handlers. Transport seam: this class links two in-process ends (host mode, an in-process
-// server); a socket transport would override SendBytes / Disconnect and fill the inbox from its reader thread
-// (a zero-length entry is the connect event, null the disconnect event).
+// puts the message frames it gets into its inbox; each frame NetworkServer / NetworkClient drain the inboxes and
+// run the registered handlers (a zero-length entry is the connect event, null the disconnect event). This class
+// links two in-process ends (host mode's local client); TcpConnection carries the frames over TCP between processes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using StandIn;
 
 namespace UnityEngine.Networking
@@ -117,6 +119,72 @@ namespace UnityEngine.Networking
         public override string ToString() => "hostId: 0 connectionId: " + connectionId + " isReady: " + isReady;
     }
 
+    // A connection over TCP: a reader thread puts each frame ([ushort size][short msgType][payload]) into the inbox.
+    sealed class TcpConnection : NetworkConnection
+    {
+        TcpClient m_Tcp;
+        int m_Closed;
+
+        internal TcpConnection(TcpClient accepted) { Open(accepted); }
+        // Connects in the background; when nobody listens there the disconnect event comes instead.
+        internal TcpConnection(string host, int port)
+        {
+            Task.Run(() =>
+            {
+                var tcp = new TcpClient();
+                try { tcp.Connect(host == "localhost" ? "127.0.0.1" : host, port); Open(tcp); }
+                catch (Exception) { Close(); }
+            });
+        }
+
+        void Open(TcpClient tcp)
+        {
+            if (m_Closed != 0) { tcp.Close(); return; }
+            tcp.NoDelay = true;
+            m_Tcp = tcp;
+            m_Linked = true;
+            m_Inbox.Enqueue(s_ConnectEvent);
+            new Thread(Read) { IsBackground = true }.Start();
+        }
+
+        void Read()
+        {
+            try
+            {
+                var stream = m_Tcp.GetStream();
+                var head = new byte[4];
+                while (m_Closed == 0)
+                {
+                    stream.ReadExactly(head);
+                    var frame = new byte[4 + (head[0] | head[1] << 8)];
+                    head.CopyTo(frame, 0);
+                    stream.ReadExactly(frame, 4, frame.Length - 4);
+                    m_Inbox.Enqueue(frame);
+                }
+            }
+            catch (Exception) { }
+            Close();
+        }
+
+        void Close()
+        {
+            if (Interlocked.Exchange(ref m_Closed, 1) != 0) return;
+            m_Linked = false;
+            m_Inbox.Enqueue(null);
+            m_Tcp?.Close();
+        }
+
+        internal override bool SendBytes(byte[] bytes, int channelId)
+        {
+            if (!m_Linked) return false;
+            NetworkLoop.Ensure();
+            try { lock (this) m_Tcp.GetStream().Write(bytes); return true; }
+            catch (Exception) { Close(); return false; }
+        }
+
+        public override void Disconnect() { m_Connected = false; Close(); }
+    }
+
     public class PlayerController
     {
         public short playerControllerId = -1;
@@ -142,6 +210,14 @@ namespace UnityEngine.Networking
         internal static void Ensure()
         {
             if (s_Loop == null) s_Loop = new GameObject("UNet").AddComponent<NetworkLoop>();
+        }
+        // Engine.Reset: servers, clients and their objects go too.
+        internal static void ResetAll()
+        {
+            NetworkServer.Shutdown();
+            NetworkClient.ShutdownAll();
+            ClientScene.s_Objects.Clear();
+            NetworkManager.singleton = null;
         }
         void Update()
         {

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Networking.NetworkManager, NetworkStartPosition and PlayerSpawnMethod (Unity is not
 // here): starts and stops server, client and host, routes the connection / ready / add-player messages to the
-// virtual callbacks (base versions do what UNet's do), keeps the start positions and the matchmaker component.
+// virtual callbacks (base versions do what UNet's do), keeps the start positions and the matchmaker component
+// (matchHost / matchPort: the matchmaker service's address).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Networking.Match;
@@ -18,6 +19,8 @@ namespace UnityEngine.Networking
         public List<GameObject> spawnPrefabs = new List<GameObject>();
         public bool autoCreatePlayer = true;
         public PlayerSpawnMethod playerSpawnMethod = PlayerSpawnMethod.Random;
+        public string matchHost = NetworkMatch.DefaultHost;
+        public int matchPort = NetworkMatch.DefaultPort;
         [NonSerialized] public NetworkClient client;
         [NonSerialized] public NetworkMatch matchMaker;
         [NonSerialized] public MatchInfo matchInfo;
@@ -42,11 +45,12 @@ namespace UnityEngine.Networking
         public void StartMatchMaker()
         {
             if (matchMaker == null) matchMaker = gameObject.AddComponent<NetworkMatch>();
+            matchMaker.baseUri = new Uri("http://" + matchHost + ":" + matchPort);
         }
 
         public void StopMatchMaker()
         {
-            if (matchInfo != null && matchInfo.networkId != NetworkID.Invalid && matchInfo.nodeId != NodeID.Invalid) MatchStore.Drop(matchInfo);
+            if (matchMaker != null && matchInfo != null && matchInfo.networkId != NetworkID.Invalid && matchInfo.nodeId != NodeID.Invalid) matchMaker.DropConnection(matchInfo);
             if (matchMaker != null) { Destroy(matchMaker); matchMaker = null; }
             matchInfo = null;
         }

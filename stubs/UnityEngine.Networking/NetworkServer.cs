@@ -1,10 +1,13 @@
 // Stand-in for UnityEngine.Networking.NetworkServer (Unity is not here): connections, message handlers,
 // spawned objects, players per connection, SyncVar updates. In host mode the local client shares the objects;
-// remote clients get spawn / destroy / UpdateVars / Owner / Rpc messages. Clients in this process reach it
-// through NetworkClient.Connect on the port it listens on (a socket listener slots in at Listen later).
+// remote clients connect over TCP on 127.0.0.1 at the port it listens on and get spawn / destroy / UpdateVars /
+// Owner / Rpc messages.
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine.Networking.Match;
 
 namespace UnityEngine.Networking
@@ -12,6 +15,8 @@ namespace UnityEngine.Networking
     public sealed class NetworkServer
     {
         static bool s_Active, s_LocalClientActive;
+        static TcpListener s_Listener;
+        static readonly ConcurrentQueue<TcpClient> s_Accepted = new ConcurrentQueue<TcpClient>();
         static int s_ListenPort = -1, s_NextConnectionId = 1;
         static uint s_NextNetId = 1;
         static readonly List<NetworkConnection> s_Connections = new List<NetworkConnection>();
@@ -21,12 +26,19 @@ namespace UnityEngine.Networking
         public static bool active => s_Active;
         public static bool localClientActive => s_LocalClientActive;
         public static ReadOnlyCollection<NetworkConnection> connections => s_Connections.AsReadOnly();
-        internal static int listenPort => s_ListenPort;
         internal static NetworkInstanceId NextNetId() => new NetworkInstanceId(s_NextNetId++);
 
         public static bool Listen(int serverPort)
         {
-            s_ListenPort = serverPort;
+            if (s_Listener == null || serverPort != s_ListenPort)
+            {
+                s_Listener?.Stop();
+                s_Listener = null;
+                try { s_Listener = new TcpListener(IPAddress.Loopback, serverPort); s_Listener.Start(); }
+                catch (SocketException e) { Debug.LogError("NetworkServer could not listen on port " + serverPort + ": " + e.Message); s_Listener = null; return false; }
+                s_ListenPort = serverPort;
+                Accept(s_Listener);
+            }
             if (!s_Active)
             {
                 s_Active = true;
@@ -55,17 +67,16 @@ namespace UnityEngine.Networking
             s_Objects.Clear();
             s_Active = s_LocalClientActive = false;
             s_ListenPort = -1;
+            s_Listener?.Stop();
+            s_Listener = null;
+            while (s_Accepted.TryDequeue(out var tcp)) tcp.Close();
         }
 
-        // A client of this process connects on the port this server listens on.
-        internal static bool AcceptInProcess(NetworkConnection clientEnd, int port)
+        // Accepted sockets wait here until the next Update makes them connections.
+        static async void Accept(TcpListener listener)
         {
-            if (!s_Active || port != s_ListenPort) return false;
-            var conn = new NetworkConnection { connectionId = s_NextConnectionId++, address = "localhost", m_Handlers = s_Handlers };
-            s_Connections.Add(conn);
-            NetworkConnection.Link(clientEnd, conn);
-            conn.m_Inbox.Enqueue(NetworkConnection.s_ConnectEvent);
-            return true;
+            try { while (true) s_Accepted.Enqueue(await listener.AcceptTcpClientAsync()); }
+            catch (System.Exception) { }
         }
 
         // Host mode: the local client's server end connects at once; objects spawned so far become client objects too.
@@ -85,6 +96,8 @@ namespace UnityEngine.Networking
         internal static void Update()
         {
             if (!s_Active) return;
+            while (s_Accepted.TryDequeue(out var tcp))
+                s_Connections.Add(new TcpConnection(tcp) { connectionId = s_NextConnectionId++, address = ((IPEndPoint)tcp.Client.RemoteEndPoint).Address.ToString(), m_Handlers = s_Handlers });
             foreach (var conn in s_Connections.ToArray())
                 if (conn.Pump())
                 {

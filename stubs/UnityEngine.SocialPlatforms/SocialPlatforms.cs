@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SocialPlatforms' ILocalUser and IAchievement: no sign-in service is here, the user stays signed out.
+// Stand-in for UnityEngine.SocialPlatforms' ILocalUser and IAchievement: the local user signs in at once.
 using System;
 
 namespace UnityEngine.SocialPlatforms
@@ -19,7 +19,12 @@ namespace UnityEngine.SocialPlatforms
 
     internal class LocalUser : ILocalUser
     {
-        public bool authenticated { get { return false; } }
-        public void Authenticate(Action<bool> callback) { if (callback != null) callback(false); }
+        public bool authenticated { get; private set; }
+        public void Authenticate(Action<bool> callback)
+        {
+            authenticated = true;
+            Debug.Log("[Social] local user signed in");
+            if (callback != null) callback(true);
+        }
     }
 }

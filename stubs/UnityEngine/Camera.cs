@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Camera and GeometryUtility (Unity is not here): camera data with real projection maths
-// (OpenGL conventions as Unity: camera looks down -z in camera space) for screen/viewport/world conversions and frustum planes.
+// (OpenGL conventions as Unity: camera looks down -z in camera space) for screen/viewport/world conversions and frustum planes;
+// each frame an enabled camera runs its image effects (OnRenderImage) on its frame.
 using System;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -15,7 +17,25 @@ namespace UnityEngine
         private bool m_customProjection;
         private Matrix4x4 m_projection;
 
+        [NonSerialized] private RenderTexture m_frame;
+
         public Camera() { }
+
+        // Stand-in only (engine loop, after LateUpdate): each enabled camera's frame goes through its image effects
+        // (OnRenderImage of the enabled behaviours beside it) to the screen.
+        internal static void RenderAll()
+        {
+            foreach (Camera cam in FindObjectsOfType<Camera>())
+            {
+                if (!cam.isActiveAndEnabled) continue;
+                if (cam.m_frame == null) cam.m_frame = new RenderTexture();
+                foreach (MonoBehaviour mb in cam.gameObject.GetComponents<MonoBehaviour>())
+                {
+                    var m = mb.isActiveAndEnabled ? mb.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : null;
+                    if (m != null) StandIn.Lifecycle.Guard(() => m.Invoke(mb, new object[] { cam.m_frame, null }));
+                }
+            }
+        }
 
         public static Camera main
         {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine Gizmos, GUI and GUIStyle (Unity is not here): editor and immediate-mode drawing does nothing;
-// GUI buttons are never pressed.
+// a GUI button is pressed by a left click in its rectangle (the engine loop calls OnGUI once a frame).
 namespace UnityEngine
 {
     public static class Gizmos
@@ -15,7 +15,13 @@ namespace UnityEngine
 
     public static class GUI
     {
-        public static bool Button(Rect position, string text, GUIStyle style) { return false; }
+        // pressed by a left click this frame inside its rectangle (GUI space: y down from the top of the screen)
+        public static bool Button(Rect position, string text, GUIStyle style)
+        {
+            Vector3 m = Input.mousePosition;
+            float y = Screen.height - m.y;
+            return Input.GetMouseButtonDown(0) && m.x >= position.x && m.x < position.x + position.width && y >= position.y && y < position.y + position.height;
+        }
         public static void Label(Rect position, string text, GUIStyle style) { }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Input (Unity is not here): static input state. The host and tests set it through the
 // stand-in-only Set* methods; the engine loop calls the stand-in-only EndFrame() after each frame, so the
-// ...Down edges last one frame and touches move on (Began/Moved become Stationary, Ended/Canceled go away).
+// ...Down edges last one frame and touches move on (Began/Moved become Stationary, Ended/Canceled go away);
+// the loop also sends OnMouseEnter / OnMouseExit as the mouse moves over colliders.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -53,9 +54,28 @@ namespace UnityEngine
             if (touches != null) s_touches.AddRange(touches);
         }
 
+        // Stand-in only (engine loop, before Update): when the mouse moved onto or off a collider (a ray from the main
+        // camera), OnMouseExit goes to the one it left and OnMouseEnter to the one under it.
+        static Collider s_mouseOver;
+        static Vector3? s_mouseOverAt;
+        internal static void UpdateMouseOver()
+        {
+            if (s_mouseOverAt == mousePosition) return;
+            s_mouseOverAt = mousePosition;
+            Camera cam = Camera.main;
+            Collider hit = null;
+            if (cam != null && Physics.Raycast(cam.ScreenPointToRay(mousePosition), out RaycastHit info, cam.farClipPlane, ~0)) hit = info.collider;
+            if (hit == s_mouseOver) return;
+            if (s_mouseOver) s_mouseOver.gameObject.SendMessage("OnMouseExit", null, SendMessageOptions.DontRequireReceiver);
+            s_mouseOver = hit;
+            if (hit) hit.gameObject.SendMessage("OnMouseEnter", null, SendMessageOptions.DontRequireReceiver);
+        }
+
         // Stand-in only: back to no input at all (engine reset between tests).
         public static void Reset()
         {
+            s_mouseOver = null;
+            s_mouseOverAt = null;
             EndFrame();
             s_touches.Clear();
             for (int i = 0; i < 3; i++) s_mouseHeld[i] = false;

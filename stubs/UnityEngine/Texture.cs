@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine textures, sprites and Graphics (Unity is not here): sizes, settings and pixels are kept;
-// ImageConversion writes a real PNG of the pixels and reads a PNG's size. Nothing is drawn.
+// ImageConversion writes a real PNG of the pixels and reads a PNG's size; Graphics.Blit hands the source to the material. Nothing is drawn.
 using System.IO;
 using System.IO.Compression;
 
@@ -107,7 +107,8 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
+        // the material's _MainTex is the source, as Unity sets it for the shader that draws into dest
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { if (mat != null) mat.mainTexture = source; }
     }
 }
 

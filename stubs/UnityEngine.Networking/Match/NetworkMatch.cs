@@ -1,9 +1,15 @@
 // Stand-in for UnityEngine.Networking.Match (Unity is not here): NetworkMatch, MatchInfo, MatchInfoSnapshot and
-// the response delegates. The matches are kept in this process (MatchStore); each call takes effect at once, as
-// Unity's request leaves at once, and its callback comes on the next frame from a coroutine on the NetworkMatch.
+// the response delegates. NetworkMatch posts the matchmaker's requests as JSON to the service at baseUri
+// (stubs/Services; NetworkManager sets it from matchHost / matchPort, whose default MATCH_SERVICE gives, "host:port",
+// else 127.0.0.1:5050); each callback comes on a later frame from a coroutine on the NetworkMatch, with success
+// false when the service fails or does not answer.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
 using UnityEngine.Networking.Types;
 
 namespace UnityEngine.Networking.Match
@@ -34,109 +40,67 @@ namespace UnityEngine.Networking.Match
 
     public class NetworkMatch : MonoBehaviour
     {
+        static readonly HttpClient s_Http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        static readonly string[] s_Service = (Environment.GetEnvironmentVariable("MATCH_SERVICE") is string s && s.Contains(':') ? s : "127.0.0.1:5050").Split(':');
+        internal static string DefaultHost => s_Service[0];
+        internal static int DefaultPort => int.Parse(s_Service[1]);
+
+        public Uri baseUri = new Uri("http://" + DefaultHost + ":" + DefaultPort);
+
         public Coroutine ListMatches(int startPageNumber, int resultPageSize, string matchNameFilter, bool filterOutPrivateMatchesFromResults, int eloScoreTarget, int requestDomain, DataResponseDelegate<List<MatchInfoSnapshot>> callback)
-        {
-            var list = MatchStore.List(startPageNumber, resultPageSize, matchNameFilter, filterOutPrivateMatchesFromResults, requestDomain);
-            return Reply(() => callback?.Invoke(true, "", list));
-        }
+            => Request("ListMatchRequest", new { pageNum = startPageNumber, pageSize = resultPageSize, nameFilter = matchNameFilter, filterOutPrivateMatches = filterOutPrivateMatchesFromResults, eloScore = eloScoreTarget, domain = requestDomain },
+                (ok, info, r) => callback?.Invoke(ok, info, ok ? Snapshots(r) : null));
 
         public Coroutine CreateMatch(string matchName, uint matchSize, bool matchAdvertise, string matchPassword, string publicClientAddress, string privateClientAddress, int eloScoreForMatch, int requestDomain, DataResponseDelegate<MatchInfo> callback)
-        {
-            var info = MatchStore.Create(matchName, matchSize, matchAdvertise, matchPassword, requestDomain, out string error);
-            return Reply(() => callback?.Invoke(info != null, error, info));
-        }
+            => Request("CreateMatchRequest", new { name = matchName, size = matchSize, advertise = matchAdvertise, password = matchPassword, eloScore = eloScoreForMatch, domain = requestDomain },
+                (ok, info, r) => callback?.Invoke(ok, info, ok ? Info(r) : null));
 
         public Coroutine JoinMatch(NetworkID netId, string matchPassword, string publicClientAddress, string privateClientAddress, int eloScoreForClient, int requestDomain, DataResponseDelegate<MatchInfo> callback)
-        {
-            var info = MatchStore.Join(netId, matchPassword, requestDomain, out string error);
-            return Reply(() => callback?.Invoke(info != null, error, info));
-        }
+            => Request("JoinMatchRequest", new { networkId = (ulong)netId, password = matchPassword, eloScore = eloScoreForClient, domain = requestDomain },
+                (ok, info, r) => callback?.Invoke(ok, info, ok ? Info(r) : null));
 
         public Coroutine SetMatchAttributes(NetworkID networkId, bool isListed, int requestDomain, BasicResponseDelegate callback)
+            => Request("SetMatchAttributesRequest", new { networkId = (ulong)networkId, isListed, domain = requestDomain }, (ok, info, r) => callback?.Invoke(ok, info));
+
+        // The host leaving ends the match, anyone else frees a place (NetworkManager on stop; waits a moment for the answer).
+        internal void DropConnection(MatchInfo info)
         {
-            string error = MatchStore.SetListed(networkId, isListed, requestDomain);
-            return Reply(() => callback?.Invoke(error == "", error));
+            try { Send("DropConnectionRequest", new { networkId = (ulong)info.networkId, nodeId = (ushort)info.nodeId, domain = info.domain }).Wait(1000); }
+            catch (Exception) { }
         }
 
-        Coroutine Reply(Action respond) => StartCoroutine(NextFrame(respond));
-        static IEnumerator NextFrame(Action respond)
+        async Task<JsonElement> Send(string request, object body)
         {
-            yield return null;
-            respond();
-        }
-    }
-
-    // Stand-in only: the matchmaker's matches, kept in this process (a later step moves them to a service).
-    // A host gets a port of its own (9000 + match number) to listen on; joining gives that address and port.
-    static class MatchStore
-    {
-        class Entry
-        {
-            public MatchInfoSnapshot Snapshot;
-            public bool Listed;
-            public string Password;
-            public int Domain, Port;
-            public readonly List<NodeID> Nodes = new List<NodeID>();
+            var content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
+            var response = (await s_Http.PostAsync(new Uri(baseUri, "/json/reply/" + request), content)).EnsureSuccessStatusCode();
+            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
         }
 
-        static readonly List<Entry> s_Matches = new List<Entry>();
-        static ulong s_NextId = 1;
-        static ushort s_NextNode = 1;
-
-        static Entry Find(NetworkID id, int domain) => s_Matches.Find(m => m.Snapshot.networkId == id && m.Domain == domain);
-        static MatchInfo Info(Entry m, NodeID node) => new MatchInfo { address = "127.0.0.1", port = m.Port, domain = m.Domain, networkId = m.Snapshot.networkId, nodeId = node, usingRelay = true };
-
-        internal static MatchInfo Create(string name, uint size, bool advertise, string password, int domain, out string error)
+        Coroutine Request(string request, object body, Action<bool, string, JsonElement> respond) => StartCoroutine(Reply(Send(request, body), respond));
+        static IEnumerator Reply(Task<JsonElement> task, Action<bool, string, JsonElement> respond)
         {
-            error = "";
-            if (string.IsNullOrEmpty(name) || size < 2) { error = "Invalid match name or size"; return null; }
-            var node = (NodeID)s_NextNode++;
-            var m = new Entry { Listed = advertise, Password = password ?? "", Domain = domain, Port = 9000 + (int)(s_NextId % 1000) };
-            m.Snapshot = new MatchInfoSnapshot { networkId = (NetworkID)s_NextId++, hostNodeId = node, name = name, maxSize = (int)size, currentSize = 1, isPrivate = !string.IsNullOrEmpty(password) };
-            m.Nodes.Add(node);
-            s_Matches.Add(m);
-            return Info(m, node);
+            while (!task.IsCompleted) yield return null;
+            if (!task.IsCompletedSuccessfully) { respond(false, task.Exception?.GetBaseException().Message ?? "Request timed out", default); yield break; }
+            var r = task.Result;
+            respond(r.GetProperty("success").GetBoolean(), r.GetProperty("extendedInfo").GetString(), r);
         }
 
-        internal static List<MatchInfoSnapshot> List(int page, int pageSize, string nameFilter, bool noPrivate, int domain)
+        static MatchInfo Info(JsonElement r) => new MatchInfo
         {
-            var found = s_Matches.FindAll(m => m.Listed && m.Domain == domain && (!noPrivate || !m.Snapshot.isPrivate)
-                && (string.IsNullOrEmpty(nameFilter) || m.Snapshot.name.Contains(nameFilter)));
-            var result = new List<MatchInfoSnapshot>();
-            for (int i = Math.Max(0, page) * pageSize; i < found.Count && result.Count < pageSize; i++)
-            {
-                var s = found[i].Snapshot;
-                result.Add(new MatchInfoSnapshot { networkId = s.networkId, hostNodeId = s.hostNodeId, name = s.name, maxSize = s.maxSize, currentSize = s.currentSize, isPrivate = s.isPrivate });
-            }
-            return result;
-        }
+            address = r.GetProperty("address").GetString(), port = r.GetProperty("port").GetInt32(), domain = r.GetProperty("domain").GetInt32(),
+            networkId = (NetworkID)r.GetProperty("networkId").GetUInt64(), nodeId = (NodeID)r.GetProperty("nodeId").GetUInt16(), usingRelay = true
+        };
 
-        internal static MatchInfo Join(NetworkID id, string password, int domain, out string error)
+        static List<MatchInfoSnapshot> Snapshots(JsonElement r)
         {
-            var m = Find(id, domain);
-            error = m == null ? "Match not found" : m.Password != (password ?? "") ? "Wrong password" : m.Snapshot.currentSize >= m.Snapshot.maxSize ? "Match is full" : "";
-            if (error != "") return null;
-            var node = (NodeID)s_NextNode++;
-            m.Nodes.Add(node);
-            m.Snapshot.currentSize++;
-            return Info(m, node);
-        }
-
-        internal static string SetListed(NetworkID id, bool listed, int domain)
-        {
-            var m = Find(id, domain);
-            if (m == null) return "Match not found";
-            m.Listed = listed;
-            return "";
-        }
-
-        // The host leaving ends the match; anyone else frees a place.
-        internal static void Drop(MatchInfo info)
-        {
-            var m = Find(info.networkId, info.domain);
-            if (m == null || !m.Nodes.Remove(info.nodeId)) return;
-            if (info.nodeId == m.Snapshot.hostNodeId) s_Matches.Remove(m);
-            else m.Snapshot.currentSize--;
+            var list = new List<MatchInfoSnapshot>();
+            foreach (var m in r.GetProperty("matches").EnumerateArray())
+                list.Add(new MatchInfoSnapshot
+                {
+                    networkId = (NetworkID)m.GetProperty("networkId").GetUInt64(), hostNodeId = (NodeID)m.GetProperty("hostNodeId").GetUInt16(), name = m.GetProperty("name").GetString(),
+                    maxSize = m.GetProperty("maxSize").GetInt32(), currentSize = m.GetProperty("currentSize").GetInt32(), isPrivate = m.GetProperty("isPrivate").GetBoolean()
+                });
+            return list;
         }
     }
 }

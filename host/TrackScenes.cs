@@ -1,0 +1,73 @@
+// The track scenes (the scenes TrackDesc.SceneName names), made in code: a rectangular loop of 2*halfX by 2*halfZ metres
+// around the origin, driven anticlockwise seen from above (east along the south side first). Ground collider, spawn
+// points behind the finish, the LevelPath nodes, trigger checkpoints across the road (index 0 the finish), power
+// crystals, arcade collectable spawns with the score board, the ContentFrame and the ActiveVehiclesTracker.
+using UnityEngine;
+
+public static class TrackScenes
+{
+    public static void Build(float halfX, float halfZ)
+    {
+        var ground = Ui.Obj("Ground").AddComponent<BoxCollider>();
+        ground.center = new Vector3(0f, -0.5f, 0f);
+        ground.size = new Vector3(2f * halfX + 30f, 1f, 2f * halfZ + 30f);
+
+        var spawns = Ui.Obj("SpawnLocations").AddComponent<SpawnLocations>();
+        for (int i = 0; i < 4; i++)
+            Place(Ui.Obj("Spawn" + i, spawns.gameObject), new Vector3(-3f * (1 + i / 2), 0.3f, -halfZ + (i % 2 == 0 ? -1.5f : 1.5f)), Vector3.right);
+
+        var path = Ui.Obj("LevelPath").AddComponent<LevelPath>();
+        var corners = new[] { new Vector3(0f, 0f, -halfZ), new Vector3(halfX, 0f, -halfZ), new Vector3(halfX, 0f, halfZ), new Vector3(-halfX, 0f, halfZ), new Vector3(-halfX, 0f, -halfZ) };
+        for (int i = 0, n = 0; i < corners.Length; i++)
+        {
+            Ui.Obj("Node" + n++, path.gameObject).transform.position = corners[i];
+            if (i > 0) Ui.Obj("Node" + n++, path.gameObject).transform.position = (corners[i] + corners[(i + 1) % corners.Length]) * 0.5f;
+        }
+
+        var checkpoints = Ui.Obj("Checkpoints").AddComponent<CheckpointManager>();
+        var gates = new[] { new Vector3(0f, 0f, -halfZ), new Vector3(halfX, 0f, 0f), new Vector3(0f, 0f, halfZ), new Vector3(-halfX, 0f, 0f) };
+        var dirs = new[] { Vector3.right, Vector3.forward, -Vector3.right, -Vector3.forward };
+        for (int i = 0; i < gates.Length; i++)
+        {
+            var gate = Ui.Obj("Checkpoint" + i, checkpoints.gameObject);
+            Place(gate, gates[i], dirs[i]);
+            gate.AddComponent<Checkpoint>();
+            var box = gate.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(12f, 3f, 1f);
+        }
+
+        foreach (var at in new[] { new Vector3(halfX * 0.5f, 0.3f, -halfZ), new Vector3(-halfX * 0.5f, 0.3f, halfZ) })
+        {
+            var giver = Ui.Obj("PowerGiver");
+            giver.transform.position = at;
+            giver.AddComponent<SphereCollider>().isTrigger = true;
+            giver.AddComponent<PowerGiver>().ReadyParticles = Ui.Obj("Particles", giver).AddComponent<ParticleSystem>();
+        }
+
+        var arcade = Ui.Obj("Arcade").AddComponent<ArcadeCollectionManager>();
+        var board = Ui.Obj("Board", arcade.gameObject).AddComponent<ArcadeScore>();
+        board.Placement1Text = Ui.Label("First", board.gameObject);
+        board.Placement2Text = Ui.Label("Second", board.gameObject);
+        board.Placement3Text = Ui.Label("Third", board.gameObject);
+        board.Placement4Text = Ui.Label("Fourth", board.gameObject);
+        foreach (var at in new[] { new Vector3(halfX, 0.5f, -halfZ * 0.5f), new Vector3(halfX * 0.5f, 0.5f, halfZ), new Vector3(-halfX, 0.5f, halfZ * 0.5f) })
+        {
+            var spawn = Ui.Obj("CollectableSpawn", arcade.gameObject).AddComponent<ArcadeCollectableSpawn>();
+            spawn.transform.position = at;
+            spawn.CollectablePrefab = GameAssets.Collectable;
+        }
+
+        var frame = Ui.Obj("ContentFrame");
+        frame.AddComponent<MeshRenderer>();
+        frame.AddComponent<ContentFrame>();
+        Ui.Obj("Vehicles").AddComponent<ActiveVehiclesTracker>();
+        MainScene.AddTrackAudio(halfX, halfZ);
+    }
+
+    static void Place(GameObject go, Vector3 position, Vector3 forward)
+    {
+        go.transform.position = position;
+        go.transform.rotation = Quaternion.LookRotation(forward);
+    }
+}

@@ -1,0 +1,217 @@
+// Developer tools and samples: the vehicle lab, the debug overlays of a development build, spectator mode, the
+// matchmaker debug screen against stubs/Services, the samples scene.
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using StandIn;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class DevToolsTests : IDisposable
+{
+    public void Dispose() => Engine.IsDebugBuild = false;
+
+    static TestHost Dev(string scene = null)
+    {
+        Engine.IsDebugBuild = true;
+        var h = new TestHost();
+        if (scene != null) h.Run("click DevTools/" + scene, "wait 0.5");
+        return h;
+    }
+
+    static GameObject Tool(string name) => MainScene.DevTools.transform.Find(name).gameObject;
+
+    static void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 500 && !done(); i++) { Thread.Sleep(10); Engine.Step(Engine.DefaultDeltaTime); }
+        Assert.True(done());
+    }
+
+    [Fact]
+    public void VehicleLabSwapsSkinsJumpsOrbitsZoomsMakesBotsAndLinesTheSpawn()
+    {
+        var h = Dev(VehicleLabScene.Name);
+        Assert.Contains("\"[0] Roadster(Clone)\"", h.Run("show UI/SkinName"));
+        Assert.Contains("\"[1] Buggy(Clone)\"", h.Run("click UI/NextSkin", "show UI/SkinName"));
+        Assert.Contains("\"[2] Racer(Clone)\"", h.Run("click UI/PreviousSkin", "click UI/PreviousSkin", "show UI/SkinName"));
+        Assert.Equal(1, GameObject.Find("Vehicle/Skin").transform.childCount);
+
+        var mesh = GameObject.Find("DebugRender").GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal((6, Color.black, Color.white), (mesh.triangles.Length, mesh.colors[0], mesh.colors[3]));
+        var vehicle = GameObject.Find("Vehicle").transform;
+        float y = vehicle.position.y;
+        h.Run("click UI/Jump", "wait 0.3");
+        Assert.True(vehicle.position.y > y + 0.2f);
+
+        var cam = Object.FindObjectOfType<VehicleLabCamera>();
+        Assert.DoesNotContain("DrivePanel", h.Run("mouse 500 500", "press 1", "mouse 600 520", "show UI"));
+        Assert.Equal((100f, 25f), (cam.AngleH, cam.AngleV));
+        Assert.Contains("DrivePanel", h.Run("release 1", "show UI"));
+        h.Run("scroll 5");
+        Assert.Equal(15f, cam.Distance);
+        h.Run("scroll -500");
+        Assert.Equal(100f, cam.Distance);
+
+        h.Run("click UI/AddBot", "click UI/AddBot", "wait 0.1");
+        var bots = Object.FindObjectsOfType<AIControl>();
+        Assert.Equal(2, bots.Length);
+        Assert.All(bots, b => Assert.True((b.transform.position - GameObject.Find("Spawn").transform.position).magnitude < 0.5f));
+        h.Run("click UI/RemoveBot", "click UI/RemoveBot", "click UI/RemoveBot");
+        Assert.Empty(Object.FindObjectsOfType<AIControl>());
+    }
+
+    [Fact]
+    public void DebugRenderBuildsLinesCirclesPointsAndFadingLinesEachFrame()
+    {
+        var h = Dev();
+        var render = Tool("DebugRender");
+        var mesh = render.GetComponent<MeshFilter>().sharedMesh;
+        Assert.False(render.activeSelf);
+        DebugRender.DrawLine(Vector3.zero, Vector3.right, Color.red, 4f);
+        DebugRender.DrawCircle(Vector3.forward * 5f, 1f, Color.green);
+        DebugRender.DrawPoint(Vector3.up, Color.blue, 0.1f);
+        h.Run("wait 0");
+        Assert.True(render.activeSelf);
+        Assert.Equal((24 * 6, Color.red, Color.green, Color.blue), (mesh.triangles.Length, mesh.colors[0], mesh.colors[4], mesh.colors[21 * 4]));
+        h.Run("wait 0");
+        Assert.Equal((0, false), (mesh.triangles.Length, render.activeSelf));
+
+        DebugRender.DrawLine(new DebugRender.DebugLine { endWorld = Vector3.up, startColor = Color.white, endColor = Color.white, startWidthPx = 2f, endWidthPx = 2f, duration = 1f });
+        h.Run("wait 0.5");
+        Assert.Equal(6, mesh.triangles.Length);
+        Assert.InRange(mesh.colors[0].a, 0.6f, 0.9f);
+        h.Run("wait 0.6");
+        Assert.Empty(mesh.triangles);
+    }
+
+    [Fact]
+    public void DebugTextLabelsLastWhileRedrawnAndDotsMakeQuads()
+    {
+        var h = Dev();
+        DebugText.DrawText("speed", "12 km/h", Vector3.up, Color.yellow, 0.05f);
+        Assert.Contains("speed \"12 km/h\"", h.Run("show DevTools/DebugText"));
+        Assert.Equal(100, GameObject.Find("DevTools/DebugText/speed").GetComponent<TextMesh>().fontSize);
+        DebugText.DrawText("speed", "13 km/h", Vector3.up, Color.yellow, 0.05f);
+        Assert.Contains("speed \"13 km/h\"", h.Run("show DevTools/DebugText"));
+        Assert.DoesNotContain("speed", h.Run("wait 0", "show DevTools/DebugText"));
+
+        var dots = Tool("DebugDots");
+        DebugDots.DrawDot(Vector3.zero, Color.red, 2f);
+        h.Run("wait 0");
+        var mesh = dots.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal((6, Color.red), (mesh.triangles.Length, mesh.colors[0]));
+        Assert.Equal(2f, (mesh.vertices[1] - mesh.vertices[0]).magnitude, 3);
+        h.Run("wait 0");
+        Assert.False(dots.activeSelf);
+    }
+
+    [Fact]
+    public void OnScreenLogFiltersAndTrimsAndFpsCountsOnlyInDevelopmentBuilds()
+    {
+        var h = Dev();
+        Debug.Log("[Analytics] noise");
+        Debug.Log("[OSM] state");
+        Debug.Log("plain");
+        var log = h.Run("wait 0", "show DevTools/Log");
+        Assert.DoesNotContain("noise", log);
+        Assert.Contains("<color=yellow>[OSM] state", log);
+        Assert.Contains("] plain", log);
+        GameObject.Find("DevTools/Log").GetComponent<DebugLogOnScreen>().FocusFilter = new[] { "#" };
+        for (int i = 0; i < 12; i++) Debug.Log("#" + i + ";");
+        Debug.Log("unfocused");
+        log = h.Run("wait 0", "show DevTools/Log");
+        Assert.Equal(10, log.Split('#').Length - 1);
+        Assert.Contains("#11;", log);
+        Assert.DoesNotContain("unfocused", log);
+        Assert.Contains("FPS \"60\"", h.Run("show DevTools"));
+
+        Engine.IsDebugBuild = false;
+        Assert.Contains("no active object", new TestHost().Run("wait 0", "show DevTools"));
+    }
+
+    [Fact]
+    public void SpectatorModeHidesObjectsRegisteredOnceItIsOn()
+    {
+        var h = Dev();
+        var early = new GameObject("Early");
+        SpectatorMode.DisableObject(early);
+        h.Run("click DevTools/SpectatorMode");
+        Assert.True(SpectatorMode.IsEnabled);
+        var aimLine = new GameObject("AimLine");
+        SpectatorMode.DisableObject(aimLine);
+        h.Run("wait 0");
+        Assert.Equal((true, false), (early.activeSelf, aimLine.activeSelf));
+    }
+
+    [Fact]
+    public async Task MatchmakerDebugCreatesAndListsMatchesOnTheService()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        var app = Services.Program.Build(new[] { "--port", port.ToString() });
+        await app.StartAsync();
+        try
+        {
+            var h = Dev(DevScenes.Matchmaker);
+            var debug = Object.FindObjectOfType<MatchmakerDebug>();
+            debug.NetMan.matchMaker.baseUri = new Uri("http://127.0.0.1:" + port);
+            h.Run("mouse 110 1890", "press 0", "release 0");
+            Until(() => debug.LogText.text.Contains("Create Success."));
+            h.Run("mouse 110 1845", "press 0", "release 0");
+            Until(() => debug.LogText.text.Contains("[Page 0] Recieved 1 matches (1 acceptable)."));
+        }
+        finally { await app.StopAsync(); }
+    }
+
+    [Fact]
+    public void SamplesMoveInTheirBoxInstanceAndBlitThroughTheMaterial()
+    {
+        var h = Dev(DevScenes.Samples);
+        var mover = GameObject.Find("Mover").transform;
+        float moved = 0f;
+        for (int i = 0; i < 40; i++)
+        {
+            h.Run("wait 0.25");
+            var d = mover.position - new Vector3(4f, 1f, 0f);
+            Assert.True(Math.Abs(d.x) <= 3.5f && Math.Abs(d.y) <= 1.5f && Math.Abs(d.z) <= 3.5f); // Slerp's arcs bow a little past the box
+            moved = Math.Max(moved, d.magnitude);
+        }
+        Assert.True(moved > 0.5f);
+        var clones = Object.FindObjectsOfType<MeshRenderer>().Where(r => r.name == "Instance(Clone)").ToArray();
+        Assert.Equal(1000, clones.Length);
+        Assert.Equal(1000, clones.Select(r => r.transform.position).Count(p => p.x >= -5 && p.x < 5 && p.y >= 0 && p.y < 10 && p.x == (int)p.x));
+        var post = Object.FindObjectOfType<PostProcessExample>();
+        Assert.IsType<RenderTexture>(post.PostProcessMat.mainTexture);
+        Assert.False(new GameObject("NoMaterial").AddComponent<PostProcessExample>().enabled);
+    }
+
+    [Fact]
+    public void SamplesHighlightUnderTheMouseAndShootBallsThatExpireWhileTheShieldRipples()
+    {
+        var h = Dev(DevScenes.Samples);
+        var mat = GameObject.Find("Highlight").GetComponent<Renderer>().material;
+        h.Run("mouse 291 960");
+        Assert.Equal(1f, mat.GetFloat("_Highlighted"));
+        h.Run("mouse 900 300");
+        Assert.Equal(0f, mat.GetFloat("_Highlighted"));
+
+        h.Run("mouse 706 960", "press 0", "release 0", "wait 0.3");
+        var ball = GameObject.Find("Ball(Clone)");
+        Assert.True(ball.transform.position.z > -9f && ball.transform.position.x > 0f);
+        h.Run("wait 5");
+        Assert.Null(GameObject.Find("Ball(Clone)"));
+
+        var shield = GameObject.Find("Shield");
+        shield.SendMessage("OnCollisionEnter", new Collision(new[] { new ContactPoint(new Vector3(1.5f, 3f, 5f), Vector3.up, null, null) }, Vector3.zero));
+        var ripple = shield.GetComponent<Renderer>().material;
+        Assert.Equal((500f, new Vector4(0f, 2f, 0f, 0f)), (ripple.GetFloat("_HitTime"), ripple.GetVector("_HitPosition")));
+        h.Run("wait 0.6");
+        Assert.Equal(0f, ripple.GetFloat("_HitTime"));
+    }
+}
