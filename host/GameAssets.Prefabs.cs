@@ -31,8 +31,9 @@ public static partial class GameAssets
         DisplayVehicle = Engine.CreatePrefab("DisplayVehicle", go => Vehicle(go).GetComponent<VehicleSkinSwapper>().SetSkinOnUpdate = false);
         Collectable = Engine.CreatePrefab("Collectable", go =>
         {
-            go.AddComponent<SphereCollider>().isTrigger = true;
-            go.GetComponent<SphereCollider>().radius = 1.5f;
+            var trigger = go.AddComponent<SphereCollider>();
+            trigger.isTrigger = true;
+            trigger.radius = 1.5f;
             go.AddComponent<ArcadeCollectable>();
         });
     }
