@@ -1,6 +1,6 @@
 // The typed commands of the start: click/down/up/drag/type PATH, send PATH METHOD [TEXT] (a native plug-in's
 // SendMessage), key NAME, wait SECONDS, show [PATH], quit; the mouse: mouse X Y (move), press/release BUTTON,
-// scroll DELTA; where PATH (world position and rotation).
+// scroll DELTA; where PATH (world position and rotation); ar ... (the AR device, MainScene.AR.cs).
 // PATH is a "/"-separated path of object names from a scene root, as GameObject.Find takes it.
 using System;
 using System.Globalization;
@@ -38,6 +38,7 @@ public class Commands
                 return 0f;
             case "press": Input.SetMouseButton(int.Parse(rest), true); return 0f;
             case "release": Input.SetMouseButton(int.Parse(rest), false); return 0f;
+            case "ar": m_out.Write(MainScene.ARCommand(rest)); return 0f;
             case "scroll": Input.SetMouseScrollDelta(new Vector2(0f, float.Parse(rest, CultureInfo.InvariantCulture))); return 0f;
         }
         string path = rest, arg = "";
@@ -142,6 +143,7 @@ public class Commands
         var image = t.GetComponent<Image>();
         if (image != null && image.sprite != null) sb.Append(" <").Append(image.sprite.name).Append('>');
         if (button != null && image != null && image.color != Color.white) sb.Append(" (tinted)");
+        if (button == null && image != null && image.color != Color.white) sb.Append(' ').Append(image.color);
         if (t.GetComponent<Animator>() is Animator animator && animator.GetBool("Open")) sb.Append(" (open)");
         sb.Append('\n');
         foreach (Transform child in t)

@@ -1,6 +1,6 @@
 // The prefabs: a skin per VehicleDesc (VehicleDesc.Prefab), the player's, the bots' and the results screen's vehicles
 // (Rigidbody, VehicleDrive with four suspensions and capsule colliders, aim, lap progress, power, skin swapper, effects;
-// bots also AIControl and AIPowerControl), the arcade collectable and an empty PowerUpSystem; kept in statics for the
+// bots also AIControl and AIPowerControl), the arcade collectable and the PowerUpSystem; kept in statics for the
 // scene builders. The first track is a one-lap sprint.
 using StandIn;
 using UnityEngine;
@@ -15,8 +15,8 @@ public static partial class GameAssets
     {
         Tracks[0].Laps = 1;
         foreach (var v in Vehicles)
-            v.Prefab = Engine.CreatePrefab(v.Name, go => go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Vehicle")));
-        Powers = Engine.Asset(() => ScriptableObject.CreateInstance<PowerUpSystem>());
+            v.Prefab = Skin(v.Name);
+        Powers = PowerSystem();
         PlayerVehicle = Engine.CreatePrefab("PlayerVehicle", go =>
         {
             go.tag = VehicleDrive.SingleplayerVehicleTag;
@@ -47,7 +47,7 @@ public static partial class GameAssets
         drive.SuspensionCastLayers = 1;
         drive.SuspensionLength = 0.4f;
         drive.SuspensionRadius = 0.2f;
-        drive.CompressionForce = 10f;
+        drive.CompressionForce = 25f;
         drive.aim = go.AddComponent<VehicleAim>();
         drive.aim.AimLayers = 1;
         drive.progress = go.AddComponent<VehicleLapProgress>();
@@ -61,7 +61,8 @@ public static partial class GameAssets
         drive.SuspensionBwdRgt = Suspension("SuspensionBwdRgt", go, drive);
         go.AddComponent<VehiclePower>().PowerSystem = Powers;
         go.AddComponent<VehicleSkinSwapper>().VehicleSkinParent = Ui.Obj("Skin", go).transform;
-        Ui.Obj("Effects", go).AddComponent<VehicleEffects>();
+        go.AddComponent<VehicleEffects>();
+        VehicleParts(go, drive);
         MainScene.AddCarAudio(go);
         return drive;
     }

@@ -24,6 +24,7 @@ public static partial class GameAssets
         pack.Tracks = new List<TrackDesc>(Tracks);
         pack.Vehicles = new List<VehicleDesc>(Vehicles);
         Engine.RegisterAsset("Packs", pack);
+        RegisterWallet();
         RegisterMore();
     }
 

@@ -1,7 +1,6 @@
 // The main scene's audio: RaceBox_AudioManager and FMOD_MusicManager on "Audio", the four volume sliders (with
 // VolumeController) on the settings screen, the menu music selector on the home screen, the pause snapshot on settings.
 // Also the audio the vehicle prefabs and track scenes hold: car sounds, race music and reverb zones.
-using System.Collections.Generic;
 using Belberel.Audio;
 using StandIn;
 using UnityEngine;
@@ -22,8 +21,6 @@ public static partial class MainScene
         var volume = Ui.Obj("Volume", Settings);
         var mixer = volume.AddComponent<VolumeController>();
         mixer.globalAudioMixer = Engine.Asset(() => new AudioMixer { name = "GlobalMixer" });
-        mixer.OtherSoundSliders = new List<Slider>();
-        mixer.OtherMusicSliders = new List<Slider>();
         Music.playerSFXVolumeSlider = VolumeSlider("SFXVolume", volume, Music.UpdateSFXSliderVolume, mixer.UpdateSFXVolume);
         Music.playerMusicVolumeSlider = VolumeSlider("MusicVolume", volume, Music.UpdateMusicSliderVolume, mixer.UpdateMusicVolume);
         Music.playerCarVolumeSlider = VolumeSlider("CarVolume", volume, Music.UpdatePlayerCarSliderVolume);
@@ -61,6 +58,14 @@ public static partial class MainScene
         car.remoteEngineEventString = "event:/Car Heirarchy/3rd Person/3P_Car_Engine_Master_Struct";
         car.localImpactsEventString = "event:/Car Heirarchy/Impacts/1p_Car_Impacts";
         car.remoteImpactsEventString = "event:/Car Heirarchy/Impacts/3p_Car_Impacts";
+    }
+
+    // The crowd mix of a race screen (Quickplay's): the second and third nearest remote engines are ducked.
+    public static void AddCrowdControl(GameObject raceScreen)
+    {
+        var crowd = raceScreen.AddComponent<FMOD_CrowdControl>();
+        crowd.PlayerProxy = Proxy;
+        crowd.volumeReductionDB = -6f;
     }
 
     // A track scene's audio: its race music (the final-lap music reset when it goes) and a reverb zone on each straight.

@@ -2,12 +2,11 @@
 // manager, the track information (bots and rewards per track and difficulty), a vehicle tracker and its own state
 // machine: TrackSelect (track list with buy panels, difficulty buttons with the reward text, start), Load, Race (the HUD)
 // and Result (loads the "Results" scene); the home's Singleplayer button enters it, its start button goes through
-// TutorialCondition to GameModeSelector.StartActiveGameMode. Also the home's daily challenge panel, and a minimal AR
-// camera rig (no AR device: the content camera keeps the tracked camera's pose) whose ContentFrameCube the track sets.
+// TutorialCondition to GameModeSelector.StartActiveGameMode (the place-AR step: MainScene.AR.cs). Also the home's daily
+// challenge panel.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SpatialTracking;
 using UnityEngine.UI;
 using TMPro;
 using static SingleplayerTrackInformation;
@@ -20,12 +19,9 @@ public static partial class MainScene
 
     static partial void BuildCampaign()
     {
-        BuildARCamera();
         var campaign = Ui.Obj("Campaign", AppState.gameObject);
         ModeSelector.CampaignOffline = campaign;
         Profile.DefaultSkinID = GameAssets.Vehicles[0].ID;
-        // The results and the HUD tell a campaign race from an online one by the Quickplay manager being active.
-        Proxy.NetMan = Quickplay.AddComponent<QuickplayManager>();
         var race = RaceManager = campaign.AddComponent<SingleplayerRaceManager>();
         var info = campaign.AddComponent<SingleplayerTrackInformation>();
         var states = campaign.AddComponent<ObjectStateManager>();
@@ -75,6 +71,7 @@ public static partial class MainScene
         var label = start.transform.Find("Text").gameObject.AddComponent<PlaceARStartButtonTextChanger>();
         label.GameMode = ModeSelector;
         label.TextToChange = label.GetComponent<TextMeshProUGUI>();
+        BuildAR(start);
         Ui.Button("BackButton", select.gameObject, () => AppState.GotoStateObject(Home), "Back");
 
         string[] botNames = { "Rusty", "Blaze", "Nitro" };
@@ -186,22 +183,6 @@ public static partial class MainScene
         Ui.Button("ChallengeButton", Home, () => { panel.SetActive(true); challenge.RefreshChallenges(); }, "Daily challenge");
     }
 
-    // No AR device: the content camera follows the tracked camera's fixed pose, looking down on the track.
-    static void BuildARCamera()
-    {
-        var ar = Ui.Obj("AR");
-        var rig = ar.AddComponent<ARCameraTransform>();
-        rig.Session = ar.AddComponent<ARSession>();
-        rig.TrackedARCamera = Ui.Obj("ARCamera", ar).AddComponent<Camera>();
-        rig.TrackedARCamera.gameObject.AddComponent<TrackedPoseDriver>();
-        rig.TrackedARCamera.transform.position = new Vector3(0f, 20f, -20f);
-        rig.TrackedARCamera.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
-        rig.TargetCamera = Ui.Obj("ContentCamera", ar).AddComponent<Camera>();
-        rig.TargetCamera.tag = "MainCamera";
-        rig.Placement = Ui.Obj("Placement", ar, false).AddComponent<ARPlacement>();
-        rig.PlacementCube = Ui.Obj("PlacementCube", ar);
-    }
-
     // The results screen, a scene the Result state loads (a fresh screen each race).
     public static void BuildResults()
     {
@@ -237,6 +218,10 @@ public static partial class MainScene
         daily.ProgressPanelAnimator = daily.gameObject.AddComponent<Animator>();
         daily.Description_Text = Ui.Label("Description", daily.gameObject);
         daily.Progress_Text = Ui.Label("Progress", daily.gameObject);
-        Ui.Button("ContinueButton", root, () => AppState.GotoStateObject(Home), "Continue");
+        // Online: the rank change by place (row) and slot count (column); continuing leaves the match.
+        results.PlacementIndex = new List<RaceResults.RankNumbers>();
+        foreach (var row in new[] { new[] { 10, 15, 20, 25 }, new[] { -10, -10, 5, 10 }, new[] { -15, -15, -10, 0 }, new[] { -20, -20, -20, -10 } })
+            results.PlacementIndex.Add(new RaceResults.RankNumbers { PlayerCount = new List<int>(row) });
+        Ui.Button("ContinueButton", root, () => { if (Proxy.NetMan.isActiveAndEnabled) Proxy.NetMan.SignalReturnHome(); else AppState.GotoStateObject(Home); }, "Continue");
     }
 }

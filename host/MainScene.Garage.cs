@@ -3,7 +3,8 @@
 // InAppStoreRequest gate over the Purchaser's packs, restore and the rewarded ad button). Also the ads (UnityAdsScript,
 // UnityAdsPlacement with its raycast blocker), the home's share prompt (SocialSharingPrompt, NativeSharing,
 // DefaultSharingDialog), the local notifications (NotificationHandler: a free track, a free vehicle) and the rate
-// prompt's buttons (Sample).
+// prompt's buttons (Sample). The garage also holds the wallet's address panel (BlockchainWalletSaver) and loading checker.
+using System.Collections.Generic;
 using StandIn;
 using TMPro;
 using UnityEngine;
@@ -19,13 +20,6 @@ public static partial class MainScene
 
     static partial void BuildGarage()
     {
-        if (Proxy.KittyManager == null)
-        {
-            // The wallet's asset lists (issue 7 wires their web services); inactive so nothing is requested.
-            var wallet = Ui.Obj("Wallet", Proxy.gameObject, false);
-            (Proxy.KittyManager = wallet.AddComponent<KryptoKittyManager>()).PlayerProxy = Proxy;
-            (Proxy.BlockchainManager = wallet.AddComponent<BlockchainManager>()).PlayerProxy = Proxy;
-        }
         var menu = Ui.Obj("ShopMenu", Home);
         var shop = Ui.Button("ShopButton", Home, null, "Shop").gameObject.AddComponent<ShopButton>();
         shop.GameShopObjects = new[] { menu };
@@ -34,6 +28,7 @@ public static partial class MainScene
         Garage = Screen("Garage", menu);
         var vehicles = VehicleStore = Store<VehicleStoreUI>(Garage, "VehicleItem", () => VehicleStore.ConfirmBuy());
         vehicles.StatsGradient.colorKeys = new[] { new GradientColorKey(Color.red, 0f), new GradientColorKey(Color.green, 1f) };
+        BuildWallet();
         var colors = Ui.Obj("Colors", Garage).AddComponent<ColorPurchase>();
         colors.PlayerProxy = Proxy;
         colors.ConfirmationObject = Panel(colors.gameObject, "BuyConfirmation", () => colors.ConfirmBuy(), out colors.ConfirmationText);
@@ -104,6 +99,42 @@ public static partial class MainScene
         var rate = Ui.Obj("Rate", Home).AddComponent<Sample>();
         Ui.Button("EventButton", rate.gameObject, rate.IncreaseEvent, "Good moment");
         Ui.Button("RateButton", rate.gameObject, rate.ShowRatePopup, "Rate us");
+    }
+
+    // The wallet: the kitties and NFT vehicles of the stored address (refreshed at start and when the garage's address
+    // panel stores a new one), the colour and pattern names of the kitties' attributes, and the loading checker that
+    // reports a refresh on each garage visit.
+    static void BuildWallet()
+    {
+        var wallet = Ui.Obj("Wallet", Proxy.gameObject);
+        var kitties = Proxy.KittyManager = wallet.AddComponent<KryptoKittyManager>();
+        var chain = Proxy.BlockchainManager = wallet.AddComponent<BlockchainManager>();
+        kitties.PlayerProxy = chain.PlayerProxy = Proxy;
+        var names = kitties.KittyColors = wallet.AddComponent<KryptoKittyColors>();
+        names.KittyDefaultTexture = new Texture2D(8, 8) { name = "totesbasic" };
+        names.KittyColors = new List<KryptoKittyColors.KittyColorInformation>();
+        names.KittyTextures = new List<KryptoKittyColors.KittyTextureInformation>();
+        foreach (var (name, color) in new[] { ("orangesoda", new Color(1f, 0.6f, 0.3f)), ("shadowgrey", new Color(0.5f, 0.5f, 0.55f)),
+            ("royalblue", new Color(0.25f, 0.4f, 0.9f)), ("gold", new Color(1f, 0.84f, 0f)), ("sapphire", new Color(0.1f, 0.3f, 0.8f)) })
+            names.KittyColors.Add(new KryptoKittyColors.KittyColorInformation { Name = name, Color = color });
+        foreach (var name in new[] { "tigerpattern", "spock" })
+            names.KittyTextures.Add(new KryptoKittyColors.KittyTextureInformation { Name = name, Texture = new Texture2D(8, 8) { name = name } });
+        VehicleStore.KittyDesc = GameAssets.KittyKart;
+
+        var panel = chain.BlockchainInputObject = Ui.Obj("Wallet", Garage, false);
+        var saver = panel.AddComponent<BlockchainWalletSaver>();
+        saver.SceneProxy = Proxy;
+        saver.BlockManager = chain;
+        saver.KittyManager = kitties;
+        saver.AddressInputField = Ui.Add<TMP_InputField>("Address", panel);
+        saver.PlaceholderText = Ui.Label("Placeholder", saver.AddressInputField.gameObject);
+        saver.AdressInformationObject = Ui.Obj("Info", panel);
+        saver.AddressInfoText = Ui.Label("Text", saver.AdressInformationObject);
+        var checker = Garage.AddComponent<BlockchainLoadingChecker>();
+        checker.BlockManager = chain;
+        checker.KittyManager = kitties;
+        checker.AdressInformationObject = Ui.Obj("Loading", Garage, false);
+        checker.AddressInfoText = Ui.Label("Text", checker.AdressInformationObject);
     }
 
     static GameObject Screen(string name, GameObject menu)

@@ -1,6 +1,6 @@
 // The start: plays Unity's part. Registers the assets and scenes (HostSetup), loads the main scene, runs the
 // loop in real time and reads typed commands from standard input (Commands), one command a frame.
-// `--data DIR` names the data folder; `--dev` makes a development build (Debug.isDebugBuild).
+// `--data DIR` names the data folder; `--dev` makes a development build (Debug.isDebugBuild); `--ar` gives an AR device.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -13,6 +13,7 @@ public static class Program
         for (int i = 0; i + 1 < args.Length; i++)
             if (args[i] == "--data") Engine.PersistentDataPath = args[i + 1];
         if (Array.IndexOf(args, "--dev") >= 0) Engine.IsDebugBuild = true;
+        if (Array.IndexOf(args, "--ar") >= 0) UnityEngine.XR.ARFoundation.ARDevice.SystemState = UnityEngine.XR.ARFoundation.ARSystemState.SessionInitializing;
 
         var lines = new ConcurrentQueue<string>();
         bool inputClosed = false;

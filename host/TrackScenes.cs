@@ -1,7 +1,7 @@
 // The track scenes (the scenes TrackDesc.SceneName names), made in code: a rectangular loop of 2*halfX by 2*halfZ metres
 // around the origin, driven anticlockwise seen from above (east along the south side first). Ground collider, spawn
-// points behind the finish, the LevelPath nodes, trigger checkpoints across the road (index 0 the finish), power
-// crystals, arcade collectable spawns with the score board, the ContentFrame and the ActiveVehiclesTracker.
+// points behind the finish (also the online start positions), the LevelPath nodes, trigger checkpoints across the road
+// (index 0 the finish), power crystals, arcade collectable spawns with the score board, the ContentFrame and the ActiveVehiclesTracker.
 using UnityEngine;
 
 public static class TrackScenes
@@ -14,7 +14,7 @@ public static class TrackScenes
 
         var spawns = Ui.Obj("SpawnLocations").AddComponent<SpawnLocations>();
         for (int i = 0; i < 4; i++)
-            Place(Ui.Obj("Spawn" + i, spawns.gameObject), new Vector3(-3f * (1 + i / 2), 0.3f, -halfZ + (i % 2 == 0 ? -1.5f : 1.5f)), Vector3.right);
+            Place(Ui.Obj("Spawn" + i, spawns.gameObject).AddComponent<UnityEngine.Networking.NetworkStartPosition>().gameObject, new Vector3(-3f * (1 + i / 2), 0.3f, -halfZ + (i % 2 == 0 ? -1.5f : 1.5f)), Vector3.right);
 
         var path = Ui.Obj("LevelPath").AddComponent<LevelPath>();
         var corners = new[] { new Vector3(0f, 0f, -halfZ), new Vector3(halfX, 0f, -halfZ), new Vector3(halfX, 0f, halfZ), new Vector3(-halfX, 0f, halfZ), new Vector3(-halfX, 0f, -halfZ) };
@@ -59,6 +59,8 @@ public static class TrackScenes
         }
 
         var frame = Ui.Obj("ContentFrame");
+        frame.transform.localScale = Vector3.one * (2f * halfX + 6f); // the cube round the track that the AR placement cube stands for
+        frame.transform.position = new Vector3(0f, halfX + 3f, 0f);
         frame.AddComponent<MeshRenderer>();
         frame.AddComponent<ContentFrame>();
         Ui.Obj("Vehicles").AddComponent<ActiveVehiclesTracker>();

@@ -103,6 +103,7 @@ public partial class BlockchainWalletSaver : MonoBehaviour
             else
             {
                 Debug.Log("assets added!");
+                SceneProxy.LocalPlayerProfile.BlockchainAddress = adress;
             }
         }
 

@@ -100,6 +100,9 @@ public class KryptoKittyManager : MonoBehaviour
 
                             //Color background
                             kInfo.TexturePattern = KittyColors.GetTextureFromName((string)kitty["background"]);
+                            kInfo.PrimaryColor = KittyColors.GetColorFromName((string)kitty.SelectToken("enhanced_cattributes[?(@.type=='colorprimary')].description"));
+                            kInfo.SecondaryColor = KittyColors.GetColorFromName((string)kitty.SelectToken("enhanced_cattributes[?(@.type=='colorsecondary')].description"));
+                            kInfo.EyeColor = KittyColors.GetColorFromName((string)kitty.SelectToken("enhanced_cattributes[?(@.type=='coloreyes')].description"));
 
                             kInfo.StoreSpriteReference = Sprite.Create(kInfo.kittyImage, new Rect(0, 0, kInfo.kittyImage.width, kInfo.kittyImage.height), new Vector2(0.5f, 0.5f));
                             Kitties.Add(kInfo);

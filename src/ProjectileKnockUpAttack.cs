@@ -14,7 +14,20 @@ public partial class ProjectileKnockUpAttack : PowerUp
     public override void Start()
     {
         base.Start();
+        GameObject user = transform.parent.gameObject;
         transform.SetParent(null, true);
+
+        m_distanceToNearestCar = float.MaxValue;
+        foreach (GameObject vehicle in m_vehicleTracker.AllRacingVehicles)
+        {
+            float dist = Vector3.Distance(transform.position, vehicle.transform.position);
+            float angle = Vector3.Angle(vehicle.transform.position - transform.position, transform.forward);
+            if (vehicle != user && angle < 80 && dist < m_distanceToNearestCar)
+            {
+                m_distanceToNearestCar = dist;
+                Target = vehicle;
+            }
+        }
     }
     void FixedUpdate()
     {

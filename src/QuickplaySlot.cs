@@ -318,7 +318,7 @@ public partial class QuickplaySlot : NetworkBehaviour {
 
         // Order by slot index.
         if (a.Index < b.Index) { return -1; }
-        return 1;
+        return a.Index == b.Index ? 0 : 1;
     }
     #endregion
 

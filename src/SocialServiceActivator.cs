@@ -20,7 +20,8 @@ public class SocialServiceActivator : MonoBehaviour
         SocialPlatformsManager.Instance.OnAppStarted();
     }
 
-    void OnApplicationQuit()
+    // Last at quit: the other objects' OnDestroy (e.g. the music volumes) queue their prefs first.
+    void OnDestroy()
     {
         SocialPlatformsManager.Instance.UpdateCloudPrefs();
     }

@@ -119,6 +119,11 @@ public partial class VehicleSkinSwapper : MonoBehaviour
 
         // Cache current skin ID
         AppliedSkinID = id;
+
+        // The new skin has the prefab's colours: forget the applied ones
+        m_appliedSkinColor = Color.clear;
+        m_appliedKittyTexturePattern = null;
+        m_appliedKittyPrimaryColor = m_appliedKittySecondaryColor = m_appliedKittyEyeColor = Color.clear;
     }
 
     public void SetColor(Color col)

@@ -32,9 +32,10 @@ public class AudioTests
     }
 
     // A single-player race on the desert track against three bots, at the end of its countdown.
-    static TestHost Race(int laps)
+    static TestHost Race(int laps, System.Action setup = null)
     {
         var h = new TestHost();
+        setup?.Invoke();
         GameAssets.Tracks[0].Laps = laps;
         MainScene.Profile.DisableTutorial();
         MainScene.Profile.SetTrackWithDifficultyCompleted(GameAssets.Tracks[0].ID, Difficulty.Easy);
@@ -126,6 +127,26 @@ public class AudioTests
     }
 
     [Fact]
+    public void CollisionsPlayImpactSoundsThroughVehicleCollisionEvents()
+    {
+        VehicleCollision collision = null;
+        var h = Race(3, () => // the vehicle prefab's VehicleCollision (issue 5) with wall contacts on layer 9
+        {
+            collision = GameAssets.PlayerVehicle.GetComponent<VehicleCollision>() ?? GameAssets.PlayerVehicle.AddComponent<VehicleCollision>();
+            collision.Wall.layers = 1 << 9;
+        });
+        var wall = new GameObject("Wall") { layer = 9 }.AddComponent<BoxCollider>();
+        var player = MainScene.Proxy.LocalVehicle;
+        player.SendMessage("OnCollisionEnter", new Collision(new[] { new ContactPoint(player.transform.position, -Vector3.right, null, wall) }, new Vector3(0f, 0f, 0.5f)));
+        h.Run("wait 0.1");
+        var impact = Instances("event:/Car Heirarchy/Impacts/1p_Car_Impacts").Single();
+        Assert.True(Playing("event:/Car Heirarchy/Impacts/1p_Car_Impacts"));
+        Assert.Equal(0.5f, Param(impact, "impactForce"), 3);
+        impact.get3DAttributes(out var at);
+        Assert.Equal(player.transform.position.z, at.position.z, 2);
+    }
+
+    [Fact]
     public void ReverbZonesSendTheEngineBusesByTheLocalVehiclesDistance()
     {
         var h = Race(3);
@@ -142,9 +163,7 @@ public class AudioTests
     public void CrowdControlDucksTheSecondAndThirdNearestRemoteEngines()
     {
         var h = Race(3);
-        var crowd = new GameObject("Crowd").AddComponent<FMOD_CrowdControl>();
-        crowd.PlayerProxy = MainScene.Proxy;
-        crowd.volumeReductionDB = -6f;
+        MainScene.AddCrowdControl(new GameObject("Crowd"));
         h.Run("wait 4");
         var player = MainScene.Proxy.LocalVehicle.transform.position;
         var bots = Object.FindObjectsOfType<FMOD_CarController>().Where(c => !c.GetComponentInParent<VehicleDrive>().IsLocalOrSinglePlayer)

@@ -1,23 +1,31 @@
 // Developer tools and samples: the vehicle lab, the debug overlays of a development build, spectator mode, the
-// matchmaker debug screen against stubs/Services, the samples scene.
+// matchmaker debug screen and the Quickplay lobby's dev track picker against stubs/Services, the samples scene.
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
 using StandIn;
 using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
 public class DevToolsTests : IDisposable
 {
-    public void Dispose() => Engine.IsDebugBuild = false;
+    readonly string m_product = Engine.ProductName;
+    public void Dispose() { Engine.IsDebugBuild = false; Engine.ProductName = m_product; }
 
+    // A development build with a match name of its own (the service's matches are shared in the test process).
     static TestHost Dev(string scene = null)
     {
         Engine.IsDebugBuild = true;
+        Engine.ProductName = "Kart" + Guid.NewGuid().ToString("N");
         var h = new TestHost();
         if (scene != null) h.Run("click DevTools/" + scene, "wait 0.5");
         return h;
@@ -25,9 +33,11 @@ public class DevToolsTests : IDisposable
 
     static GameObject Tool(string name) => MainScene.DevTools.transform.Find(name).gameObject;
 
+    // Frames with a little real time between them (the service answers on another thread), at most 15 s.
     static void Until(Func<bool> done)
     {
-        for (int i = 0; i < 500 && !done(); i++) { Thread.Sleep(10); Engine.Step(Engine.DefaultDeltaTime); }
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < 15) { Thread.Sleep(5); Engine.Step(Engine.DefaultDeltaTime); }
         Assert.True(done());
     }
 
@@ -147,26 +157,62 @@ public class DevToolsTests : IDisposable
         Assert.Equal((true, false), (early.activeSelf, aimLine.activeSelf));
     }
 
-    [Fact]
-    public async Task MatchmakerDebugCreatesAndListsMatchesOnTheService()
+    static int s_port;
+    static async Task<WebApplication> Service(params string[] args)
     {
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        s_port = ((IPEndPoint)free.LocalEndpoint).Port;
         free.Stop();
-        var app = Services.Program.Build(new[] { "--port", port.ToString() });
+        var app = Services.Program.Build(args.Concat(new[] { "--port", s_port.ToString() }).ToArray());
         await app.StartAsync();
+        return app;
+    }
+
+    [Fact]
+    public async Task MatchmakerDebugCreatesAndListsMatchesOnTheService()
+    {
+        await using var app = await Service();
+        var h = Dev(DevScenes.Matchmaker);
+        var debug = Object.FindObjectOfType<MatchmakerDebug>();
+        debug.NetMan.matchMaker.baseUri = new Uri("http://127.0.0.1:" + s_port);
+        h.Run("mouse 110 1890", "press 0", "release 0");
+        Until(() => debug.LogText.text.Contains("Create Success."));
+        h.Run("mouse 110 1845", "press 0", "release 0");
+        Until(() => Regex.IsMatch(debug.LogText.text, @"\[Page 0\] Recieved [1-9][0-9]* matches \([1-9][0-9]* acceptable\)\."));
+    }
+
+    [Fact]
+    public async Task DevTrackSelectionListsBuildAndServerTracksAndPicksTheOnlineTrack()
+    {
+        string data = Path.GetTempFileName(), picker = "AppState/Quickplay/Lobby/DevTrackSelection";
+        File.WriteAllText(data, "{\"AssetBundlesRacebox\":{\"files\":[{\"filename\":\"trackcanyon\",\"url\":\"http://192.168.1.10:4040/trackcanyon\"},"
+            + "{\"filename\":\"trackcanyon.manifest\",\"url\":\"http://192.168.1.10:4040/trackcanyon.manifest\"}]}}");
+        await using var app = await Service("--data", data);
+        Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "192.168.1.10:4040=127.0.0.1:" + s_port);
         try
         {
-            var h = Dev(DevScenes.Matchmaker);
-            var debug = Object.FindObjectOfType<MatchmakerDebug>();
-            debug.NetMan.matchMaker.baseUri = new Uri("http://127.0.0.1:" + port);
-            h.Run("mouse 110 1890", "press 0", "release 0");
-            Until(() => debug.LogText.text.Contains("Create Success."));
-            h.Run("mouse 110 1845", "press 0", "release 0");
-            Until(() => debug.LogText.text.Contains("[Page 0] Recieved 1 matches (1 acceptable)."));
+            var h = Dev();
+            MainScene.NetMan.matchPort = s_port;
+            h.Run("wait 2.5", "click AppState/EULA/Accept");
+            MainScene.Profile.DisableTutorial();
+            h.Run("click AppState/Home/Multiplayer", "click AppState/Home/ModeConfirm/Start");
+            Until(() => h.Run("show AppState/Quickplay/Lobby/Slot0").Contains("Emblem"));
+            h.Run("click AppState/Quickplay/Lobby/DevTrackButton");
+            Until(() => h.Run("show " + picker + "/ServerTracks").Contains("Text \"trackcanyon\""));
+            var shown = h.Run("show " + picker);
+            Assert.Contains("BuildTracks\n    TrackButton(Clone)\n      Text \"TrackDesert\"\n    TrackButton(Clone)\n      Text \"TrackHarbour\"\n  ServerTracks\n", shown);
+            Assert.DoesNotContain("manifest", shown);
+            h.Run("click " + picker + "/BuildTracks/TrackButton(Clone)[1]");
+            Until(() => SceneManager.GetSceneByName("TrackHarbour").IsValid());
         }
-        finally { await app.StopAsync(); }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", null);
+            File.Delete(data);
+            NetworkManager.Shutdown();
+            Engine.Reset();
+        }
     }
 
     [Fact]

@@ -24,7 +24,7 @@ public class ServicesTests
         Assert.True(Social.localUser.authenticated);
         MainScene.Profile.playerName = "Ann";
         MainScene.Profile.Currency = 42;
-        SocialPlatformsManager.Instance.AddPrefToCloud("playerMusicVolume", CloudPrefType.Float, 0.25f);
+        MainScene.Music.playerMusicVolumeSlider.value = 0.25f;   // queued by the music manager as it is destroyed at quit
         Engine.Quit();
 
         Start(null, first.CloudPath);

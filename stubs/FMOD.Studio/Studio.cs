@@ -86,11 +86,6 @@ namespace FMOD.Studio
             attributes = Live ? m_data.Attributes : default(ATTRIBUTES_3D);
             return Result;
         }
-        public RESULT getDescription(out EventDescription description)
-        {
-            description = Live ? new EventDescription { m_data = m_data.Description } : default(EventDescription);
-            return Result;
-        }
     }
 
     // Every path names an event here (the banks are not): a description is made on first use and lists its live instances.
@@ -105,7 +100,6 @@ namespace FMOD.Studio
             instance = m_data == null ? default(EventInstance) : EventInstance.Create(m_data);
             return Result;
         }
-        public RESULT getPath(out string path) { path = m_data == null ? null : m_data.Path; return Result; }
         public RESULT getInstanceList(out EventInstance[] array)
         {
             array = m_data == null ? new EventInstance[0] : m_data.Instances.ConvertAll(d => new EventInstance { m_data = d }).ToArray();

@@ -146,6 +146,7 @@ namespace StandIn
             Time.Reset();
             PlayerPrefs.Forget();
             Input.Reset();
+            UnityEngine.XR.ARFoundation.ARDevice.Reset();
             FMODUnity.RuntimeManager.s_studioSystem = default(FMOD.Studio.System);
             s_lastWall = -1;
         }

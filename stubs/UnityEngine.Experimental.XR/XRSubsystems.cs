@@ -35,8 +35,14 @@ namespace UnityEngine.Experimental.XR
     public class XRCameraSubsystem
     {
         bool m_running;
+        Camera m_camera;
 
-        public Camera Camera { get; set; }
+        // Unless set, the device's camera: the one a TrackedPoseDriver moves.
+        public Camera Camera
+        {
+            get { if (m_camera == null && Object.FindObjectOfType<SpatialTracking.TrackedPoseDriver>() is SpatialTracking.TrackedPoseDriver d) m_camera = d.GetComponent<Camera>(); return m_camera; }
+            set { m_camera = value; }
+        }
         public void Start() { m_running = true; }
 
         public bool TryGetProjectionMatrix(ref Matrix4x4 projectionMatrix)

@@ -79,7 +79,7 @@ namespace UnityEngine.Networking.Match
         Coroutine Request(string request, object body, Action<bool, string, JsonElement> respond) => StartCoroutine(Reply(Send(request, body), respond));
         static IEnumerator Reply(Task<JsonElement> task, Action<bool, string, JsonElement> respond)
         {
-            while (!task.IsCompleted) yield return null;
+            do yield return null; while (!task.IsCompleted);
             if (!task.IsCompletedSuccessfully) { respond(false, task.Exception?.GetBaseException().Message ?? "Request timed out", default); yield break; }
             var r = task.Result;
             respond(r.GetProperty("success").GetBoolean(), r.GetProperty("extendedInfo").GetString(), r);
