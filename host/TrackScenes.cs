@@ -32,6 +32,7 @@ public static class TrackScenes
             var gate = Ui.Obj("Checkpoint" + i, checkpoints.gameObject);
             Place(gate, gates[i], dirs[i]);
             gate.AddComponent<Checkpoint>();
+            gate.AddComponent<MeshRenderer>();
             var box = gate.AddComponent<BoxCollider>();
             box.isTrigger = true;
             box.size = new Vector3(12f, 3f, 1f);

@@ -144,7 +144,7 @@ public class DevToolsTests : IDisposable
     }
 
     [Fact]
-    public void SpectatorModeHidesObjectsRegisteredOnceItIsOn()
+    public void SpectatorModeHidesRegisteredObjectsAndCheckpoints()
     {
         var h = Dev();
         var early = new GameObject("Early");
@@ -155,6 +155,11 @@ public class DevToolsTests : IDisposable
         SpectatorMode.DisableObject(aimLine);
         h.Run("wait 0");
         Assert.Equal((true, false), (early.activeSelf, aimLine.activeSelf));
+        UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("TrackDesert", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        h.Run("wait 0.5");
+        var gates = Object.FindObjectsOfType<Checkpoint>();
+        Assert.Equal(4, gates.Length);
+        Assert.All(gates, c => Assert.False(c.GetComponent<Renderer>().enabled));
     }
 
     static int s_port;
