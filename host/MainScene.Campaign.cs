@@ -110,12 +110,23 @@ public static partial class MainScene
         time.CountdownTextScaleStart = 2f;
         time.CountdownTextScaleEnd = 1f;
 
+        var (_, steering, power) = RaceHud(hud);
+        race.SteeringUIEnabler = steering;
+        Proxy.ActivePowerUI = power;
+
+        race.ContinueButtonObject = Ui.Button("ContinueButton", hud, race.FinishRaceWithContinueButton, "Continue").gameObject;
+        Ui.Button("QuitButton", hud, race.TerminateRace, "Quit");
+    }
+
+    // The race HUD both race screens hold: place and lap, steering (joystick, drive button) and the power button.
+    static (LapAndPosition, SteeringUIEnabler, PowerUI) RaceHud(GameObject hud)
+    {
         var lap = Ui.Obj("LapAndPosition", hud).AddComponent<LapAndPosition>();
         lap.SceneProxy = Proxy;
         lap.PositionText = Ui.Label("Position", lap.gameObject);
         lap.LapText = Ui.Label("Lap", lap.gameObject);
 
-        var steering = race.SteeringUIEnabler = Ui.Obj("Steering", hud).AddComponent<SteeringUIEnabler>();
+        var steering = Ui.Obj("Steering", hud).AddComponent<SteeringUIEnabler>();
         steering.PlayerProxy = Proxy;
         var stick = Ui.Add<Joystick>("Joystick", steering.gameObject, false);
         stick.PlayerProxy = Proxy;
@@ -127,16 +138,14 @@ public static partial class MainScene
         drive.triggers.Add(Trigger(EventTriggerType.PointerUp, Proxy.DriveReleased));
         steering.DriveButtonObject = drive.gameObject;
 
-        var power = Proxy.ActivePowerUI = Ui.Obj("Power", hud).AddComponent<PowerUI>();
+        var power = Ui.Obj("Power", hud).AddComponent<PowerUI>();
         power.PlayerProxy = Proxy;
         power.CrystalBar = Ui.Obj("CrystalBar", power.gameObject).AddComponent<RectTransform>();
         power.PowerButton = Ui.Add<EventTrigger>("PowerButton", power.gameObject);
         power.PowerButton.gameObject.AddComponent<Image>();
         power.PowerAvailableObject = power.PowerButton.gameObject;
         power.NonAvailableObject = Ui.Label("Charging", power.gameObject, "Charging").gameObject;
-
-        race.ContinueButtonObject = Ui.Button("ContinueButton", hud, race.FinishRaceWithContinueButton, "Continue").gameObject;
-        Ui.Button("QuitButton", hud, race.TerminateRace, "Quit");
+        return (lap, steering, power);
     }
 
     static EventTrigger.Entry Trigger(EventTriggerType id, UnityEngine.Events.UnityAction action)

@@ -112,31 +112,8 @@ public static partial class MainScene
         time.CountdownTextScaleStart = 2f;
         time.CountdownTextScaleEnd = 1f;
 
-        var lap = Ui.Obj("LapAndPosition", hud).AddComponent<LapAndPosition>();
-        lap.SceneProxy = Proxy;
+        var (lap, _, power) = RaceHud(hud);
         lap.TrackManager = man.TrackManager;
-        lap.PositionText = Ui.Label("Position", lap.gameObject);
-        lap.LapText = Ui.Label("Lap", lap.gameObject);
-
-        var steering = Ui.Obj("Steering", hud).AddComponent<SteeringUIEnabler>();
-        steering.PlayerProxy = Proxy;
-        var stick = Ui.Add<Joystick>("Joystick", steering.gameObject, false);
-        stick.PlayerProxy = Proxy;
-        stick.background = stick.GetComponent<RectTransform>();
-        stick.handle = Ui.Obj("Handle", stick.gameObject).AddComponent<RectTransform>();
-        steering.JoystickObject = stick.gameObject;
-        var drive = Ui.Add<EventTrigger>("DriveButton", steering.gameObject, false);
-        drive.triggers.Add(Trigger(EventTriggerType.PointerDown, Proxy.DrivePressed));
-        drive.triggers.Add(Trigger(EventTriggerType.PointerUp, Proxy.DriveReleased));
-        steering.DriveButtonObject = drive.gameObject;
-
-        var power = Ui.Obj("Power", hud).AddComponent<PowerUI>();
-        power.PlayerProxy = Proxy;
-        power.CrystalBar = Ui.Obj("CrystalBar", power.gameObject).AddComponent<RectTransform>();
-        power.PowerButton = Ui.Add<EventTrigger>("PowerButton", power.gameObject);
-        power.PowerButton.gameObject.AddComponent<Image>();
-        power.PowerAvailableObject = power.PowerButton.gameObject;
-        power.NonAvailableObject = Ui.Label("Charging", power.gameObject, "Charging").gameObject;
 
         Ui.Button("QuitButton", hud, man.SignalReturnHome, "Quit");
         AddCrowdControl(hud);
