@@ -102,15 +102,8 @@ public static partial class MainScene
 
     static void BuildRaceHud(SingleplayerRaceManager race, GameObject hud)
     {
-        var time = race.RaceTime = race.RacingTime = Ui.Obj("RaceTime", hud).AddComponent<RaceTime>();
-        time.PlayerProxy = Proxy;
-        time.CountdownText = Ui.Label("Countdown", time.gameObject);
-        time.RaceElapsedTimeText = Ui.Label("Elapsed", time.gameObject);
-        time.RaceFinishTimeText = Ui.Label("FinishTime", time.gameObject);
-        time.CountdownTextScaleStart = 2f;
-        time.CountdownTextScaleEnd = 1f;
-
-        var (_, steering, power) = RaceHud(hud);
+        var (time, _, steering, power) = RaceHud(hud);
+        race.RaceTime = race.RacingTime = time;
         race.SteeringUIEnabler = steering;
         Proxy.ActivePowerUI = power;
 
@@ -118,9 +111,18 @@ public static partial class MainScene
         Ui.Button("QuitButton", hud, race.TerminateRace, "Quit");
     }
 
-    // The race HUD both race screens hold: place and lap, steering (joystick, drive button) and the power button.
-    static (LapAndPosition, SteeringUIEnabler, PowerUI) RaceHud(GameObject hud)
+    // The race HUD both race screens hold: countdown and times, place and lap, steering (joystick, drive button) and
+    // the power button.
+    static (RaceTime, LapAndPosition, SteeringUIEnabler, PowerUI) RaceHud(GameObject hud)
     {
+        var time = Ui.Obj("RaceTime", hud).AddComponent<RaceTime>();
+        time.PlayerProxy = Proxy;
+        time.CountdownText = Ui.Label("Countdown", time.gameObject);
+        time.RaceElapsedTimeText = Ui.Label("Elapsed", time.gameObject);
+        time.RaceFinishTimeText = Ui.Label("FinishTime", time.gameObject);
+        time.CountdownTextScaleStart = 2f;
+        time.CountdownTextScaleEnd = 1f;
+
         var lap = Ui.Obj("LapAndPosition", hud).AddComponent<LapAndPosition>();
         lap.SceneProxy = Proxy;
         lap.PositionText = Ui.Label("Position", lap.gameObject);
@@ -145,7 +147,7 @@ public static partial class MainScene
         power.PowerButton.gameObject.AddComponent<Image>();
         power.PowerAvailableObject = power.PowerButton.gameObject;
         power.NonAvailableObject = Ui.Label("Charging", power.gameObject, "Charging").gameObject;
-        return (lap, steering, power);
+        return (time, lap, steering, power);
     }
 
     static EventTrigger.Entry Trigger(EventTriggerType id, UnityEngine.Events.UnityAction action)

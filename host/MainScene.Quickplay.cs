@@ -102,17 +102,10 @@ public static partial class MainScene
     // power button, quitting (leaves the match) and the crowd mix of the remote engines. Returns its power panel.
     static PowerUI BuildQuickplayHud(QuickplayManager man, GameObject hud)
     {
-        var time = man.RaceTime = Ui.Obj("RaceTime", hud).AddComponent<RaceTime>();
-        time.PlayerProxy = Proxy;
+        var (time, lap, _, power) = RaceHud(hud);
+        man.RaceTime = time;
         time.NetTimeSync = man.TimeSync;
-        time.CountdownText = Ui.Label("Countdown", time.gameObject);
-        time.RaceElapsedTimeText = Ui.Label("Elapsed", time.gameObject);
-        time.RaceFinishTimeText = Ui.Label("FinishTime", time.gameObject);
         time.RaceForcedEndTimeText = Ui.Label("ForcedEnd", time.gameObject);
-        time.CountdownTextScaleStart = 2f;
-        time.CountdownTextScaleEnd = 1f;
-
-        var (lap, _, power) = RaceHud(hud);
         lap.TrackManager = man.TrackManager;
 
         Ui.Button("QuitButton", hud, man.SignalReturnHome, "Quit");
