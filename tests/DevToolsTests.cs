@@ -165,10 +165,7 @@ public class DevToolsTests : IDisposable
     static int s_port;
     static async Task<WebApplication> Service(params string[] args)
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        s_port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        s_port = TestHost.FreePort();
         var app = Services.Program.Build(args.Concat(new[] { "--port", s_port.ToString() }).ToArray());
         await app.StartAsync();
         return app;

@@ -15,15 +15,6 @@ using Xunit;
 
 public class NetworkTests
 {
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
-
     // Runs frames (real time: the sockets and HTTP answer on other threads) until done, at most 5 s.
     static void Until(Func<bool> done)
     {
@@ -60,7 +51,7 @@ public class NetworkTests
             foreach (var m in new[] { server, client }) { m.playerPrefab = lobby; m.spawnPrefabs.Add(car); m.networkAddress = "127.0.0.1"; }
         });
         Engine.LoadScene("Net");
-        server.networkPort = client.networkPort = FreePort();
+        server.networkPort = client.networkPort = TestHost.FreePort();
         server.StartServer();
         client.StartClient();
 
@@ -119,7 +110,7 @@ public class NetworkTests
     public async System.Threading.Tasks.Task MatchmakerCreatesListsJoinsAndDelistsThroughTheService()
     {
         Engine.Reset();
-        int port = FreePort();
+        int port = TestHost.FreePort();
         var app = Services.Program.Build(new[] { "--port", port.ToString() });
         await app.StartAsync();
         var manager = new GameObject("Net").AddComponent<NetworkManager>();
@@ -155,7 +146,7 @@ public class NetworkTests
         Assert.Empty(found);
 
         // No service answering: the callback reports failure.
-        manager.matchPort = FreePort();
+        manager.matchPort = TestHost.FreePort();
         manager.StartMatchMaker();
         bool? success = null;
         manager.matchMaker.CreateMatch(name, 2, true, "", "", "", 0, 0, (ok, info, m) => success = ok);

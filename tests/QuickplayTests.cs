@@ -25,15 +25,6 @@ public class QuickplayTests
     static string Wait(float s) => "wait " + s.ToString("0.00", CultureInfo.InvariantCulture);
     static void Has(string text, params string[] parts) { foreach (var part in parts) Assert.Contains(part, text); }
 
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
-
     // Frames with a little real time between them (answers come on other threads), at most `seconds`.
     static void Until(Func<bool> done, float seconds = 30f)
     {
@@ -54,7 +45,7 @@ public class QuickplayTests
         {
             if (port == 0)
             {
-                m_service = Services.Program.Build(new[] { "--port", (port = FreePort()).ToString() });
+                m_service = Services.Program.Build(new[] { "--port", (port = TestHost.FreePort()).ToString() });
                 m_service.StartAsync().GetAwaiter().GetResult();
                 Engine.ProductName = "Kart" + Guid.NewGuid().ToString("N");
             }
@@ -131,7 +122,7 @@ public class QuickplayTests
         silent.Start();
         try
         {
-            using var online = new Online(FreePort());
+            using var online = new Online(TestHost.FreePort());
             online.Enter();
             Until(() => restarts > 3);
             Has(online.H.Run("wait 15", "show " + Lobby + "/Status"), "Major \"Looking for match...\"", "Minor \"(matchmaking service not responding)\"");
@@ -203,7 +194,7 @@ public class QuickplayTests
     [Fact]
     public void TwoHostProcessesMatchRaceEachOtherAndSeeTheSameResults()
     {
-        int port = FreePort();
+        int port = TestHost.FreePort();
         using var service = new Program("Services.dll", "--port " + port);
         Until(() => service.Output.Contains("listening"));
         using var other = new Program("Host.dll", "--data \"" + Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")) + "\"", port);

@@ -44,6 +44,16 @@ public class TestHost
         return Output.ToString();
     }
 
+    // A loopback port no one listens on now.
+    public static int FreePort()
+    {
+        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
     // A restart of the game on the same data folder.
     public TestHost Restart()
     {

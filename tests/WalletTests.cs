@@ -22,10 +22,7 @@ public class WalletTests : IDisposable
 
     public WalletTests()
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        string port = ((IPEndPoint)free.LocalEndpoint).Port.ToString();
-        free.Stop();
+        string port = TestHost.FreePort().ToString();
         m_service = Services.Program.Build(new[] { "--port", port, "--data", Data() });
         m_service.StartAsync().GetAwaiter().GetResult();
         Environment.SetEnvironmentVariable("UNITY_HOST_MAP", $"api.opensea.io=127.0.0.1:{port},api.cryptokitties.co=127.0.0.1:{port}");
