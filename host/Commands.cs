@@ -1,10 +1,14 @@
 // The typed commands of the start: click/down/up/drag/type PATH, send PATH METHOD [TEXT] (a native plug-in's
 // SendMessage), key NAME, wait SECONDS, show [PATH], quit; the mouse: mouse X Y (move), press/release BUTTON,
-// scroll DELTA; where PATH (world position and rotation); ar ... (the AR device, MainScene.AR.cs).
+// scroll DELTA; where PATH (world position and rotation); ar ... (the AR device, MainScene.AR.cs); touch begin X Y,
+// touch move X Y, touch end (a finger on the screen itself, which the screen's TouchArea receives as on the phone).
+// A pointer held on a UI element by down / drag / up is a finger on the screen too (Input.touches).
 // PATH is a "/"-separated path of object names from a scene root, as GameObject.Find takes it.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using TMPro;
 using UnityEngine;
@@ -15,6 +19,7 @@ public class Commands
 {
     readonly TextWriter m_out;
     public bool QuitRequested { get; private set; }
+    readonly Dictionary<GameObject, int> m_fingers = new Dictionary<GameObject, int>(); // the finger held on each UI element
 
     public Commands(TextWriter output) { m_out = output; }
 
@@ -40,6 +45,7 @@ public class Commands
             case "release": Input.SetMouseButton(int.Parse(rest), false); return 0f;
             case "ar": m_out.Write(MainScene.ARCommand(rest)); return 0f;
             case "scroll": Input.SetMouseScrollDelta(new Vector2(0f, float.Parse(rest, CultureInfo.InvariantCulture))); return 0f;
+            case "touch": Touch(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)); return 0f;
         }
         string path = rest, arg = "";
         if (verb == "type" || verb == "drag" || verb == "send")
@@ -58,11 +64,17 @@ public class Commands
                 foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
                 foreach (var h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
                 break;
-            case "down": foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data); break;
-            case "up": foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data); break;
+            case "down":
+                Input.SetTouch(Finger(go), TouchPhase.Began, data.position);
+                foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
+                break;
+            case "up":
+                Input.SetTouch(Finger(go), TouchPhase.Ended, data.position);
+                foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
+                break;
             case "drag":
-                string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                data.position = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+                data.position = Point(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries), 0);
+                Input.SetTouch(Finger(go), TouchPhase.Moved, data.position);
                 foreach (var h in go.GetComponents<IDragHandler>()) h.OnDrag(data);
                 break;
             case "type":
@@ -84,6 +96,30 @@ public class Commands
             default: m_out.WriteLine("unknown command " + verb); break;
         }
         return 0f;
+    }
+
+    int Finger(GameObject go)
+    {
+        if (!m_fingers.TryGetValue(go, out int finger)) m_fingers[go] = finger = m_fingers.Count + 1;
+        return finger;
+    }
+
+    static Vector2 Point(string[] words, int at) => new Vector2(float.Parse(words[at], CultureInfo.InvariantCulture), float.Parse(words[at + 1], CultureInfo.InvariantCulture));
+
+    // Finger 0 on the screen itself: a touch, and pointer events to the active TouchArea that covers the screen.
+    static void Touch(string[] words)
+    {
+        TouchPhase phase = words[0] == "begin" ? TouchPhase.Began : words[0] == "move" ? TouchPhase.Moved : TouchPhase.Ended;
+        Vector2 at = phase == TouchPhase.Ended ? Input.touches.FirstOrDefault(t => t.fingerId == 0).position : Point(words, 1);
+        Input.SetTouch(0, phase, at);
+        var data = new PointerEventData(null) { position = at };
+        foreach (var area in UnityEngine.Object.FindObjectsOfType<EventTrigger>())
+            if (area.name == "TouchArea")
+            {
+                if (phase == TouchPhase.Began) area.OnPointerDown(data);
+                else if (phase == TouchPhase.Ended) area.OnPointerUp(data);
+                else area.OnDrag(data);
+            }
     }
 
     // As GameObject.Find; one segment "Name[i]" picks the i-th active child of that name (from 0, as `show` lists

@@ -111,8 +111,8 @@ public static partial class MainScene
         Ui.Button("QuitButton", hud, race.TerminateRace, "Quit");
     }
 
-    // The race HUD both race screens hold: countdown and times, place and lap, steering (joystick, drive button) and
-    // the power button.
+    // The race HUD both race screens hold: countdown and times, place and lap, steering (joystick, drive button, the
+    // TouchArea behind them that covers the screen and drives while touched) and the power button.
     static (RaceTime, LapAndPosition, SteeringUIEnabler, PowerUI) RaceHud(GameObject hud)
     {
         var time = Ui.Obj("RaceTime", hud).AddComponent<RaceTime>();
@@ -139,6 +139,9 @@ public static partial class MainScene
         drive.triggers.Add(Trigger(EventTriggerType.PointerDown, Proxy.DrivePressed));
         drive.triggers.Add(Trigger(EventTriggerType.PointerUp, Proxy.DriveReleased));
         steering.DriveButtonObject = drive.gameObject;
+        var touchArea = Ui.Add<EventTrigger>("TouchArea", steering.gameObject);
+        touchArea.triggers.Add(Trigger(EventTriggerType.PointerDown, Proxy.DrivePressed));
+        touchArea.triggers.Add(Trigger(EventTriggerType.PointerUp, Proxy.DriveReleased));
 
         var power = Ui.Obj("Power", hud).AddComponent<PowerUI>();
         power.PlayerProxy = Proxy;

@@ -77,6 +77,18 @@ public class CampaignTests
     }
 
     [Fact]
+    public void TouchModeDrivesTowardTheTouchedPointsToTheFinish()
+    {
+        var h = Campaign();
+        P.DriveMode = "Touch";
+        Start(h);
+        h.Run("touch begin 1035 834", "touch move 1035 834", "wait 1.3", "touch move 790 1200", "wait 1.5", "touch move 75 1066", "wait 2.9",
+            "touch move 230 651", "wait 1.6", "touch move 1035 834", "wait 3", "touch end");
+        Assert.True(Player.GetComponent<VehicleLapProgress>().FinishedRace);
+        Assert.False(Player.GetComponent<VehicleDrive>().Drive);
+    }
+
+    [Fact]
     public void ResultsShowPlacesAndTimesAwardTheWinnerAndContinueHome()
     {
         var h = Campaign();

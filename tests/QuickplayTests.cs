@@ -94,6 +94,9 @@ public class QuickplayTests
         UseShield(vehicle); // relayed by the server: it starts on every player's copy of the user's vehicle, this one too
         h.Run("wait 0.1");
         Assert.NotNull(vehicle.GetComponentInChildren<Shield>());
+        // A held stick is a finger on the screen: the player is not dropped as away.
+        h.Run("down " + Stick);
+        Man.AfkTimeUntilDrop = 3f;
         h.Run(Wait(Man.RaceTime.CountDown));
         h.Run(Lap);
         Assert.Equal(QuickplayClientManager.States.InRace_WaitForEndRace, Man.clientSide.State);

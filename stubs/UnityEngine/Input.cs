@@ -47,11 +47,13 @@ namespace UnityEngine
         }
         public static void SetMouseScrollDelta(Vector2 delta) => mouseScrollDelta = delta;
 
-        // Stand-in only: the current touches (replaces the previous ones).
-        public static void SetTouches(params Touch[] touches)
+        // Stand-in only: one finger's touch begins, moves or ends at a screen position (a new finger is added).
+        public static void SetTouch(int fingerId, TouchPhase phase, Vector2 position)
         {
-            s_touches.Clear();
-            if (touches != null) s_touches.AddRange(touches);
+            int i = s_touches.FindIndex(t => t.fingerId == fingerId);
+            var touch = new Touch { fingerId = fingerId, phase = phase, position = position };
+            if (i < 0) s_touches.Add(touch);
+            else s_touches[i] = touch;
         }
 
         // Stand-in only (engine loop, before Update): when the mouse moved onto or off a collider (a ray from the main
