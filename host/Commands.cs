@@ -181,6 +181,8 @@ public class Commands
         if (button != null && image != null && image.color != Color.white) sb.Append(" (tinted)");
         if (button == null && image != null && image.color != Color.white) sb.Append(' ').Append(image.color);
         if (t.GetComponent<Animator>() is Animator animator && animator.GetBool("Open")) sb.Append(" (open)");
+        if (t.GetComponent<Renderer>() is Renderer renderer && renderer.sharedMaterial != null)
+            foreach (var p in renderer.sharedMaterial.Floats) sb.Append(' ').Append(p.Key).Append('=').Append(p.Value.ToString("0.##", CultureInfo.InvariantCulture));
         sb.Append('\n');
         foreach (Transform child in t)
             if (child.gameObject.activeSelf) Show(child, depth + 1, sb);

@@ -1,7 +1,7 @@
-// The power-ups and vehicle visuals (issue 5): the PowerUpSystem (its power tables by vehicle count and race place,
+// The power-ups and vehicle visuals: the PowerUpSystem (its power tables by vehicle count and race place,
 // each power with a sprite and a prefab), a skin prefab per vehicle (painted body hanging on the suspension and
 // wiggling, rolling wheels, the front ones turning) and the vehicle parts for hits and looks (VehicleCollision's
-// ground/wall/opponent descs with the host's contact reports, drift particles, drop shadow).
+// ground/wall/opponent descs, drift particles, drop shadow).
 using System;
 using System.Collections.Generic;
 using StandIn;
@@ -105,14 +105,12 @@ public static partial class GameAssets
     static void VehicleParts(GameObject go, VehicleDrive drive)
     {
         var hits = go.AddComponent<VehicleCollision>();
-        hits.Wall.layers = 1 << WallLayer;
-        foreach (var (desc, layers) in new[] { (hits.Ground, 1), (hits.Opponent, 1 << VehicleLayer) })
+        foreach (var (desc, layers) in new[] { (hits.Ground, 1), (hits.Wall, 1 << WallLayer), (hits.Opponent, 1 << VehicleLayer) })
         {
             desc.layers = layers;
             desc.impulseMin = 0.5f;
             desc.impulseMax = 5f;
         }
-        go.AddComponent<Contacts>();
         var drift = Ui.Obj("DriftParticles", go).AddComponent<ParticleSystem>();
         drift.gameObject.AddComponent<VehicleParticles>();
         var drop = Ui.Obj("DropSpot", go).AddComponent<VehicleDropSpot>();

@@ -1,5 +1,5 @@
 // The prefabs: a skin per VehicleDesc (VehicleDesc.Prefab), the player's, the bots' and the results screen's vehicles
-// (Rigidbody, VehicleDrive with four suspensions and capsule colliders, aim, lap progress, power, skin swapper, effects;
+// (the last without car audio; Rigidbody, VehicleDrive with four suspensions and capsule colliders, aim, lap progress, power, skin swapper, effects;
 // bots also AIControl and AIPowerControl), the arcade collectable and the PowerUpSystem; kept in statics for the
 // scene builders. The first track is a one-lap sprint.
 using StandIn;
@@ -28,7 +28,7 @@ public static partial class GameAssets
             go.AddComponent<AIControl>();
             go.AddComponent<AIPowerControl>();
         });
-        DisplayVehicle = Engine.CreatePrefab("DisplayVehicle", go => Vehicle(go).GetComponent<VehicleSkinSwapper>().SetSkinOnUpdate = false);
+        DisplayVehicle = Engine.CreatePrefab("DisplayVehicle", go => Vehicle(go, false).GetComponent<VehicleSkinSwapper>().SetSkinOnUpdate = false);
         Collectable = Engine.CreatePrefab("Collectable", go =>
         {
             var trigger = go.AddComponent<SphereCollider>();
@@ -38,7 +38,7 @@ public static partial class GameAssets
         });
     }
 
-    static VehicleDrive Vehicle(GameObject go)
+    static VehicleDrive Vehicle(GameObject go, bool audio = true)
     {
         var body = go.AddComponent<Rigidbody>();
         body.drag = 1f;
@@ -63,7 +63,7 @@ public static partial class GameAssets
         go.AddComponent<VehicleSkinSwapper>().VehicleSkinParent = Ui.Obj("Skin", go).transform;
         go.AddComponent<VehicleEffects>();
         VehicleParts(go, drive);
-        MainScene.AddCarAudio(go);
+        if (audio) MainScene.AddCarAudio(go);
         return drive;
     }
 

@@ -1,5 +1,5 @@
 // The track scenes (the scenes TrackDesc.SceneName names), made in code: a rectangular loop of 2*halfX by 2*halfZ metres
-// around the origin, driven anticlockwise seen from above (east along the south side first). Ground collider, spawn
+// around the origin, driven anticlockwise seen from above (east along the south side first). Ground collider with walls, spawn
 // points behind the finish (also the online start positions), the LevelPath nodes, trigger checkpoints across the road
 // (index 0 the finish), power crystals, arcade collectable spawns with the score board, the ContentFrame and the ActiveVehiclesTracker.
 using UnityEngine;
@@ -11,6 +11,14 @@ public static class TrackScenes
         var ground = Ui.Obj("Ground").AddComponent<BoxCollider>();
         ground.center = new Vector3(0f, -0.5f, 0f);
         ground.size = new Vector3(2f * halfX + 30f, 1f, 2f * halfZ + 30f);
+        for (int i = 0; i < 4; i++) // walls round the ground, on the wall layer
+        {
+            var wall = Ui.Obj("Wall" + i).AddComponent<BoxCollider>();
+            wall.gameObject.layer = GameAssets.WallLayer;
+            Vector3 side = i < 2 ? Vector3.right * (i == 0 ? 1f : -1f) : Vector3.forward * (i == 2 ? 1f : -1f);
+            wall.center = new Vector3(side.x * (ground.size.x + 1f) * 0.5f, 1f, side.z * (ground.size.z + 1f) * 0.5f);
+            wall.size = new Vector3(side.x != 0f ? 1f : ground.size.x + 2f, 2f, side.z != 0f ? 1f : ground.size.z + 2f);
+        }
 
         var spawns = Ui.Obj("SpawnLocations").AddComponent<SpawnLocations>();
         for (int i = 0; i < 4; i++)

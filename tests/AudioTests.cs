@@ -137,7 +137,7 @@ public class AudioTests
         });
         var wall = new GameObject("Wall") { layer = 9 }.AddComponent<BoxCollider>();
         var player = MainScene.Proxy.LocalVehicle;
-        player.SendMessage("OnCollisionEnter", new Collision(new[] { new ContactPoint(player.transform.position, -Vector3.right, null, wall) }, new Vector3(0f, 0f, 0.5f)));
+        player.SendMessage("OnCollisionEnter", new Collision(new[] { new ContactPoint(player.transform.position, -Vector3.right, null, wall) }, new Vector3(0f, 0f, 2.75f)));
         h.Run("wait 0.1");
         var impact = Instances("event:/Car Heirarchy/Impacts/1p_Car_Impacts").Single();
         Assert.True(Playing("event:/Car Heirarchy/Impacts/1p_Car_Impacts"));

@@ -77,14 +77,18 @@ public class CampaignTests
     }
 
     [Fact]
-    public void TouchModeDrivesTowardTheTouchedPointsToTheFinish()
+    public void TouchModeDrivesTowardTheTouchedPointsAndTheWallStopsTheCar()
     {
         var h = Campaign();
         P.DriveMode = "Touch";
         Start(h);
-        h.Run("touch begin 1035 834", "touch move 1035 834", "wait 1.3", "touch move 790 1200", "wait 1.5", "touch move 75 1066", "wait 2.9",
+        int walls = 0;
+        Player.GetComponent<VehicleCollision>().Wall.OnEnter.AddListener(() => walls++);
+        h.Run("touch begin 451 320", "touch move 451 320", "wait 2.5");
+        Assert.True(walls == 1 && Player.transform.position.z > -21f, Player.transform.position.ToString());
+        h.Run("touch move 1035 834", "wait 2", "touch move 790 1200", "wait 1.5", "touch move 75 1066", "wait 2.9",
             "touch move 230 651", "wait 1.6", "touch move 1035 834", "wait 3", "touch end");
-        Assert.True(Player.GetComponent<VehicleLapProgress>().FinishedRace);
+        Assert.True(Player.GetComponent<VehicleLapProgress>().FinishedRace, Player.transform.position.ToString());
         Assert.False(Player.GetComponent<VehicleDrive>().Drive);
     }
 

@@ -249,17 +249,16 @@ public class DevToolsTests : IDisposable
         h.Run("mouse 900 300");
         Assert.Equal(0f, mat.GetFloat("_Highlighted"));
 
-        h.Run("mouse 706 960", "press 0", "release 0", "wait 0.3");
+        h.Run("mouse 706 1150", "press 0", "release 0", "wait 0.3");
         var ball = GameObject.Find("Ball(Clone)");
         Assert.True(ball.transform.position.z > -9f && ball.transform.position.x > 0f);
+
+        // The ball hits the shield: a ripple where it hit, on the side facing the camera, for half a second.
+        var ripple = GameObject.Find("Shield").GetComponent<Renderer>().material;
+        h.Run("wait 0.5");
+        Assert.True(ripple.GetFloat("_HitTime") > 0f && ripple.GetVector("_HitPosition").z < 0f);
         h.Run("wait 5");
         Assert.Null(GameObject.Find("Ball(Clone)"));
-
-        var shield = GameObject.Find("Shield");
-        shield.SendMessage("OnCollisionEnter", new Collision(new[] { new ContactPoint(new Vector3(1.5f, 3f, 5f), Vector3.up, null, null) }, Vector3.zero));
-        var ripple = shield.GetComponent<Renderer>().material;
-        Assert.Equal((500f, new Vector4(0f, 2f, 0f, 0f)), (ripple.GetFloat("_HitTime"), ripple.GetVector("_HitPosition")));
-        h.Run("wait 0.6");
         Assert.Equal(0f, ripple.GetFloat("_HitTime"));
     }
 }

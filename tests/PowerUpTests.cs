@@ -183,6 +183,7 @@ public class PowerUpTests
         var bot = Bots[0];
         var power = Equip(bot, "SpeedBoost");
         h.Run("wait 0.05");
+        bot.transform.rotation = Quaternion.Euler(0f, 225f, 0f); // in a turn: the bomb lies off the bot's back corner
         Equip(bot, "EMPBomb");
         h.Run("wait 0.05");
         Assert.True(bot.GetComponentInChildren<SpeedBoost>() && Find<EMPBomb>());
@@ -235,7 +236,7 @@ public class PowerUpTests
             desc.OnStay.AddListener(() => events.Add(type + " stay"));
             desc.OnExit.AddListener(() => events.Add(type + " exit"));
         }
-        foreach (var (layer, impulse) in new[] { (0, 0.4f), (0, 2.75f), (9, 0.25f), (8, 2.75f), (8, 2.75f), (8, 0f) })
+        foreach (var (layer, impulse) in new[] { (0, 0.4f), (0, 2.75f), (9, 1.625f), (8, 2.75f), (8, 2.75f), (8, 0f) })
         {
             var other = new GameObject("Other") { layer = layer }.AddComponent<BoxCollider>();
             car.SendMessage("OnCollisionEnter", new Collision(new[] { new ContactPoint(car.transform.position, Vector3.up, null, other) }, Vector3.up * impulse));

@@ -16,6 +16,12 @@ namespace UnityEngine
         {
             get
             {
+                if (this is SphereCollider sphere) // a ball's box whichever way it is turned
+                {
+                    Vector3 s = transform.lossyScale;
+                    float r = sphere.radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
+                    return new Bounds(transform.TransformPoint(sphere.center), Vector3.one * (2f * r));
+                }
                 LocalBox(out Vector3 c, out Vector3 size);
                 Vector3 e = size * 0.5f;
                 Bounds b = new Bounds(transform.TransformPoint(c), Vector3.zero);

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Collision and ContactPoint (Unity is not here): contact data that the host or a
-// test builds (no contact solver here) and sends with GameObject.SendMessage("OnCollisionEnter", collision).
+// Stand-in for UnityEngine.Collision and ContactPoint (Unity is not here): contact data that the plain Physics builds
+// and sends with GameObject.SendMessage("OnCollisionEnter", collision).
 namespace UnityEngine
 {
     public struct ContactPoint
@@ -9,7 +9,7 @@ namespace UnityEngine
         public Collider thisCollider { get; }
         public Collider otherCollider { get; }
 
-        // Stand-in only (Unity makes contacts itself).
+        // Stand-in only (the plain Physics makes contacts).
         public ContactPoint(Vector3 point, Vector3 normal, Collider thisCollider, Collider otherCollider)
         {
             this.point = point; this.normal = normal; this.thisCollider = thisCollider; this.otherCollider = otherCollider;
@@ -21,7 +21,7 @@ namespace UnityEngine
         public ContactPoint[] contacts { get; }
         public Vector3 impulse { get; }
 
-        // Stand-in only (Unity makes collisions itself).
+        // Stand-in only (the plain Physics makes collisions).
         public Collision(ContactPoint[] contacts, Vector3 impulse)
         {
             this.contacts = contacts ?? new ContactPoint[0]; this.impulse = impulse;

@@ -44,6 +44,9 @@ namespace UnityEngine
         public Vector4 GetVector(string name) { Vector4 v; return m_Vectors.TryGetValue(name, out v) ? v : default(Vector4); }
         public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
         public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(name, out t) ? t : null; }
+
+        // Stand-in only: the float properties set (the host's `show` prints them).
+        public IReadOnlyDictionary<string, float> Floats => m_Floats;
     }
 
     public sealed class MaterialPropertyBlock

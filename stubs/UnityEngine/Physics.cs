@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Physics (Unity is not here): plain physics. Simulate (called by the engine loop after
-// each fixed step's FixedUpdate calls) integrates the rigid bodies and sends trigger messages; queries are ray /
-// sphere casts against collider bounds (AABBs). No contact solver: collision messages come from the host.
+// each fixed step's FixedUpdate calls) integrates the rigid bodies, pushes overlapping solid colliders apart and sends
+// trigger and collision messages; queries are ray / sphere casts against collider bounds (AABBs).
 using System;
 using System.Collections.Generic;
 
@@ -58,11 +58,13 @@ namespace UnityEngine
         public static void Simulate(float step)
         {
             foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>()) rb.Step(step, gravity);
-            UpdateTriggers();
+            UpdatePairs();
         }
 
-        // A pair reports when one side is a trigger, one side has a Rigidbody and they are not on the same body.
-        static void UpdateTriggers()
+        // A pair reports when one side has a Rigidbody and they are not on the same body: trigger messages when one side
+        // is a trigger; else, when a side's body is not kinematic, the bodies are pushed apart and their approach stopped,
+        // and both sides hear the collision.
+        static void UpdatePairs()
         {
             Collider[] all = Object.FindObjectsOfType<Collider>();
             var live = new List<(Collider c, Bounds b, Rigidbody rb)>();
@@ -74,20 +76,52 @@ namespace UnityEngine
                 for (int j = i + 1; j < live.Count; j++)
                 {
                     var a = live[i]; var b = live[j];
-                    if (!a.c.isTrigger && !b.c.isTrigger) continue;
                     if ((object)a.rb == null && (object)b.rb == null) continue;
                     if ((object)a.rb != null && ReferenceEquals(a.rb, b.rb)) continue;
+                    bool trigger = a.c.isTrigger || b.c.isTrigger;
+                    if (!trigger && Dynamic(a.rb) + Dynamic(b.rb) == 0f) continue;
                     if (!a.b.Intersects(b.b)) continue;
+                    if (!trigger) // an earlier pair may have moved the body
+                    {
+                        (a.b, b.b) = (a.c.bounds, b.c.bounds);
+                        if (!a.b.Intersects(b.b)) continue;
+                    }
                     var key = (a.c, b.c);
                     now.Add(key);
-                    Send(s_pairs.Contains(key) || s_pairs.Contains((b.c, a.c)) ? "OnTriggerStay" : "OnTriggerEnter", a.c, b.c);
+                    bool was = s_pairs.Contains(key) || s_pairs.Contains((b.c, a.c));
+                    if (trigger) Send(was ? "OnTriggerStay" : "OnTriggerEnter", a.c, b.c);
+                    else Collide(was ? "OnCollisionStay" : "OnCollisionEnter", a, b);
                 }
             foreach (var old in s_pairs)
             {
                 if (now.Contains(old) || now.Contains((old.Item2, old.Item1))) continue;
-                if (alive.Contains(old.Item1) && alive.Contains(old.Item2)) Send("OnTriggerExit", old.Item1, old.Item2);
+                if (!alive.Contains(old.Item1) || !alive.Contains(old.Item2)) continue;
+                if (old.Item1.isTrigger || old.Item2.isTrigger) Send("OnTriggerExit", old.Item1, old.Item2);
+                else
+                {
+                    SendTo("OnCollisionExit", old.Item1, new Collision(null, Vector3.zero));
+                    SendTo("OnCollisionExit", old.Item2, new Collision(null, Vector3.zero));
+                }
             }
             s_pairs = now;
+        }
+
+        static float Dynamic(Rigidbody rb) => rb != null && !rb.isKinematic ? 1f / Math.Max(rb.mass, 1e-7f) : 0f;
+
+        // The contact normal is the axis of least overlap, from b toward a; the impulse is what stops the approach.
+        static void Collide(string message, (Collider c, Bounds b, Rigidbody rb) a, (Collider c, Bounds b, Rigidbody rb) b)
+        {
+            Vector3 lo = Vector3.Max(a.b.min, b.b.min), hi = Vector3.Min(a.b.max, b.b.max), overlap = hi - lo, away = a.b.center - b.b.center;
+            Vector3 normal = overlap.y <= overlap.x && overlap.y <= overlap.z ? new Vector3(0f, Mathf.Sign(away.y), 0f)
+                : overlap.x <= overlap.z ? new Vector3(Mathf.Sign(away.x), 0f, 0f) : new Vector3(0f, 0f, Mathf.Sign(away.z));
+            float depth = Math.Min(overlap.x, Math.Min(overlap.y, overlap.z)), ia = Dynamic(a.rb), ib = Dynamic(b.rb);
+            Vector3 closing = (a.rb != null ? a.rb.velocity : Vector3.zero) - (b.rb != null ? b.rb.velocity : Vector3.zero);
+            Vector3 impulse = normal * (Math.Max(0f, -Vector3.Dot(closing, normal)) / (ia + ib));
+            if (ia > 0f) { a.rb.velocity += impulse * ia; a.rb.transform.position += normal * (depth * ia / (ia + ib)); }
+            if (ib > 0f) { b.rb.velocity -= impulse * ib; b.rb.transform.position -= normal * (depth * ib / (ia + ib)); }
+            Vector3 point = (lo + hi) * 0.5f;
+            SendTo(message, a.c, new Collision(new[] { new ContactPoint(point, normal, a.c, b.c) }, impulse));
+            SendTo(message, b.c, new Collision(new[] { new ContactPoint(point, -normal, b.c, a.c) }, -impulse));
         }
 
         // Each side hears about the other, on its own object and on its Rigidbody's object when that differs.
@@ -97,13 +131,13 @@ namespace UnityEngine
             SendTo(message, b, a);
         }
 
-        static void SendTo(string message, Collider self, Collider other)
+        static void SendTo(string message, Collider self, object data)
         {
-            if (self == null || other == null) return;
+            if (self == null || data is Collider other && other == null) return;
             GameObject go = self.gameObject;
-            go.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+            go.SendMessage(message, data, SendMessageOptions.DontRequireReceiver);
             Rigidbody rb = self.attachedRigidbody;
-            if (rb != null && self != null && other != null && rb.gameObject != go) rb.gameObject.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+            if (rb != null && self != null && !(data is Collider gone && gone == null) && rb.gameObject != go) rb.gameObject.SendMessage(message, data, SendMessageOptions.DontRequireReceiver);
         }
     }
 }
