@@ -122,20 +122,27 @@ public class Commands
             }
     }
 
-    // As GameObject.Find; one segment "Name[i]" picks the i-th active child of that name (from 0, as `show` lists
-    // them), for the copies a script instantiates under one parent.
+    // As GameObject.Find; one segment "Name[i]" picks the i-th active child (or scene root) of that name (from 0, as
+    // `show` lists them), for the copies a script instantiates under one parent.
     public static GameObject Find(string path)
     {
         int b = path.IndexOf('['), slash = b < 0 ? -1 : path.LastIndexOf('/', b);
-        if (slash < 0) return GameObject.Find(path);
+        if (b < 0) return GameObject.Find(path);
         int e = path.IndexOf(']', b), n = int.Parse(path.Substring(b + 1, e - b - 1), CultureInfo.InvariantCulture);
-        var parent = GameObject.Find(path.Substring(0, slash));
+        var parent = slash < 0 ? null : GameObject.Find(path.Substring(0, slash));
         string name = path.Substring(slash + 1, b - slash - 1), rest = path.Substring(e + 1).TrimStart('/');
-        if (parent != null)
-            foreach (Transform c in parent.transform)
-                if (c.gameObject.activeSelf && c.name == name && n-- == 0)
-                    return rest.Length == 0 ? c.gameObject : c.Find(rest) is Transform t && t.gameObject.activeInHierarchy ? t.gameObject : null;
+        var children = slash < 0 ? Roots().Select(r => r.transform) : parent != null ? parent.transform.Cast<Transform>() : Enumerable.Empty<Transform>();
+        foreach (Transform c in children)
+            if (c.gameObject.activeSelf && c.name == name && n-- == 0)
+                return rest.Length == 0 ? c.gameObject : c.Find(rest) is Transform t && t.gameObject.activeInHierarchy ? t.gameObject : null;
         return null;
+    }
+
+    static IEnumerable<GameObject> Roots()
+    {
+        for (int i = 0; i < UnityEngine.SceneManagement.SceneManager.sceneCount; i++)
+            foreach (var root in UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects())
+                yield return root;
     }
 
     static Vector2 ScreenPosition(GameObject go)
@@ -156,9 +163,8 @@ public class Commands
             Show(go.transform, 0, sb);
         }
         else
-            for (int i = 0; i < UnityEngine.SceneManagement.SceneManager.sceneCount; i++)
-                foreach (var root in UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects())
-                    if (root.activeSelf) Show(root.transform, 0, sb);
+            foreach (var root in Roots())
+                if (root.activeSelf) Show(root.transform, 0, sb);
         return sb.ToString();
     }
 
