@@ -23,8 +23,15 @@ public class Commands
 
     public Commands(TextWriter output) { m_out = output; }
 
-    // Runs one command; returns the seconds the loop should wait before the next one.
+    // Runs one command; returns the seconds the loop should wait before the next one. An exception that the game's
+    // code throws is logged and the run goes on, as Unity's event system does.
     public float Execute(string line)
+    {
+        try { return Run(line); }
+        catch (Exception e) { Debug.LogException(e); return 0f; }
+    }
+
+    float Run(string line)
     {
         line = line.Trim();
         if (line.Length == 0 || line.StartsWith("#")) return 0f;

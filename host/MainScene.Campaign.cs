@@ -72,7 +72,7 @@ public static partial class MainScene
         label.GameMode = ModeSelector;
         label.TextToChange = label.GetComponent<TextMeshProUGUI>();
         BuildAR(start);
-        Ui.Button("BackButton", select.gameObject, () => AppState.GotoStateObject(Home), "Back");
+        Ui.Button("BackButton", select.gameObject, () => AppState.GotoStateObject(Home), "Back").gameObject.AddComponent<AndroidBack>();
 
         string[] botNames = { "Rusty", "Blaze", "Nitro" };
         foreach (var track in GameAssets.Tracks)

@@ -141,7 +141,7 @@ public static partial class MainScene
     {
         var screen = Ui.Obj(name, AppState.gameObject);
         Ui.Button(name + "Button", menu, () => AppState.GotoStateObject(screen), name);
-        Ui.Button("BackButton", screen, AppState.GoBack, "Back");
+        Ui.Button("BackButton", screen, AppState.GoBack, "Back").gameObject.AddComponent<AndroidBack>();
         Ui.Label("Currency", screen).gameObject.AddComponent<CurrencyTracker>();
         return screen;
     }

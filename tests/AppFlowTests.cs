@@ -160,6 +160,19 @@ public class AppFlowTests
         h.Run("click AppState/Home/Multiplayer", "key Escape");
         Assert.Null(GameObject.Find("AppState/Home/ModeConfirm"));
         Assert.Equal("Home", MainScene.AppState.CurStateName);
+        foreach (var screen in new[] { "Garage", "Tracks", "Krystals" })
+        {
+            if (Commands.Find("AppState/Home/ShopMenu") == null) h.Run("click AppState/Home/ShopButton");
+            h.Run("click AppState/Home/ShopMenu/" + screen + "Button");
+            Assert.Equal(screen, MainScene.AppState.CurStateName);
+            h.Run("key Escape");
+            Assert.Equal("Home", MainScene.AppState.CurStateName);
+        }
+        MainScene.Profile.DisableTutorial();
+        h.Run("click AppState/Home/Singleplayer");
+        Assert.Equal("Campaign", MainScene.AppState.CurStateName);
+        h.Run("key Escape");
+        Assert.Equal("Home", MainScene.AppState.CurStateName);
     }
 
     [Fact]

@@ -205,6 +205,7 @@ public class DevToolsTests : IDisposable
             var shown = h.Run("show " + picker);
             Assert.Contains("BuildTracks\n    TrackButton(Clone)\n      Text \"TrackDesert\"\n    TrackButton(Clone)\n      Text \"TrackHarbour\"\n  ServerTracks\n", shown);
             Assert.DoesNotContain("manifest", shown);
+            h.Run("click " + picker + "/ServerTracks/TrackButton(Clone)"); // no track of that name: the game's code throws, the run goes on
             h.Run("click " + picker + "/BuildTracks/TrackButton(Clone)[1]");
             Until(() => SceneManager.GetSceneByName("TrackHarbour").IsValid());
         }

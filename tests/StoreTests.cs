@@ -129,8 +129,8 @@ public class StoreTests
         Assert.Equal(4, MainScene.Profile.Currency);
         Assert.False(Active("Ads/AdRaycastBlocker"));
 
-        ShowAdPlacementContent.StandInResult = ShowResult.Skipped;
-        try { h.Run($"click {K}Packs/AdButton"); } finally { ShowAdPlacementContent.StandInResult = ShowResult.Finished; }
+        Environment.SetEnvironmentVariable("ADS_RESULT", "Skipped");
+        try { h.Run($"click {K}Packs/AdButton"); } finally { Environment.SetEnvironmentVariable("ADS_RESULT", null); }
         Assert.Equal(4, MainScene.Profile.Currency);
         Assert.False(Active("Ads/AdRaycastBlocker"));
     }
@@ -156,6 +156,13 @@ public class StoreTests
         Assert.Equal(10, MainScene.Profile.Currency);
         Assert.False(Active(S));
         Assert.StartsWith("iOS kart\n", SA.iOS.Social.ISN_UIActivityViewController.StandInPresented[^1].Text);
+
+        // A failed share pays nothing and the dialog stays.
+        MainScene.ShareUI.SetActive(true);
+        Environment.SetEnvironmentVariable("IOS_SHARE_ERROR", "cancelled");
+        try { h.Run($"click {S}/ShareIOSButton"); } finally { Environment.SetEnvironmentVariable("IOS_SHARE_ERROR", null); }
+        Assert.Equal(10, MainScene.Profile.Currency);
+        Assert.True(Active(S));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for Stan's Assets' ISN_UIActivityViewController (the iOS share sheet): there is no share sheet here; what it is
-// given is recorded and printed, and it answers that the share completed.
+// given is recorded and printed, and it answers that the share completed, or, when the setting IOS_SHARE_ERROR
+// (environment variable) holds a message, that it failed with that error.
 using System;
 using System.Collections.Generic;
 using SA.Foundation.Templates;
@@ -9,6 +10,7 @@ namespace SA.iOS.Social
 {
     public class ISN_UIActivityViewControllerResult : SA_Result
     {
+        public ISN_UIActivityViewControllerResult(SA_Error error = null) : base(error) { }
         public bool Completed { get; internal set; }
         public string ActivityType { get; internal set; }
     }
@@ -29,7 +31,9 @@ namespace SA.iOS.Social
         {
             StandInPresented.Add(this);
             Debug.Log("[Share] " + Text.Replace("\n", " ") + " (" + Images.Count + " image(s))");
-            if (callback != null) callback(new ISN_UIActivityViewControllerResult { Completed = true, ActivityType = "StandIn" });
+            string error = Environment.GetEnvironmentVariable("IOS_SHARE_ERROR");
+            if (callback != null) callback(string.IsNullOrEmpty(error) ? new ISN_UIActivityViewControllerResult { Completed = true, ActivityType = "StandIn" }
+                : new ISN_UIActivityViewControllerResult(new SA_Error(1, error)));
         }
     }
 }

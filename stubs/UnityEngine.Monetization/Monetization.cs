@@ -1,5 +1,6 @@
 // Stand-in for Unity Ads' UnityEngine.Monetization API: no ad network is here. After Initialize, Unity's default placements
-// ("video", "rewardedVideo") are Ready at once; showing an ad reports ShowAdPlacementContent.StandInResult (default Finished).
+// ("video", "rewardedVideo") are Ready at once; showing an ad reports the result that the setting ADS_RESULT names
+// (environment variable: Finished, Skipped or Failed; Finished when unset).
 using System;
 using System.Collections.Generic;
 
@@ -34,15 +35,13 @@ namespace UnityEngine.Monetization
 
     public class ShowAdPlacementContent : PlacementContent
     {
-        // Stand-in only: the result every shown ad reports. Only tests may change it.
-        public static ShowResult StandInResult = ShowResult.Finished;
-
         public void Show(ShowAdFinishCallback finishCallback = null) { Show(new ShowAdCallbacks { finishCallback = finishCallback }); }
 
         public void Show(ShowAdCallbacks showAdCallbacks)
         {
             if (ready && showAdCallbacks.startCallback != null) showAdCallbacks.startCallback();
-            if (showAdCallbacks.finishCallback != null) showAdCallbacks.finishCallback(ready ? StandInResult : ShowResult.Failed);
+            var result = Enum.TryParse(Environment.GetEnvironmentVariable("ADS_RESULT"), true, out ShowResult set) ? set : ShowResult.Finished;
+            if (showAdCallbacks.finishCallback != null) showAdCallbacks.finishCallback(ready ? result : ShowResult.Failed);
         }
     }
 

@@ -12,6 +12,7 @@ namespace UnityEngine
         public static void Log(object message) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
+        public static void LogException(Exception exception) => Lifecycle.LogException(exception);
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 
         internal static void Write(LogType type, object message, string stackTrace = "")
