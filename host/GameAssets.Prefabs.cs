@@ -1,5 +1,5 @@
 // The prefabs: a skin per VehicleDesc (VehicleDesc.Prefab), the player's, the bots' and the results screen's vehicles
-// (the last without car audio; Rigidbody, VehicleDrive with four suspensions and capsule colliders, aim, lap progress, power, skin swapper, effects;
+// (the last without car audio and X-ray copies; the player's with its aim line; Rigidbody, VehicleDrive with four suspensions and capsule colliders, aim, lap progress, power, skin swapper, effects;
 // bots also AIControl and AIPowerControl), the arcade collectable and the PowerUpSystem; kept in statics for the
 // scene builders. The first track is a one-lap sprint.
 using StandIn;
@@ -20,7 +20,9 @@ public static partial class GameAssets
         PlayerVehicle = Engine.CreatePrefab("PlayerVehicle", go =>
         {
             go.tag = VehicleDrive.SingleplayerVehicleTag;
-            Vehicle(go).SetSavedDriveMode = true;
+            var drive = Vehicle(go);
+            drive.SetSavedDriveMode = true;
+            AimLine(drive);
         });
         BotVehicle = Engine.CreatePrefab("BotVehicle", go =>
         {
@@ -38,7 +40,7 @@ public static partial class GameAssets
         });
     }
 
-    static VehicleDrive Vehicle(GameObject go, bool audio = true)
+    static VehicleDrive Vehicle(GameObject go, bool racing = true)
     {
         var body = go.AddComponent<Rigidbody>();
         body.drag = 1f;
@@ -60,11 +62,40 @@ public static partial class GameAssets
         drive.SuspensionBwdLft = Suspension("SuspensionBwdLft", go, drive);
         drive.SuspensionBwdRgt = Suspension("SuspensionBwdRgt", go, drive);
         go.AddComponent<VehiclePower>().PowerSystem = Powers;
-        go.AddComponent<VehicleSkinSwapper>().VehicleSkinParent = Ui.Obj("Skin", go).transform;
+        var skin = go.AddComponent<VehicleSkinSwapper>().VehicleSkinParent = Ui.Obj("Skin", go).transform;
         go.AddComponent<VehicleEffects>();
         VehicleParts(go, drive);
-        if (audio) MainScene.AddCarAudio(go);
+        if (racing)
+        {
+            MainScene.AddCarAudio(go);
+            skin.gameObject.AddComponent<XRayClone>().XRayMat = new Material(Shader.Find("XRay"));
+        }
         return drive;
+    }
+
+    // The player's aim line (VehicleAimLine): the vehicle marker with its tip and the joystick arrow, the crosshair and
+    // the line from the tip to it; the marker and crosshair change colour while driving.
+    static void AimLine(VehicleDrive drive)
+    {
+        var line = Ui.Obj("AimLine", drive.gameObject).AddComponent<VehicleAimLine>();
+        line.drive = drive;
+        line.aim = drive.aim;
+        line.VehicleMarker = Ui.Obj("Marker", line.gameObject).transform;
+        line.VehicleMarkerArrowTip = Ui.Obj("Tip", line.VehicleMarker.gameObject).transform;
+        line.VehicleMarkerArrowTip.localPosition = Vector3.forward;
+        line.CrosshairArrowJoystick = Ui.Obj("JoystickArrow", line.VehicleMarker.gameObject, false).transform;
+        line.CrosshairTransform = Ui.Obj("Crosshair", line.gameObject, false).transform;
+        line.CrosshairInScene = Ui.Obj("InScene", line.CrosshairTransform.gameObject).transform;
+        line.LineRend = Ui.Obj("Line", line.gameObject, false).AddComponent<LineRenderer>();
+        line.LineRend.sharedMaterial = new Material(Shader.Find("AimLine"));
+        line.RenderersThatChangesColorWhenDriving = new Renderer[] { Marker(line.VehicleMarker), Marker(line.CrosshairTransform) };
+    }
+
+    static Renderer Marker(Transform t)
+    {
+        var renderer = t.gameObject.AddComponent<MeshRenderer>();
+        renderer.sharedMaterial = new Material(Shader.Find("Marker"));
+        return renderer;
     }
 
     static CapsuleCollider Capsule(string name, GameObject vehicle)

@@ -3,7 +3,9 @@
 // track's ContentFrame for the content camera. "AR/Placement" runs while the place-AR start button shows: ARPlacement
 // with its probe, the scale boost slider, ARSupportCheck and the table the device camera sees when there is no AR
 // (its fake feature points). The start button anchors the placement cube ("AR/Anchor" follows the session's anchor).
-// "AR/Tracking" is ARTrackingUI. The host's `ar` command plays the device (ARDevice; `--ar` starts with one).
+// "AR/Tracking" is ARTrackingUI; "AR/VehicleIndicator" and "AR/CheckpointIndicator" point at the local car and its next
+// checkpoint when they are off the content camera's view; "AR/Placement/PlacementDebug" draws the placement's
+// histogram in development builds. The host's `ar` command plays the device (ARDevice; `--ar` starts with one).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -51,6 +53,13 @@ public static partial class MainScene
         var table = Ui.Obj("Table", placement.gameObject).AddComponent<BoxCollider>();
         table.center = new Vector3(0f, -0.02f, 0.3f);
         table.size = new Vector3(1.6f, 0.04f, 1f);
+        var placementDebug = Ui.Obj("PlacementDebug", placement.gameObject);
+        placementDebug.AddComponent<DisableInRelease>();
+        placementDebug.AddComponent<ARPlacementDebug>().placement = placement;
+
+        Proxy.LocalVehicleIndicator = Indicator("VehicleIndicator", ar, rig.TargetCamera);
+        Proxy.LocalCheckpointIndicator = Indicator("CheckpointIndicator", ar, rig.TargetCamera);
+        Tutorial.GetComponent<TutorialProxyInMainScene>().ContentCamera = rig.TargetCamera;
 
         var ui = Ui.Obj("Tracking", ar).AddComponent<ARTrackingUI>();
         ui.Session = session;
@@ -66,6 +75,15 @@ public static partial class MainScene
 
         placeARStart.gameObject.AddComponent<ActivationProxy>().Target = placement.gameObject;
         placeARStart.onClick.AddListener(() => session.PlaceAnchor(placement.PlacementCube.transform));
+    }
+
+    // An OffscreenIndicator whose pointer shows, at the screen's edge, where its target lies off the camera's view.
+    public static OffscreenIndicator Indicator(string name, GameObject parent, Camera camera)
+    {
+        var indicator = Ui.Obj(name, parent).AddComponent<OffscreenIndicator>();
+        indicator.Camera = camera;
+        indicator.OffscreenPointer = Ui.Add<RectTransform>("Pointer", indicator.gameObject).transform;
+        return indicator;
     }
 
     // `ar state NAME` (an ARSystemState, or a TrackingState while the session tracks), `ar points X,Y,Z ...` (the

@@ -1,8 +1,8 @@
 // The single-player campaign: the "Campaign" state under AppState (GameModeSelector.CampaignOffline) holding the race
 // manager, the track information (bots and rewards per track and difficulty), a vehicle tracker and its own state
-// machine: TrackSelect (track list with buy panels, difficulty buttons with the reward text, start), Load, Race (the HUD)
-// and Result (loads the "Results" scene); the home's Singleplayer button enters it, its start button goes through
-// TutorialCondition to GameModeSelector.StartActiveGameMode (the place-AR step: MainScene.AR.cs). Also the home's daily
+// machine: TrackSelect (track list with buy panels, difficulty buttons with the reward text, start), Load, Race (the HUD
+// and the cinematic over the cars before the start) and Result (loads the "Results" scene); the home's Singleplayer
+// button enters it, its start button goes through SingleplayerTrackSelectCondition (an owned track) and TutorialCondition to GameModeSelector.StartActiveGameMode (the place-AR step: MainScene.AR.cs). Also the home's daily
 // challenge panel.
 using System.Collections.Generic;
 using UnityEngine;
@@ -66,7 +66,12 @@ public static partial class MainScene
         var start = Ui.Button("StartButton", select.gameObject, null, "");
         select.PlaceARButtonObject = start.gameObject;
         var condition = start.gameObject.AddComponent<TutorialCondition>();
-        start.onClick.AddListener(condition.Evaluate);
+        var owned = start.gameObject.AddComponent<SingleplayerTrackSelectCondition>();
+        start.onClick.AddListener(owned.Evaluate);
+        owned.OnTrackOwned = new UnityEngine.Events.UnityEvent();
+        owned.OnTrackOwned.AddListener(condition.Evaluate);
+        owned.OnTrackNotOwned = new UnityEngine.Events.UnityEvent();
+        owned.OnTrackNotOwned.AddListener(() => start.gameObject.SetActive(false));
         condition.OnTutorialEnabled.AddListener(() => AppState.GotoStateObject(Tutorial));
         var label = start.transform.Find("Text").gameObject.AddComponent<PlaceARStartButtonTextChanger>();
         label.GameMode = ModeSelector;
@@ -92,6 +97,9 @@ public static partial class MainScene
         Ui.Label("Text", race.LoadObject, "Loading track...");
         race.RaceObject = Ui.Obj("Race", campaign);
         BuildRaceHud(race, race.RaceObject);
+        var cinematic = Ui.Obj("Cinematic", race.RaceObject).AddComponent<SingleplayerCinematic>();
+        cinematic.MainCamera = ARRig.TargetCamera;
+        cinematic.CinematicCamera = Ui.Obj("CinematicCamera", cinematic.gameObject, false).AddComponent<Camera>();
         race.ResultObject = Ui.Obj("Result", campaign);
         var results = race.ResultObject.AddComponent<StateScene>();
         results.SceneName = ResultsScene;

@@ -1,6 +1,6 @@
 // The developers' overlays of the main scene, hidden in release builds (DisableInRelease; `--dev` or DEBUG_BUILD=1
-// makes a development build): line, text and dot renderers, the on-screen log, the frame counter, spectator mode
-// and buttons that open the developer scenes.
+// makes a development build): line, text and dot renderers, the on-screen log, the frame counter, spectator mode,
+// the skin picker (the skin raced) and buttons that open the developer scenes.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -29,6 +29,11 @@ public static partial class MainScene
         var spectator = Ui.Obj("Spectator", DevTools).AddComponent<SpectatorMode>();
         spectator.enabled = false;
         Ui.Button("SpectatorMode", DevTools, () => spectator.enabled = true, "Spectator mode");
+        var skins = Ui.Obj("SkinSelect", DevTools).AddComponent<VehicleDevSkinSelect>();
+        skins.LocalPlayerProxy = Proxy;
+        skins.SkinNameText = Ui.Add<Text>("SkinName", skins.gameObject);
+        Ui.Button("NextSkin", skins.gameObject, skins.NextSkin, "Next skin");
+        Ui.Button("PreviousSkin", skins.gameObject, skins.PreviousSkin, "Previous skin");
         foreach (var scene in new[] { VehicleLabScene.Name, DevScenes.Samples, DevScenes.Matchmaker })
             Ui.Button(scene, DevTools, () => SceneManager.LoadSceneAsync(scene, LoadSceneMode.Single), scene);
     }

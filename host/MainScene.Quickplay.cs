@@ -129,6 +129,7 @@ public static partial class GameAssets
         MainScene.NetPlayer(go).IsVehicle = true;
         var drive = Vehicle(go);
         drive.SetSavedDriveMode = true;
+        AimLine(drive);
         var sync = drive.net = go.AddComponent<VehicleNetSync>();
         sync.drive = drive;
         sync.aim = drive.aim;

@@ -1,7 +1,7 @@
 // The track scenes (the scenes TrackDesc.SceneName names), made in code: a rectangular loop of 2*halfX by 2*halfZ metres
 // around the origin, driven anticlockwise seen from above (east along the south side first). Ground collider with walls, spawn
 // points behind the finish (also the online start positions), the LevelPath nodes, trigger checkpoints across the road
-// (index 0 the finish), power crystals, arcade collectable spawns with the score board, the ContentFrame and the ActiveVehiclesTracker.
+// (index 0 the finish) with bobbing markers, power crystals, arcade collectable spawns with the score board, the ContentFrame and the ActiveVehiclesTracker.
 using UnityEngine;
 
 public static class TrackScenes
@@ -44,6 +44,7 @@ public static class TrackScenes
             var box = gate.AddComponent<BoxCollider>();
             box.isTrigger = true;
             box.size = new Vector3(12f, 3f, 1f);
+            Ui.Obj("Marker", gate).AddComponent<CheckpointBobber>().transform.localPosition = Vector3.up * 3f;
         }
 
         foreach (var at in new[] { new Vector3(halfX * 0.5f, 0.3f, -halfZ), new Vector3(-halfX * 0.5f, 0.3f, halfZ) })
@@ -74,6 +75,23 @@ public static class TrackScenes
         frame.AddComponent<ContentFrame>();
         Ui.Obj("Vehicles").AddComponent<ActiveVehiclesTracker>();
         MainScene.AddTrackAudio(halfX, halfZ);
+    }
+
+    // A speaker beside the road that jumps up while a car drives through the trigger in front of it (SpeakerJumpTrigger).
+    public static void SpeakerJump(Vector3 at)
+    {
+        var trigger = Ui.Obj("SpeakerJump").AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.size = new Vector3(4f, 2f, 4f);
+        trigger.transform.position = at;
+        var jump = trigger.gameObject.AddComponent<SpeakerJumpTrigger>();
+        jump.boomboxSpeaker = Ui.Obj("Speaker");
+        jump.boomboxSpeaker.transform.position = at + new Vector3(0f, 0f, 4f);
+        jump.boomboxSpeaker.AddComponent<Rigidbody>().isKinematic = true;
+        jump.boopPositionCharge = Ui.Obj("SpeakerCharge");
+        jump.boopPositionCharge.transform.position = at + new Vector3(0f, -0.3f, 4f);
+        jump.boopPositionUp = Ui.Obj("SpeakerUp");
+        jump.boopPositionUp.transform.position = at + new Vector3(0f, 1.5f, 4f);
     }
 
     static void Place(GameObject go, Vector3 position, Vector3 forward)

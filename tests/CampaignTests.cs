@@ -55,7 +55,14 @@ public class CampaignTests
         h.Run("down " + Stick, "drag " + Stick + " 100 0", "wait 3.6");
         Assert.True((Player.transform.position - spawn).magnitude < 0.05f);
 
-        var hud = h.Run(Lap.Skip(3).Prepend("wait 1.5").Append("show " + Hud).ToArray());
+        // The aim line fits the joystick; the indicators follow the car and its next checkpoint (the second gate).
+        var car = h.Run(Lap.Skip(3).Take(2).Prepend("wait 1.5").Append("show " + Player.name).ToArray());
+        Has(car, "AimLine\n    Marker\n      Tip\n      JoystickArrow\n");
+        Assert.DoesNotContain("Crosshair", car);
+        Assert.Equal((Player.transform, "Checkpoint1"), (MainScene.Proxy.LocalVehicleIndicator.ObjectToTrack, MainScene.Proxy.LocalCheckpointIndicator.ObjectToTrack.name));
+
+        var hud = h.Run(Lap.Skip(5).Append("show " + Hud).ToArray());
+        Assert.DoesNotContain("AimLine", h.Run("show " + Player.name));
         Assert.True(Player.GetComponent<VehicleLapProgress>().FinishedRace);
         Has(hud, "Position \"1st\"", "FinishTime", "ContinueButton");
         Assert.DoesNotContain("Joystick", hud);
@@ -86,6 +93,7 @@ public class CampaignTests
         Player.GetComponent<VehicleCollision>().Wall.OnEnter.AddListener(() => walls++);
         h.Run("touch begin 451 320", "touch move 451 320", "wait 2.5");
         Assert.True(walls == 1 && Player.transform.position.z > -21f, Player.transform.position.ToString());
+        Has(h.Run("show " + Player.name + "/AimLine"), "Crosshair\n    InScene\n  Line\n");
         h.Run("touch move 1035 834", "wait 2", "touch move 790 1200", "wait 1.5", "touch move 75 1066", "wait 2.9",
             "touch move 230 651", "wait 1.6", "touch move 1035 834", "wait 3", "touch end");
         Assert.True(Player.GetComponent<VehicleLapProgress>().FinishedRace, Player.transform.position.ToString());
