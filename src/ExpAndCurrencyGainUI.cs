@@ -68,6 +68,7 @@ public class ExpAndCurrencyGainUI : MonoBehaviour
             if (value > m_expGain)
             {
                 m_startExp = PlayerProxy.LocalPlayerProfile.Exp - value;
+                m_newExp = 0;
                 float expBetweenLevels = (PlayerProxy.LocalPlayerProfile.ExpBetweenLevels);
                 int newLevel = Mathf.FloorToInt(m_startExp / expBetweenLevels);
                 LevelText.text = newLevel.ToString();

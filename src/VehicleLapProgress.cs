@@ -161,7 +161,7 @@ public partial class VehicleLapProgress : MonoBehaviour
 
 	public void ProcessCheckpoint( Checkpoint checkpoint )
 	{
-		if( Slot && Slot.FinishedRace )
+		if( FinishedRace || (Slot && Slot.FinishedRace) )
 			 return;
 
 		if( checkpoint.Index != ActiveCheckpointIndex )

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -105,17 +106,21 @@ public class CampaignTests
     {
         var h = Campaign();
         int currency = P.Currency, exp = P.Exp;
+        P.SetTrackWithDifficultyCompleted("track-desert", SingleplayerDifficulty.Difficulty.Easy);
+        h.Run("click " + Item + "/Select", "click " + Sel + "/Difficulty/Normal");
         Start(h);
         h.Run(Lap);
-        var results = h.Run("click " + Hud + "/ContinueButton", "wait 2.6", "show Results");
-        Has(results, "Name \"" + P.playerName + "\"", "Name \"Rusty\"");
+        // Continue a second after the finish: the bots are finished then, once each, though one coasts over the line after.
+        var results = h.Run("wait 0.3", "click " + Hud + "/ContinueButton", "wait 2.6", "show Results");
+        Has(results, "Name \"" + P.playerName + "\"", "Place2\n    Number \"2\"", "Place3\n    Number \"3\"");
+        Assert.Equal(1, Regex.Matches(results, "Name \"Rusty\"").Count);
         Assert.Matches("Place1\n.*\n.*\n    Time \"[0-9.]+\"", results);
-        Assert.DoesNotContain("Place3\n    Number", results);
+        Assert.DoesNotContain("Place4\n    Number", results);
         Assert.False(Loaded("TrackDesert"));
-        Assert.Equal((currency + 5, exp + 10, 1, 0), (P.Currency, P.Exp, P.MatchesWon, P.MatchesLost));
-        Assert.True(P.GetTrackWithDifficultyCompleted("track-desert", "Easy"));
-        Has(h.Run("wait 2", "show Results/Gain"), "CurrencyGained \"+5\"");
-        Has(h.Run("wait 2", "show Results/Gain"), "Currency \"" + (currency + 5) + "\"");
+        Assert.Equal((currency + 10, exp + 20, 1, 0), (P.Currency, P.Exp, P.MatchesWon, P.MatchesLost));
+        Assert.True(P.GetTrackWithDifficultyCompleted("track-desert", "Normal"));
+        Has(h.Run("wait 2", "show Results/Gain"), "CurrencyGained \"+10\"");
+        Has(h.Run("wait 2", "show Results/Gain"), "Currency \"" + (currency + 10) + "\"");
 
         h.Run("click Results/ContinueButton", "wait 0.1");
         Assert.Equal("Home", MainScene.AppState.CurStateName);
@@ -147,12 +152,14 @@ public class CampaignTests
         Has(h.Run("click AppState/Home/ChallengeButton", "show " + Panel), "Progress: " + (goal - 1) + "/" + goal);
 
         int currency = P.Currency;
+        P.Exp = 195 - 10 - challenge.ExpReward; // the race's and the challenge's exp end just short of level 2
         h.Run("click AppState/Home/Singleplayer");
         Start(h);
         h.Run(Lap);
         Has(h.Run("click " + Hud + "/ContinueButton", "wait 2.6", "show Results/Challenge"), "Progress \"Progress: " + goal + "/" + goal + "\"");
         Assert.Equal(currency + 5 + challenge.KrystalReward, P.Currency);
         Has(h.Run("wait 5.5", "show Results/Gain"), "Currency \"" + P.Currency + "\"");
+        Has(h.Run("wait 2", "show Results/Gain"), "Level \"" + P.Level + "\"");
         Has(h.Run("click Results/ContinueButton", "click AppState/Home/ChallengeButton", "show " + Panel), "NoChallenge");
     }
 
