@@ -1,4 +1,4 @@
-// The wallet's vehicles (issue 7), in the Resources "Vehicles" but out of the store's own list (not shown, never
+// The wallet's vehicles, in the Resources "Vehicles" but out of the store's own list (not shown, never
 // bought): the three NFT vehicles, whose ID is the asset description BlockchainManager looks up, and the kart every
 // kitty drives (VehicleStoreUI.KittyDesc).
 using StandIn;

@@ -65,7 +65,6 @@ public partial class RaceResults : MonoBehaviour {
             ResultSlots[slotO].PlayerVehicle = p;
 
             ResultSlots[slotO].PlayerNameText.text = singleplayerRaceManager.FinishedVehicles[slotO].Name;
-            ResultSlots[slotO].TimeText.text = singleplayerRaceManager.FinishedVehicles[slotO].Time.ToString("F3");
             p.GetComponent<VehicleSkinSwapper>().SetSkin(singleplayerRaceManager.FinishedVehicles[slotO].VehicleDesc.ID);
             p.GetComponent<VehicleSkinSwapper>().SetColor(singleplayerRaceManager.FinishedVehicles[slotO].VehicleColor);
 

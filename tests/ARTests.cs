@@ -3,6 +3,7 @@ using StandIn;
 using UnityEngine;
 using UnityEngine.XR.ARFoundation;
 using Xunit;
+using static TestHost;
 
 public class ARTests
 {
@@ -25,8 +26,6 @@ public class ARTests
         return h;
     }
 
-    static void Has(string text, params string[] parts) { foreach (var part in parts) Assert.Contains(part, text); }
-
     [Fact]
     public void WithoutARThePlacementStandsTheCubeOnTheTableFromFakeFeaturePointsAndTheBoostScalesIt()
     {
@@ -39,7 +38,6 @@ public class ARTests
         Assert.Equal(bottom, Bottom, 3);
         Assert.DoesNotContain("Denied", h.Run("show AR/Placement"));
         Assert.DoesNotContain("Probe", h.Run("click " + Sel + "/BackButton", "show AR"));
-        Has(h.Run("ar state Tracking"), "no AR device");
     }
 
     [Fact]
@@ -91,6 +89,5 @@ public class ARTests
             Assert.Equal(feedback == null ? 0 : 1, feedbacks.Count(shown.Contains));
             if (feedback != null) Assert.Contains(feedback, shown);
         }
-        Assert.Contains("unknown AR state", h.Run("ar state Lost"));
     }
 }

@@ -3,7 +3,6 @@ using FMOD.Studio;
 using FMODUnity;
 using UnityEngine;
 using Xunit;
-using static SingleplayerDifficulty;
 
 public class AudioTests
 {
@@ -32,16 +31,11 @@ public class AudioTests
     }
 
     // A single-player race on the desert track against three bots, at the end of its countdown.
-    static TestHost Race(int laps, System.Action setup = null)
+    static TestHost Race(int laps)
     {
-        var h = new TestHost();
-        setup?.Invoke();
+        var h = TestHost.Campaign(2);
         GameAssets.Tracks[0].Laps = laps;
-        MainScene.Profile.DisableTutorial();
-        MainScene.Profile.SetTrackWithDifficultyCompleted(GameAssets.Tracks[0].ID, Difficulty.Easy);
-        MainScene.Profile.SetTrackWithDifficultyCompleted(GameAssets.Tracks[0].ID, Difficulty.Normal);
-        h.Run("wait 2.5", "click AppState/EULA/Accept", "click AppState/Home/Singleplayer",
-            "click AppState/Campaign/TrackSelect/Scroller/TrackItem(Clone)/Select", "click AppState/Campaign/TrackSelect/StartButton", "wait 5");
+        h.StartDesert(5f);
         return h;
     }
 
@@ -129,12 +123,7 @@ public class AudioTests
     [Fact]
     public void CollisionsPlayImpactSoundsThroughVehicleCollisionEvents()
     {
-        VehicleCollision collision = null;
-        var h = Race(3, () => // the vehicle prefab's VehicleCollision (issue 5) with wall contacts on layer 9
-        {
-            collision = GameAssets.PlayerVehicle.GetComponent<VehicleCollision>() ?? GameAssets.PlayerVehicle.AddComponent<VehicleCollision>();
-            collision.Wall.layers = 1 << 9;
-        });
+        var h = Race(3);
         var wall = new GameObject("Wall") { layer = 9 }.AddComponent<BoxCollider>();
         var player = MainScene.Proxy.LocalVehicle;
         player.SendMessage("OnCollisionEnter", new Collision(new[] { new ContactPoint(player.transform.position, -Vector3.right, null, wall) }, new Vector3(0f, 0f, 2.75f)));

@@ -14,6 +14,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static TestHost;
 using Object = UnityEngine.Object;
 
 public class DevToolsTests : IDisposable
@@ -32,14 +33,6 @@ public class DevToolsTests : IDisposable
     }
 
     static GameObject Tool(string name) => MainScene.DevTools.transform.Find(name).gameObject;
-
-    // Frames with a little real time between them (the service answers on another thread), at most 15 s.
-    static void Until(Func<bool> done)
-    {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < 15) { Thread.Sleep(5); Engine.Step(Engine.DefaultDeltaTime); }
-        Assert.True(done());
-    }
 
     [Fact]
     public void VehicleLabSwapsSkinsJumpsOrbitsZoomsMakesBotsAndLinesTheSpawn()

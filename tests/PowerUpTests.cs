@@ -6,7 +6,7 @@ using static VehicleCollision.CollisionType;
 
 public class PowerUpTests
 {
-    const string Hud = "AppState/Campaign/Race", Stick = Hud + "/Steering/Joystick", Sel = "AppState/Campaign/TrackSelect";
+    const string Hud = "AppState/Campaign/Race", Stick = Hud + "/Steering/Joystick";
     static GameObject Player => MainScene.Proxy.LocalVehicle;
     static GameObject[] Bots => Object.FindObjectsOfType<AIControl>().Select(a => a.gameObject).ToArray();
     static Rigidbody Body(GameObject car) => car.GetComponent<Rigidbody>();
@@ -15,12 +15,8 @@ public class PowerUpTests
     // A desert race against the difficulty's bots, counting down (the cars stand) until 5.2 s.
     static TestHost Race(float wait = 1.2f, string difficulty = "Easy")
     {
-        var h = new TestHost();
-        Random.InitState(1);
-        h.Run("wait 2.5", "click AppState/EULA/Accept");
-        MainScene.Profile.DisableTutorial();
-        for (int i = 0; i < 2; i++) MainScene.Profile.SetTrackWithDifficultyCompleted("track-desert", (SingleplayerDifficulty.Difficulty)i);
-        h.Run("click AppState/Home/Singleplayer", "click " + Sel + "/Scroller/TrackItem(Clone)/Select", "click " + Sel + "/Difficulty/" + difficulty, "click " + Sel + "/StartButton", "wait " + wait);
+        var h = TestHost.Campaign(2);
+        h.StartDesert(wait, difficulty);
         return h;
     }
 

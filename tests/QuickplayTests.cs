@@ -14,24 +14,15 @@ using StandIn;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
+using static TestHost;
 
 public class QuickplayTests
 {
     const string Q = "AppState/Quickplay", Lobby = Q + "/Lobby", Stick = Q + "/Race/Steering/Joystick";
-    static readonly string[] Lap = { "down " + Stick, "drag " + Stick + " 100 0", "wait 1.3", "drag " + Stick + " 0 100", "wait 1.5",
-        "drag " + Stick + " -100 0", "wait 2.9", "drag " + Stick + " 0 -100", "wait 1.6", "drag " + Stick + " 100 0", "wait 3" };
+    static readonly string[] Lap = TestHost.Lap(Stick);
     static QuickplayManager Man => MainScene.NetMan;
     static PlayerProfile P => MainScene.Profile;
     static string Wait(float s) => "wait " + s.ToString("0.00", CultureInfo.InvariantCulture);
-    static void Has(string text, params string[] parts) { foreach (var part in parts) Assert.Contains(part, text); }
-
-    // Frames with a little real time between them (answers come on other threads), at most `seconds`.
-    static void Until(Func<bool> done, float seconds = 30f)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < seconds) { Engine.Step(Engine.DefaultDeltaTime); Thread.Sleep(5); }
-        Assert.True(done());
-    }
 
     // A player past the EULA and the tutorial whose manager uses the service at the port (by default one started here,
     // with a match name of the test's own: the in-process service keeps other tests' matches).

@@ -13,6 +13,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestHost;
 
 public class WalletTests : IDisposable
 {
@@ -40,14 +41,6 @@ public class WalletTests : IDisposable
     static string Data([CallerFilePath] string test = "") => Path.Combine(Path.GetDirectoryName(test), "Wallet.json");
     static string Text(string path) => Commands.Find(path)?.GetComponent<TMP_Text>().text;
     static PlayerProfile P => MainScene.Profile;
-
-    // Runs frames (the service answers on other threads) until done, at most 5 s.
-    static void Until(Func<bool> done)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done() && clock.ElapsedMilliseconds < 5000) { Engine.Step(Engine.DefaultDeltaTime); Thread.Sleep(5); }
-        Assert.True(done());
-    }
 
     void Enter(string address)
     {

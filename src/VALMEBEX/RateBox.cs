@@ -1,4 +1,4 @@
-// Rate-this-app prompt (the plug-in's popup UI is not in the project, so the prompt is logged): counts sessions and
+// Stand-in for the rate-box plug-in (its popup UI is not in the project, so the prompt is logged): counts sessions and
 // "good" events in PlayerPrefs under the Prefs keys and asks for a review once both pass their thresholds.
 using System;
 using UnityEngine;

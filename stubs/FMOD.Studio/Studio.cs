@@ -9,7 +9,7 @@ namespace FMOD.Studio
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
     public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
 
-    public struct CPU_USAGE { public float dspusage, streamusage, geometryusage, updateusage, studiousage; }
+    public struct CPU_USAGE { public float dspusage, streamusage, geometryusage, updateusage; }
 
     public struct EventInstance
     {
@@ -112,21 +112,6 @@ namespace FMOD.Studio
     {
         internal EventInstance.Data m_event;
         internal string m_name;
-        bool Live { get { return m_event != null && !m_event.Destroyed; } }
-
-        public RESULT setValue(float value)
-        {
-            if (!Live) return RESULT.ERR_INVALID_HANDLE;
-            m_event.Parameters[m_name] = value;
-            return RESULT.OK;
-        }
-        public RESULT getValue(out float value)
-        {
-            value = 0f;
-            if (!Live) return RESULT.ERR_INVALID_HANDLE;
-            m_event.Parameters.TryGetValue(m_name, out value);
-            return RESULT.OK;
-        }
     }
 
     // Event-to-bus routing lives in the FMOD Studio banks, which are not here: the stand-in routes the music events

@@ -85,7 +85,7 @@ namespace StandIn
             Time.s_frameCount++;
             Time.s_unscaledDeltaTime = dt;
             Time.s_unscaledTime += dt;
-            Time.s_deltaTime = dt * Time.s_timeScale;
+            Time.s_deltaTime = dt;
             Time.s_time += Time.s_deltaTime;
             Lifecycle.RunPosted();
             Lifecycle.RunOperations();
@@ -132,9 +132,6 @@ namespace StandIn
             Lifecycle.UnloadAll();
             PlayerPrefs.Save();
         }
-
-        // The application gains or loses focus: OnApplicationFocus(bool) to the live behaviours.
-        public static void Focus(bool focused) => Lifecycle.Broadcast("OnApplicationFocus", focused, false);
 
         // Drops every object, scene, asset, scene builder, invoke, coroutine, pending destroy, network server and client, the FMOD system and the clock.
         public static void Reset()

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
         [NonSerialized] protected List<Delegate> m_calls;
         protected void Add(Delegate call) { if (call == null) return; if (m_calls == null) m_calls = new List<Delegate>(); m_calls.Add(call); }
         protected void Remove(Delegate call) { if (m_calls != null) m_calls.Remove(call); }
-        public void RemoveAllListeners() { if (m_calls != null) m_calls.Clear(); }
         protected Delegate[] Calls() { return m_calls == null ? Array.Empty<Delegate>() : m_calls.ToArray(); }
     }
 

@@ -125,7 +125,6 @@ namespace UnityEngine.Networking
         public virtual void OnStartLocalPlayer() { }
         public virtual void OnStartAuthority() { }
         public virtual void OnNetworkDestroy() { }
-        public virtual int GetNetworkChannel() => 0;
         public virtual float GetNetworkSendInterval() => 0.1f;
     }
 }

@@ -61,12 +61,12 @@ namespace UnityEngine.Networking
             singleton = this;
             if (info != null) matchInfo = info;
             OnStartServer();
-            if (matchInfo != null) NetworkServer.Listen(matchInfo, networkPort); else NetworkServer.Listen(networkPort);
+            bool listening = matchInfo != null ? NetworkServer.Listen(matchInfo, networkPort) : NetworkServer.Listen(networkPort);
             NetworkServer.RegisterHandler(MsgType.Connect, m => OnServerConnect(m.conn));
             NetworkServer.RegisterHandler(MsgType.Disconnect, m => OnServerDisconnect(m.conn));
             NetworkServer.RegisterHandler(MsgType.Ready, m => OnServerReady(m.conn));
             NetworkServer.RegisterHandler(MsgType.AddPlayer, m => OnServerAddPlayer(m.conn, m.reader.ReadInt16()));
-            return true;
+            return listening;
         }
 
         public NetworkClient StartHost() => StartHost(matchInfo);

@@ -90,7 +90,6 @@ namespace UnityEngine.Networking
         public short ReadInt16() => (short)GetLE(2);
         public ushort ReadUInt16() => (ushort)GetLE(2);
         public int ReadInt32() => (int)GetLE(4);
-        public uint ReadUInt32() => GetLE(4);
         public float ReadSingle() => BitConverter.UInt32BitsToSingle(GetLE(4));
         public Color ReadColor() => new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
         public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());

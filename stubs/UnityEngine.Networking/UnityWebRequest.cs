@@ -16,7 +16,6 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient s_Http = new HttpClient();
-        readonly List<KeyValuePair<string, string>> m_Headers = new List<KeyValuePair<string, string>>();
         CancellationTokenSource m_Cancel;
 
         public string url { get; set; }
@@ -34,8 +33,6 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
 
-        public void SetRequestHeader(string name, string value) => m_Headers.Add(new KeyValuePair<string, string>(name, value));
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var op = new UnityWebRequestAsyncOperation { webRequest = this };
@@ -45,7 +42,6 @@ namespace UnityEngine.Networking
             try
             {
                 request = new HttpRequestMessage(new HttpMethod(method ?? "GET"), MapHost(url));
-                foreach (var h in m_Headers) request.Headers.TryAddWithoutValidation(h.Key, h.Value);
             }
             catch (Exception e) { Finish(op, 0, null, "Cannot resolve destination host: " + e.Message); return op; }
             Task.Run(async () =>

@@ -58,7 +58,6 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; internal set; }
         public ProductMetadata metadata { get; internal set; }
         public bool availableToPurchase { get; internal set; }
-        public bool hasReceipt { get { return receipt != null; } }
         public string receipt { get; internal set; }
     }
 

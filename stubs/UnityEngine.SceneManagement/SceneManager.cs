@@ -36,7 +36,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount => Lifecycle.s_scenes.Count;
         public static int sceneCountInBuildSettings => Engine.s_sceneBuilders.Count;
         public static Scene GetSceneAt(int index) => new Scene(Lifecycle.s_scenes[index]);
-        public static Scene GetActiveScene() => new Scene(Lifecycle.ActiveScene);
         public static Scene GetSceneByName(string name)
         {
             foreach (var s in Lifecycle.s_scenes) if (s.m_name == name) return new Scene(s);

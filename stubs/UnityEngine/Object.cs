@@ -12,12 +12,10 @@ namespace UnityEngine
         [NonSerialized] internal int m_instanceId = ++s_nextId;
         [NonSerialized] internal string m_name = "";
         [NonSerialized] internal bool m_destroyed;
-        [NonSerialized] internal bool m_destroyQueued;
 
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => m_name;
         internal virtual void SetName(string value) { m_name = value; }
-        public int GetInstanceID() => m_instanceId;
         public override string ToString() => (object)this != null && !m_destroyed ? $"{name} ({GetType().FullName})" : "null";
         public override int GetHashCode() => m_instanceId;
         public override bool Equals(object other) => ReferenceEquals(this, other) || (other == null && m_destroyed);

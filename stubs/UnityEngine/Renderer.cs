@@ -49,7 +49,6 @@ namespace UnityEngine
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) { m_PropertyBlock = properties == null ? null : properties.Copy(); }
 
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.Clear(); if (m_PropertyBlock != null) m_PropertyBlock.CopyTo(dest); }
 
         private void Instance(int i)
         {
@@ -85,15 +84,12 @@ namespace UnityEngine
         public float startWidth = 1f;
         public float endWidth = 1f;
 
-        public int positionCount { get { return m_Positions.Length; } set { Vector3[] p = m_Positions; System.Array.Resize(ref p, System.Math.Max(0, value)); m_Positions = p; } }
 
         public void SetPosition(int index, Vector3 position)
         {
             if (index < 0 || index >= m_Positions.Length) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
             m_Positions[index] = position;
         }
-
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
     }
 
     public class MeshFilter : Component

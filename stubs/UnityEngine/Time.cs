@@ -4,7 +4,7 @@ namespace UnityEngine
     public static class Time
     {
         internal static float s_time, s_deltaTime, s_unscaledTime, s_unscaledDeltaTime, s_fixedTime;
-        internal static float s_fixedDeltaTime = 0.02f, s_timeScale = 1f;
+        internal static float s_fixedDeltaTime = 0.02f;
         internal static int s_frameCount;
         internal static bool s_inFixedStep;
 
@@ -12,13 +12,12 @@ namespace UnityEngine
         public static float deltaTime => s_inFixedStep ? s_fixedDeltaTime : s_deltaTime;
         public static float fixedDeltaTime { get => s_fixedDeltaTime; set => s_fixedDeltaTime = value; }
         public static float realtimeSinceStartup => s_unscaledTime;
-        public static float timeScale { get => s_timeScale; set => s_timeScale = value; }
         public static int frameCount => s_frameCount;
 
         internal static void Reset()
         {
             s_time = s_deltaTime = s_unscaledTime = s_unscaledDeltaTime = s_fixedTime = 0f;
-            s_fixedDeltaTime = 0.02f; s_timeScale = 1f; s_frameCount = 0; s_inFixedStep = false;
+            s_fixedDeltaTime = 0.02f; s_frameCount = 0; s_inFixedStep = false;
         }
     }
 }

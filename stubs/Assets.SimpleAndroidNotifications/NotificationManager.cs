@@ -1,4 +1,4 @@
-// SimpleAndroidNotifications scheduler. The Android native part is a stand-in (no device notification system here):
+// Stand-in for the SimpleAndroidNotifications plug-in's NotificationManager (no Android notification system here):
 // scheduled notifications are kept in a list and printed with their due time.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Settings of one local notification for the SimpleAndroidNotifications plug-in (filled with an object initialiser).
+// Stand-in for the SimpleAndroidNotifications plug-in's NotificationParams: the settings of one local notification.
 using System;
 using UnityEngine;
 using Assets.SimpleAndroidNotifications.Enums;

@@ -1,4 +1,5 @@
-// Hands out SimpleAndroidNotifications ids: a counter kept in PlayerPrefs, so ids stay unique across runs.
+// Stand-in for the SimpleAndroidNotifications plug-in's NotificationIdHandler: ids from a counter kept in PlayerPrefs,
+// so they stay unique across runs.
 using UnityEngine;
 
 namespace Assets.SimpleAndroidNotifications.Helpers

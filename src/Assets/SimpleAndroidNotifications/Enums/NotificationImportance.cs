@@ -1,5 +1,0 @@
-// Importance of a SimpleAndroidNotifications notification (values the project uses).
-namespace Assets.SimpleAndroidNotifications.Enums
-{
-    public enum NotificationImportance { Max }
-}
