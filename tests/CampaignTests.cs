@@ -104,7 +104,7 @@ public class CampaignTests
         // Continue a second after the finish: the bots are finished then, once each, though one coasts over the line after.
         var results = h.Run("wait 0.3", "click " + Hud + "/ContinueButton", "wait 2.6", "show Results");
         Has(results, "Name \"" + P.playerName + "\"", "Place2\n    Number \"2\"", "Place3\n    Number \"3\"");
-        Assert.Equal(1, Regex.Matches(results, "Name \"Rusty\"").Count);
+        Assert.Single(Regex.Matches(results, "Name \"Rusty\""));
         Assert.DoesNotContain("Place4\n    Number", results);
         Assert.False(Loaded("TrackDesert"));
         Assert.Equal((currency + 10, exp + 20, 1, 0), (P.Currency, P.Exp, P.MatchesWon, P.MatchesLost));
