@@ -1,7 +1,8 @@
 // The prefabs: a skin per VehicleDesc (VehicleDesc.Prefab), the player's, the bots' and the results screen's vehicles
-// (the last without car audio and X-ray copies; the player's with its aim line; Rigidbody, VehicleDrive with four suspensions and capsule colliders, aim, lap progress, power, skin swapper, effects;
-// bots also AIControl and AIPowerControl), the arcade collectable and the PowerUpSystem; kept in statics for the
-// scene builders. The first track is a one-lap sprint.
+// (Rigidbody, VehicleDrive with four suspensions and capsule colliders, aim, lap progress, power, skin swapper, effects;
+// car audio and X-ray copies but on the results screen's; the player's aim line; bots also AIControl and
+// AIPowerControl), the arcade collectable and the PowerUpSystem; kept in statics for the scene builders. The first
+// track is a one-lap sprint.
 using StandIn;
 using UnityEngine;
 

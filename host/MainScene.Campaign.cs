@@ -2,8 +2,9 @@
 // manager, the track information (bots and rewards per track and difficulty), a vehicle tracker and its own state
 // machine: TrackSelect (track list with buy panels, difficulty buttons with the reward text, start), Load, Race (the HUD
 // and the cinematic over the cars before the start) and Result (loads the "Results" scene); the home's Singleplayer
-// button enters it, its start button goes through SingleplayerTrackSelectCondition (an owned track) and TutorialCondition to GameModeSelector.StartActiveGameMode (the place-AR step: MainScene.AR.cs). Also the home's daily
-// challenge panel.
+// button enters it, its start button goes through SingleplayerTrackSelectCondition (an owned track) and
+// TutorialCondition to GameModeSelector.StartActiveGameMode (the place-AR step: MainScene.AR.cs). Also the home's
+// daily challenge panel.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

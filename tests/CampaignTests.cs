@@ -95,10 +95,8 @@ public class CampaignTests
     [Fact]
     public void ResultsShowPlacesAndTimesAwardTheWinnerAndContinueHome()
     {
-        var h = Campaign();
+        var h = Campaign(1); // Easy done: the selection picks Normal (two bots)
         int currency = P.Currency, exp = P.Exp;
-        P.SetTrackWithDifficultyCompleted("track-desert", SingleplayerDifficulty.Difficulty.Easy);
-        h.Run("click " + Item + "/Select", "click " + Sel + "/Difficulty/Normal");
         Start(h);
         h.Run(Lap);
         // Continue a second after the finish: the bots are finished then, once each, though one coasts over the line after.

@@ -49,7 +49,6 @@ namespace UnityEngine
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) { m_PropertyBlock = properties == null ? null : properties.Copy(); }
 
-
         private void Instance(int i)
         {
             if (m_Instanced != null && i < m_Instanced.Length && m_Instanced[i]) return;
@@ -83,7 +82,6 @@ namespace UnityEngine
         [SerializeField] private Vector3[] m_Positions = new Vector3[2];
         public float startWidth = 1f;
         public float endWidth = 1f;
-
 
         public void SetPosition(int index, Vector3 position)
         {
