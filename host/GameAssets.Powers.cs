@@ -1,7 +1,7 @@
 // The power-ups and vehicle visuals: the PowerUpSystem (its power tables by vehicle count and race place,
 // each power with a sprite and a prefab), a skin prefab per vehicle (painted body hanging on the suspension and
-// wiggling, rolling wheels, the front ones turning) and the vehicle parts for hits and looks (VehicleCollision's
-// ground/wall/opponent descs, drift particles, drop shadow).
+// wiggling, painted rolling wheels, the front ones turning, an X-ray copy of each painted part) and the vehicle parts
+// for hits and looks (VehicleCollision's ground/wall/opponent descs, drift particles, drop shadow).
 using System;
 using System.Collections.Generic;
 using StandIn;
@@ -85,7 +85,7 @@ public static partial class GameAssets
     static GameObject Skin(string name) => Engine.CreatePrefab(name, go =>
     {
         go.AddComponent<VehicleSkin>();
-        Paint(go);
+        go.AddComponent<XRayClone>().XRayMat = new Material(Shader.Find("XRay"));
         var body = Ui.Obj("Body", go);
         body.transform.localPosition = Vector3.up * 0.3f;
         Paint(body);
@@ -95,6 +95,7 @@ public static partial class GameAssets
         {
             var wheel = Ui.Obj((i < 2 ? "Front" : "Rear") + (i % 2 == 0 ? "Left" : "Right") + "Wheel", go);
             wheel.transform.localPosition = new Vector3(i % 2 == 0 ? -0.3f : 0.3f, 0.15f, i < 2 ? 0.35f : -0.35f);
+            Paint(wheel);
             if (i < 2) wheel.AddComponent<VehicleSkinTurning>();
             wheel.AddComponent<VehicleSkinRolling>();
         }

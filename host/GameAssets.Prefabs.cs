@@ -1,6 +1,6 @@
 // The prefabs: a skin per VehicleDesc (VehicleDesc.Prefab), the player's, the bots' and the results screen's vehicles
 // (Rigidbody, VehicleDrive with four suspensions and capsule colliders, aim, lap progress, power, skin swapper, effects;
-// car audio and X-ray copies but on the results screen's; the player's aim line; bots also AIControl and
+// car audio but on the results screen's; the player's aim line; bots also AIControl and
 // AIPowerControl), the arcade collectable and the PowerUpSystem; kept in statics for the scene builders. The first
 // track is a one-lap sprint.
 using StandIn;
@@ -63,14 +63,10 @@ public static partial class GameAssets
         drive.SuspensionBwdLft = Suspension("SuspensionBwdLft", go, drive);
         drive.SuspensionBwdRgt = Suspension("SuspensionBwdRgt", go, drive);
         go.AddComponent<VehiclePower>().PowerSystem = Powers;
-        var skin = go.AddComponent<VehicleSkinSwapper>().VehicleSkinParent = Ui.Obj("Skin", go).transform;
+        go.AddComponent<VehicleSkinSwapper>().VehicleSkinParent = Ui.Obj("Skin", go).transform;
         go.AddComponent<VehicleEffects>();
         VehicleParts(go, drive);
-        if (racing)
-        {
-            MainScene.AddCarAudio(go);
-            skin.gameObject.AddComponent<XRayClone>().XRayMat = new Material(Shader.Find("XRay"));
-        }
+        if (racing) MainScene.AddCarAudio(go);
         return drive;
     }
 

@@ -21,7 +21,7 @@ public static partial class GameAssets
         var v = Engine.Asset(() => ScriptableObject.CreateInstance<VehicleDesc>());
         v.name = displayName;
         v.ID = id; v.Name = displayName; v.SpeedParameter = speed; v.GripParameter = grip; v.HandlingParameter = handling;
-        v.Prefab = Engine.CreatePrefab(displayName, go => go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Vehicle")));
+        v.Prefab = Skin(displayName);
         Engine.RegisterAsset("Vehicles", v);
         return v;
     }

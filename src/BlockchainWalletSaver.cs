@@ -117,6 +117,7 @@ public partial class BlockchainWalletSaver : MonoBehaviour
     {
         if (fetchState)
         {
+            AdressInformationObject.SetActive(true);
             AddressInfoText.text = "Adding assets...";
         }
         else

@@ -60,6 +60,8 @@ public class KryptoKittyManager : MonoBehaviour
 
     IEnumerator GetKitty(string blockchainAddress)
     {
+        IsRefreshing = true;
+        AssetsAdded = 0;
         string kittyRequest = ("https://api.cryptokitties.co/kitties?offset=&limit=20&owner_wallet_address=" + blockchainAddress);
         using (UnityWebRequest newWebRequest = UnityWebRequest.Get(kittyRequest))
         {
@@ -106,12 +108,14 @@ public class KryptoKittyManager : MonoBehaviour
 
                             kInfo.StoreSpriteReference = Sprite.Create(kInfo.kittyImage, new Rect(0, 0, kInfo.kittyImage.width, kInfo.kittyImage.height), new Vector2(0.5f, 0.5f));
                             Kitties.Add(kInfo);
+                            AssetsAdded++;
                         }
                     }
                 }
             }
         }
 
+        IsRefreshing = false;
         yield break;
     }
 }

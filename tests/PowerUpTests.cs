@@ -243,11 +243,11 @@ public class PowerUpTests
     }
 
     [Fact]
-    public void SkinsTakeTheirColoursAfterASwapAndBodyWheelsParticlesAndShadowFollowTheCar()
+    public void SkinsTakeTheirColoursAfterASwapHaveXRayCopiesAndBodyWheelsParticlesAndShadowFollowTheCar()
     {
         var h = Race(5.2f);
         var swapper = Bots[0].GetComponent<VehicleSkinSwapper>();
-        Material Paint() => swapper.CurrentSkin.GetComponent<MeshRenderer>().material;
+        Material Paint() => swapper.CurrentSkin.transform.Find("Body").GetComponent<MeshRenderer>().material;
         var (color, pattern) = (swapper.GetColor(), new Texture2D(8, 8));
         swapper.SetKittyColor(pattern, Color.red, Color.green, Color.blue);
         swapper.SetSkin("vehicle-racer");
@@ -256,6 +256,13 @@ public class PowerUpTests
         Assert.Equal(("Racer(Clone)", color, pattern, Color.green), (swapper.CurrentSkin.name, Paint().GetColor("_VehicleColor"), Paint().GetTexture("_TexturePattern"), Paint().GetColor("_SecondaryColor")));
 
         h.Run("down " + Stick, "drag " + Stick + " 100 60", "wait 1");
+        foreach (var car in Bots.Append(Player)) // one X-ray copy of each painted part, none of a whole car
+        {
+            var names = car.GetComponent<VehicleSkinSwapper>().VehicleSkinParent.GetComponentsInChildren<MeshRenderer>().Select(r => r.name).ToArray();
+            var copies = names.Where(n => n.EndsWith("(XRay)")).ToArray();
+            Assert.Equal(names.Where(n => !n.EndsWith("(XRay)")).Select(n => n + "(XRay)").OrderBy(n => n), copies.OrderBy(n => n));
+            Assert.Contains("Body(XRay)", copies);
+        }
         var skin = Player.GetComponent<VehicleSkinSwapper>().CurrentSkin.transform;
         var (body, wheel) = (skin.Find("Body"), skin.Find("RearLeftWheel"));
         var roll = wheel.localRotation;

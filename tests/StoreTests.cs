@@ -183,12 +183,12 @@ public class StoreTests
     }
 
     [Fact]
-    public void TheRateButtonsCountEventsAndReachThePrompt()
+    public void EachStartCountsASessionAndTheRateButtonsCountEventsAndReachThePrompt()
     {
-        var h = Home();
-        h.Run("click AppState/Home/Rate/EventButton", "click AppState/Home/Rate/EventButton", "click AppState/Home/Rate/EventButton");
-        Assert.Equal(3, PlayerPrefs.GetInt(VALMEBEX.Prefs.EVENT_COUNT));
-        PlayerPrefs.SetInt(VALMEBEX.Prefs.SESSION_COUNT, 3);
+        var h = Home().Restart().Restart();
+        MainScene.AppState.GotoStateObject(MainScene.Home);
+        h.Run("wait 0.1", "click AppState/Home/Rate/EventButton", "click AppState/Home/Rate/EventButton", "click AppState/Home/Rate/EventButton");
+        Assert.Equal((3, 3), (PlayerPrefs.GetInt(VALMEBEX.Prefs.SESSION_COUNT), PlayerPrefs.GetInt(VALMEBEX.Prefs.EVENT_COUNT)));
         h.Run("click AppState/Home/Rate/RateButton");
         Assert.Equal(1, PlayerPrefs.GetInt(VALMEBEX.Prefs.POSTPONED));
     }

@@ -28,6 +28,7 @@ public class WalletTests : IDisposable
         m_service.StartAsync().GetAwaiter().GetResult();
         Environment.SetEnvironmentVariable("UNITY_HOST_MAP", $"api.opensea.io=127.0.0.1:{port},api.cryptokitties.co=127.0.0.1:{port}");
         h = new TestHost();
+        Until(() => !MainScene.Proxy.KittyManager.IsRefreshing); // the start's kitty request (no address yet) is answered
         MainScene.AppState.GotoStateObject(MainScene.Home);
         h.Run("wait 0.1", "click AppState/Home/ShopButton", "click AppState/Home/ShopMenu/GarageButton");
     }
@@ -54,17 +55,19 @@ public class WalletTests : IDisposable
         h.Run($"type {G}Wallet/Address 0xa11ce and more");
         Assert.Equal("0xa11ce", Commands.Find(G + "Wallet/Address").GetComponent<TMP_InputField>().text);
         Until(() => Text(G + "Loading/Text") == "Adding blockchain assets...");
-        Until(() => Text(G + "Loading/Text") == "2 assets added!");
+        Until(() => Text(G + "Loading/Text") == "4 assets added!");
         Assert.Equal("0xa11ce", PlayerPrefs.GetString("BlockchainAddress"));
         h.Run("wait 3.1");
         Assert.Null(Commands.Find(G + "Loading"));
 
-        // Another visit arms the checker again; an address with no assets gets the hint.
+        // Another visit arms the checker again; an address with no assets gets the hint, on the address panel too.
         h.Run($"click {G}BackButton", "click AppState/Home/ShopMenu/GarageButton", $"type {G}Wallet/Address 0xc0ffee");
-        Until(() => Text(G + "Loading/Text") == "No assets found!");
+        Until(() => Text(G + "Loading/Text") == "No assets found!" && Text(G + "Wallet/Info/Text") == "No assets found!");
         Assert.Equal("0xc0ffee", P.BlockchainAddress);
         h.Run("wait 2.1");
         Assert.Equal("Make sure that your blockchain address is valid.", Text(G + "Loading/Text"));
+        h.Run($"type {G}Wallet/Address 0xb0b"); // kitties alone
+        Until(() => Text(G + "Wallet/Info/Text") == "2 assets added!");
     }
 
     [Fact]
@@ -99,7 +102,7 @@ public class WalletTests : IDisposable
         h.Run($"click {G}BackButton", "click AppState/Home/Singleplayer", "click AppState/Campaign/TrackSelect/Scroller/TrackItem(Clone)/Select",
             "click AppState/Campaign/TrackSelect/StartButton", "wait 2");
         var skin = MainScene.Proxy.LocalVehicle.GetComponent<VehicleSkinSwapper>();
-        var material = skin.CurrentSkin.GetComponent<MeshRenderer>().material;
+        var material = skin.CurrentSkin.transform.Find("Body").GetComponent<MeshRenderer>().material;
         Assert.Equal(("vehicle-kitty", "tigerpattern", orange), (skin.AppliedSkinID, material.GetTexture("_TexturePattern").name, material.GetColor("_PrimaryColor")));
     }
 

@@ -11,9 +11,10 @@ namespace VALMEBEX
         public static int MinEventCount = 3;
         public static double PostponeHours = 72.0;
 
-        static RateBox()
+        // Each start of the game counts one session; a new app version starts counting again.
+        [RuntimeInitializeOnLoadMethod]
+        static void CountSession()
         {
-            // A new app version starts counting again; the first use in a run counts one session.
             if (PlayerPrefs.GetString(Prefs.APP_VERSION) != Application.version)
             {
                 PlayerPrefs.SetString(Prefs.APP_VERSION, Application.version);

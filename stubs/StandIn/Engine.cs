@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -49,13 +51,19 @@ namespace StandIn
         public static GameObject CreatePrefab(string name, Action<GameObject> build = null)
             => Asset(() => { var go = new GameObject(name); build?.Invoke(go); return go; });
 
-        // Loads a registered scene at once, replacing every loaded scene (the first scene of the host or a test).
+        // Loads a registered scene at once, replacing every loaded scene (the first scene of the host or a test), then
+        // calls the [RuntimeInitializeOnLoadMethod] methods, as Unity does once the game's first scene is loaded.
         public static void LoadScene(string name)
         {
             int index = FindSceneBuilder(name);
             if (index < 0) { Debug.LogError($"Scene '{name}' is not registered"); return; }
             Lifecycle.UnloadAll();
             BuildScene(index);
+            var stubs = typeof(Engine).Assembly.GetName().Name;
+            foreach (var method in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == stubs))
+                .SelectMany(a => a.GetTypes()).SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))))
+                Lifecycle.Guard(() => method.Invoke(null, null));
         }
         internal static void BuildScene(int index)
         {
