@@ -201,7 +201,7 @@ public class QuickplayTests
             online.Enter();
             Until(() => Man.matcher.State == QuickplayMatchMaker.States.InMatch_Server);
             other.Send("wait 2.5", "click AppState/EULA/Accept", "click AppState/Home/Multiplayer", "click AppState/Home/ModeConfirm/Start", "wait 1.5", "click TutorialScene/Finish", "wait 1", "show " + Lobby);
-            Until(() => Man.PlayerCount == 2 && other.Output.Contains("Slot1"), 40f);
+            Until(() => Man.PlayerCount == 2 && other.Output.Contains("Owned \""), 40f); // the lobby shown to its last line
             string them = Man.Slots[1].PlayerName;
             Has(other.Output, "Name \"" + P.playerName + "\"", "Name \"" + them + "\"\n    Emblem <Level1Emblem>", "Owned \"Owned by you\"");
             Has(h.Run("show " + Lobby), "Name \"" + them + "\"");
