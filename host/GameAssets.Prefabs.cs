@@ -1,8 +1,7 @@
 // The prefabs: a skin per VehicleDesc (VehicleDesc.Prefab), the player's, the bots' and the results screen's vehicles
 // (Rigidbody, VehicleDrive with four suspensions and capsule colliders, aim, lap progress, power, skin swapper, effects;
-// car audio but on the results screen's; the player's aim line; bots also AIControl and
-// AIPowerControl), the arcade collectable and the PowerUpSystem; kept in statics for the scene builders. The first
-// track is a one-lap sprint.
+// car audio but on the results screen's; the player's aim line; bots also AIControl and AIPowerControl), the arcade
+// collectable and the PowerUpSystem; kept in statics for the scene builders. The first track is a one-lap sprint.
 using StandIn;
 using UnityEngine;
 
