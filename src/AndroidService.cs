@@ -4,6 +4,7 @@ using GooglePlayGames.BasicApi.SavedGame;
 using GooglePlayGames.BasicApi;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi.Events;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System;
 using System.IO;
@@ -73,11 +74,11 @@ public class AndroidService : ISocialService
 
     public void SaveGame(byte[] savedData)
     {
-        
+        if (currentGame == null) return; // not opened (yet): the prefs stay queued for the next save
 
         ISavedGameClient savedGameClient = PlayGamesPlatform.Instance.SavedGame;
 
-        System.TimeSpan totalPlayTime = currentGame.TotalTimePlayed.Add(System.TimeSpan.MinValue);
+        System.TimeSpan totalPlayTime = currentGame.TotalTimePlayed.Add(System.TimeSpan.FromSeconds(Time.realtimeSinceStartup));
 
         SavedGameMetadataUpdate.Builder builder = new SavedGameMetadataUpdate.Builder();
 
@@ -102,15 +103,28 @@ public class AndroidService : ISocialService
 
     public void OnSavedGameDataRead(SavedGameRequestStatus status, byte[] data)
     {
-        if (status == SavedGameRequestStatus.Success)
+        if (status == SavedGameRequestStatus.Success && data.Length > 0)
         {
 
             MemoryStream memStream = new MemoryStream();
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new CloudPrefsBinder();
             memStream.Write(data, 0, data.Length);
             memStream.Seek(0, SeekOrigin.Begin);
             cloudPlayerPrefs = (List<CloudPlayerPref>)bf.Deserialize(memStream);
             RestorePrefs();
+        }
+    }
+
+    // The cloud slot holds only what SaveGame writes: any other type is refused before it is made.
+    class CloudPrefsBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type == typeof(List<CloudPlayerPref>) || type == typeof(CloudPlayerPref[]) || type == typeof(CloudPlayerPref) || type == typeof(CloudPrefType))
+                return type;
+            throw new SerializationException("Cloud save: unexpected type " + typeName);
         }
     }
 

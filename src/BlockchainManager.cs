@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
 
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 public partial class BlockchainManager : MonoBehaviour
@@ -90,12 +91,12 @@ public partial class BlockchainManager : MonoBehaviour
             }
             else
             {
-                JObject returnValue = JObject.Parse(www.downloadHandler.text);
+                JArray vehicles = null;
+                try { vehicles = JObject.Parse(www.downloadHandler.text)["assets"] as JArray; }
+                catch (JsonReaderException e) { Debug.Log(e.Message); }
 
-                JArray vehicles = (JArray)returnValue["assets"];
 
-
-                foreach(JToken v in vehicles)
+                foreach(JToken v in vehicles ?? new JArray())
                 {
                     string vehicleUniqueId = (string)v["description"];
                    

@@ -71,7 +71,7 @@ public partial class BlockchainWalletSaver : MonoBehaviour
     {
         if(AddressInputField.text.Contains(" "))
         {
-            RemoveLastCharacter(AddressInputField.text);
+            AddressInputField.text = AddressInputField.text.Replace(" ", string.Empty);
         }
     }
 

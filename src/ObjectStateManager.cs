@@ -132,6 +132,7 @@ public partial class ObjectStateManager : MonoBehaviour
 
     void PopState()
     {
+        if (m_stateHistory.Count == 0) return;
         m_stateHistory.RemoveAt(m_stateHistory.Count - 1);
         NotifyStateChange(BuildStatePath());
     }
@@ -167,6 +168,7 @@ public partial class ObjectStateManager : MonoBehaviour
                 param.Add("StatePath", curPath);
                 param.Add("StateDuration", CurStateElapsedTime);
                 string eventID = AnalyticsParams.GetEventID(CurState.obj, curPath + ".Leave");
+                AnalyticsService.CustomEvent(CurState.obj, eventID, param);
             }
 
             CurState.leaveTime = Time.time;
@@ -204,6 +206,7 @@ public partial class ObjectStateManager : MonoBehaviour
         PopState();
         if (CurState != null)
         {
+            CurState.enterTime = Time.time;
             EnterState();
         }
         else
@@ -232,7 +235,7 @@ public partial class ObjectStateManager : MonoBehaviour
         State state = CreateState(stateName);
         if (state != null)
         {
-            if (pop)
+            if (pop && CurState != null)
             {
                 Debug.Log("[OSM] Popping " + CurState.name + " at time " + CurState.leaveTime.ToString("0.00"));
                 PopState();

@@ -13,7 +13,7 @@ public class PlayerNameSaver : MonoBehaviour
         PlaceholderText.text = SceneProxy.LocalPlayerProfile.playerName;    
     }
 
-    void Start()
+    void Awake()
     {
         if (!SceneProxy)
         {
@@ -30,7 +30,7 @@ public class PlayerNameSaver : MonoBehaviour
         //Check if it contains spaces
         if (NameInputField.text.Contains(" "))
         {
-            RemoveLastCharacter(NameInputField.text);
+            NameInputField.text = NameInputField.text.Replace(" ", string.Empty);
         }
 
         //Check if it is too long

@@ -27,6 +27,7 @@ public class RewardedAdButton : MonoBehaviour
 
     void Monetization_onPlacementContentStateChange(object sender, PlacementContentStateChangeEventArgs args)
     {
-        thisButton.interactable = args.newState == PlacementContentState.Ready;
+        if (args.placementId == AdsPlacement.placementRewardId)
+            thisButton.interactable = args.newState == PlacementContentState.Ready;
     }
 }

@@ -114,6 +114,7 @@ public class StateScene : MonoBehaviour
         if (m_async == null)
         {
             Debug.Log("[StateScene] UnloadScene " + SceneName + " failed!");
+            m_state = States.NotLoaded;
             return;
         }
 

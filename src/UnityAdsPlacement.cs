@@ -110,7 +110,7 @@ public partial class UnityAdsPlacement : MonoBehaviour
 
         if (ad != null)
         {
-            ad.Show();
+            ad.Show(result => AdRaycastBlocker.SetActive(false));
         }
     }
 }

@@ -96,7 +96,7 @@ public class AppFlowTests
     {
         var h = Started();
         h.Run("click AppState/Home/Menu/Profile", "type AppState/Profile/Name Max Power");
-        Assert.Equal("Max", MainScene.Profile.playerName);
+        Assert.Equal("MaxPower", MainScene.Profile.playerName);
         h.Run("type AppState/Profile/Name SixteenLetterNam");
         Assert.Equal("SixteenLetterNa", MainScene.Profile.playerName);
         Assert.Contains("Name [SixteenLetterNa]", h.Run("type AppState/Profile/Name ", "show AppState/Profile"));
@@ -157,6 +157,8 @@ public class AppFlowTests
         h.Run("key Escape");
         Assert.Equal("Home", MainScene.AppState.CurStateName);
         Assert.DoesNotContain("(open)", h.Run("show AppState/Home"));
+        for (int i = 0; i < 4; i++) MainScene.AppState.GoBack();   // past the first state
+        MainScene.AppState.GotoState("Home");
         h.Run("click AppState/Home/Multiplayer", "key Escape");
         Assert.Null(GameObject.Find("AppState/Home/ModeConfirm"));
         Assert.Equal("Home", MainScene.AppState.CurStateName);

@@ -1,6 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using StandIn;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -17,10 +21,23 @@ public class ServicesTests
         return h;
     }
 
+    // The exceptions logged while `run` runs.
+    static List<string> Errors(Action run)
+    {
+        var errors = new List<string>();
+        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+        Application.logMessageReceivedThreaded += log;
+        try { run(); } finally { Application.logMessageReceivedThreaded -= log; }
+        return errors;
+    }
+
+    [Serializable] class Foreign { public static bool Made; [OnDeserialized] void Read(StreamingContext context) { Made = true; } }
+
     [Fact]
     public void ProfileChangesAreSavedToTheCloudAndReadOnANewDevice()
     {
-        var first = Start();
+        TestHost first = null;
+        Assert.Empty(Errors(() => first = Start()));   // its empty slot
         Assert.True(Social.localUser.authenticated);
         MainScene.Profile.playerName = "Ann";
         MainScene.Profile.Currency = 42;
@@ -31,6 +48,15 @@ public class ServicesTests
         Assert.Equal("Ann", MainScene.Profile.playerName);
         Assert.Equal(42, MainScene.Profile.Currency);
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("playerMusicVolume", 1f));
+        Assert.True(long.Parse(File.ReadAllLines(Path.Combine(first.CloudPath, "PlayerPrefs.meta"))[0]) > 0);   // played time
+
+        // A slot holding other types is refused before any of them is made.
+        using (var file = File.Create(Path.Combine(first.CloudPath, "PlayerPrefs.bin")))
+#pragma warning disable SYSLIB0011
+            new BinaryFormatter().Serialize(file, new List<object> { new Foreign() });
+#pragma warning restore SYSLIB0011
+        Assert.Contains(Errors(() => Start(null, first.CloudPath)), e => e.StartsWith("SerializationException"));
+        Assert.False(Foreign.Made);
     }
 
     [Fact]
@@ -47,6 +73,7 @@ public class ServicesTests
         Start(declined.DataPath, first.CloudPath);
         Assert.False(Social.localUser.authenticated);
         Assert.NotEqual(2, MainScene.Profile.Currency);
+        Assert.Empty(Errors(Engine.Quit));   // no slot to save to
 
         Start(null, first.CloudPath);
         Assert.Equal(2, MainScene.Profile.Currency);
@@ -76,10 +103,17 @@ public class ServicesTests
         Assert.Equal("Home.", Events[0].Value["StatePath"]);
         Assert.Equal("Home.IncludeOnce", Events[0].Value["ButtonPath"]);
 
+        // Leaving a screen is sent with its time there, counted from its last entry when the back key returned to it.
+        Events.Clear();
+        h.Run("click AppState/Home/Menu", "click AppState/Home/Menu/Settings", "wait 1", "key Escape", "wait 0.5", "click AppState/Home/Menu/Settings");
+        var left = Events.Where(e => e.Key == "Home.Leave").Select(e => (float)e.Value["StateDuration"]).ToList();
+        Assert.Equal(2, left.Count);
+        Assert.InRange(left[1], 0.4f, 0.7f);
+
         Events.Clear();
         Engine.Quit();
         Assert.Equal(new[] { "Quit", "Suspend" }, Events.Select(e => e.Key).Where(k => k == "Quit" || k == "Suspend"));
-        Assert.InRange((float)Events.First(e => e.Key == "Quit").Value["seconds_played"], 2.9f, 3.5f);
+        Assert.InRange((float)Events.First(e => e.Key == "Quit").Value["seconds_played"], 4.4f, 5f);
     }
 
     [Fact]

@@ -125,6 +125,11 @@ public class StoreTests
         try { h.Run($"click {K}Packs/AdButton"); } finally { Environment.SetEnvironmentVariable("ADS_RESULT", null); }
         Assert.Equal(4, MainScene.Profile.Currency);
         Assert.False(Active("Ads/AdRaycastBlocker"));
+
+        UnityEngine.Object.FindObjectOfType<UnityAdsPlacement>().ShowNonRewardAd();
+        h.Run("wait 0.3");
+        Assert.False(Active("Ads/AdRaycastBlocker"));
+        Assert.Equal(4, MainScene.Profile.Currency);
     }
 
     [Fact]

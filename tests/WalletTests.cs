@@ -3,10 +3,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using StandIn;
 using TMPro;
@@ -50,9 +52,9 @@ public class WalletTests : IDisposable
     }
 
     [Fact]
-    public void AnAddressTypedInTheGarageIsStoredCutAtItsSpaceAndTheCheckerReportsItsAssets()
+    public void AnAddressTypedInTheGarageIsStoredWithoutItsSpaceAndTheCheckerReportsItsAssets()
     {
-        h.Run($"type {G}Wallet/Address 0xa11ce and more");
+        h.Run($"type {G}Wallet/Address 0xa11 ce");
         Assert.Equal("0xa11ce", Commands.Find(G + "Wallet/Address").GetComponent<TMP_InputField>().text);
         Until(() => Text(G + "Loading/Text") == "Adding blockchain assets...");
         Until(() => Text(G + "Loading/Text") == "4 assets added!");
@@ -107,10 +109,22 @@ public class WalletTests : IDisposable
     }
 
     [Fact]
-    public void WithTheServiceDownTheAddressIsNotStoredAndNoAssetsAreFound()
+    public async Task WithTheServiceDownTheAddressIsNotStoredAndNoAssetsAreFound()
     {
         Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "api.opensea.io=127.0.0.1:1,api.cryptokitties.co=127.0.0.1:1");
         Enter("0xa11ce");
         Assert.Equal("", P.BlockchainAddress);
+        // A reply that is no asset list ends the refresh with no assets.
+        var other = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:" + TestHost.FreePort() });
+        other.MapGet("/api/v1/assets", () => "{}");
+        await other.StartAsync();
+        Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "api.opensea.io=" + other.Urls.First().Substring(7) + ",api.cryptokitties.co=127.0.0.1:1");
+        try
+        {
+            h.Run($"type {G}Wallet/Address 0xb0b");
+            Until(() => P.BlockchainAddress == "0xb0b");
+            Until(() => !MainScene.Proxy.BlockchainManager.IsRefreshing, 5);
+        }
+        finally { await other.StopAsync(); }
     }
 }
