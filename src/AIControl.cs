@@ -76,6 +76,10 @@ public partial class AIControl : MonoBehaviour
         if(PrimaryLevelPath == null && LevelPaths.Length >= 1)
         {
             PrimaryLevelPath = LevelPaths[0].transform;
+        }
+
+        if(PrimaryLevelPath != null)
+        {
             AddPathTransforms(PrimaryLevelPath, primaryNodes);
             pathsFound = true;
         }
@@ -159,7 +163,7 @@ public partial class AIControl : MonoBehaviour
         {
             if(m_vehicleDrive)
             {
-                if(Mathf.Abs(transform.localEulerAngles.x) > m_vehicleSteepnesBeforeApplyingBonusSpeed)
+                if(Mathf.Abs(Mathf.DeltaAngle(0, transform.localEulerAngles.x)) > m_vehicleSteepnesBeforeApplyingBonusSpeed)
                 {
                     BonusSpeed = Mathf.MoveTowards(BonusSpeed, 2, Time.deltaTime);
                 }

@@ -101,9 +101,9 @@ public class ARPlacementHelper
 		var raysDist = new float[]{ dist1, dist2, dist3, dist4 };
 
 		var camPlanes = GeometryUtility.CalculateFrustumPlanes(m_cam);
-		var nearPlane = camPlanes[(int)Camera.MonoOrStereoscopicEye.Left];
-		var bottomPlane = camPlanes[(int)Camera.MonoOrStereoscopicEye.Right];
-		var rightPlane = camPlanes[(int)Camera.MonoOrStereoscopicEye.Mono];
+		var nearPlane = camPlanes[4];
+		var bottomPlane = camPlanes[2];
+		var rightPlane = camPlanes[1];
 		camPlanes = new Plane[]{ nearPlane, bottomPlane, rightPlane };
 
 		float closestRayHitFactor = float.PositiveInfinity;

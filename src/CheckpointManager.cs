@@ -42,6 +42,7 @@ public class CheckpointManager : MonoBehaviour
 
 	public void FindCheckpoints()
 	{
+		Checkpoints.Clear();
 		for( int i = 0; i < transform.childCount; ++i )
 		{
 			var checkpoint = transform.GetChild( i ).GetComponent<Checkpoint>();
@@ -120,7 +121,7 @@ public class CheckpointManager : MonoBehaviour
         foreach (var item in m_activeVehicles.AllRacingVehicles )
         {
 			if (!item) {
-				return;
+				continue;
 			}
 
 			var progress = item.GetComponent<VehicleLapProgress>();

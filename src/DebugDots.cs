@@ -36,8 +36,10 @@ public partial class DebugDots : MonoBehaviour
 			return;
 		}
 
-		// The size is passed on unchanged and used as the quad's world-space edge length.
-		s_instance.DrawDotImmediate(centerWorld, color, sizeScreenPx);
+		// The size in pixels becomes the world-space edge length that spans as many pixels at the dot's depth.
+		Camera cam = Camera.main;
+		float worldPerPx = 2f * cam.WorldToScreenPoint(centerWorld).z * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad) / Screen.height;
+		s_instance.DrawDotImmediate(centerWorld, color, sizeScreenPx * worldPerPx);
 	}
 
 	/// <summary>

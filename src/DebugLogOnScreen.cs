@@ -1,7 +1,7 @@
 /*
  * Copies Unity log messages into a UI Text as a rolling buffer with a timestamp on each line. The
- * log callback is hooked either once in Awake or in OnEnable, where it is unhooked again in
- * OnDisable. Each message passes the ignore, focus and highlight filters before it is stored, and
+ * log callback is hooked either once in Awake, unhooked at destroy, or in OnEnable, where it is
+ * unhooked again in OnDisable. Each message passes the ignore, focus and highlight filters before it is stored, and
  * Update joins the stored lines into the label every frame.
  */
 using System.Collections.Generic;
@@ -12,6 +12,7 @@ public class DebugLogOnScreen : MonoBehaviour {
   public Text Target;
   public int MaxLineCount = 30;
   List<string> m_logText;
+  float m_time;
 
   public string[] IgnoreFilter;
   public string[] FocusFilter;
@@ -40,6 +41,7 @@ public class DebugLogOnScreen : MonoBehaviour {
   void Attach() {
     if (Target == null) {
       enabled = false;
+      return;
     }
     m_logText = new List<string>();
     // The header counts toward MaxLineCount and is trimmed away first once the buffer fills.
@@ -49,6 +51,10 @@ public class DebugLogOnScreen : MonoBehaviour {
 
   void Detach() {
     Application.logMessageReceivedThreaded -= HandleLog;
+  }
+
+  void OnDestroy() {
+    Detach();
   }
 
   void HandleLog(string logString, string stackTrace, LogType type) {
@@ -74,16 +80,22 @@ public class DebugLogOnScreen : MonoBehaviour {
 
     // Entries are trimmed to MaxLineCount minus one before the add, so the buffer never holds more
     // than MaxLineCount entries. With 30, the oldest of 30 is removed before the 31st is added.
-    while (m_logText.Count >= MaxLineCount) {
-      m_logText.RemoveAt(0);
+    // Messages may come from other threads: the buffer is locked, and the time is the one Update last read.
+    lock (m_logText) {
+      while (m_logText.Count >= MaxLineCount) {
+        m_logText.RemoveAt(0);
+      }
+      m_logText.Add("[" + m_time.ToString("00.00") + "] " + logString + "\n\r");
     }
-    m_logText.Add("[" + Time.time.ToString("00.00") + "] " + logString + "\n\r");
   }
 
   void Update() {
+    m_time = Time.time;
     string entireLog = string.Empty;
-    foreach (var line in m_logText) {
-      entireLog += line;
+    lock (m_logText) {
+      foreach (var line in m_logText) {
+        entireLog += line;
+      }
     }
     Target.text = entireLog;
   }

@@ -117,9 +117,8 @@ public partial class DebugRender : MonoBehaviour
 
 		for (float i = 1; i <= segmentCount; ++i)
 		{
-			// With 20 segments, i = 19 gives progress 1 (a full turn) and i = 20 gives 20/19, so
-			// the last segment lies over the first.
-			float progress = i / (segmentCount - 1);
+			// With 20 segments, i = 20 gives progress 1 (a full turn), closing the circle.
+			float progress = i / segmentCount;
 			float theta = progress * Mathf.PI * 2.0f;
 
 			float cosTheta = Mathf.Cos(theta);

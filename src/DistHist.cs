@@ -98,7 +98,7 @@ public class DistHist
 			for (int j = -SPAN; j <= SPAN; ++j) {
 				int lookup = i + j;
 				lookup = Mathf.Clamp(lookup, 0, m_histogram.Length - 1);
-				float indexFactor = (float)j / (float)SPAN; // [-1,1]
+				float indexFactor = SPAN == 0 ? 0 : (float)j / (float)SPAN; // [-1,1]
 
 				float weight = 1 - Mathf.Abs(indexFactor); // [0,1]
 				weight = 1 - Mathf.Pow(1 - weight, 2);     // [0,1]

@@ -46,9 +46,12 @@ public partial class SingleplayerCinematic : MonoBehaviour
                 case 3:
                     m_cameraMoveDir = (-m_vehicles[i].transform.right - CinematicCamera.transform.position).normalized;
                 break;
+
+                default:
+                    m_cameraMoveDir = (m_vehicles[i].transform.forward - CinematicCamera.transform.position).normalized;
+                break;
             }
 
-            m_cameraMoveDir = (m_vehicles[i].transform.forward - CinematicCamera.transform.position).normalized;
             yield return new WaitForSeconds(1.5f);
         }
         CinematicCamera.gameObject.SetActive(false);

@@ -62,6 +62,7 @@ public partial class SingleplayerRaceManager : MonoBehaviour
 
 		while (cambro == null || cambro.ContentFrameCube == null)
 		{
+			if (cambro == null) cambro = FindObjectOfType<ARCameraTransform>();
 			yield return null;
 		}
 

@@ -202,6 +202,7 @@ public class TrackManager : MonoBehaviour
         track.async = SceneManager.LoadSceneAsync(track.desc.SceneName, LoadSceneMode.Additive);
         track.async.completed += delegate(AsyncOperation async) {
             Debug.Log("[TrackManager] Completed loading track " + track.desc.SceneName + "!");
+            if (m_tracks.IndexOf(track) > 0) { m_tracks.Remove(track); SceneManager.UnloadSceneAsync(track.desc.SceneName); return; } // another track was asked for meanwhile
 
             track.SetLoaded();
             track.InvokeCallack();

@@ -48,6 +48,13 @@ public class ARTests
         Assert.Equal(-0.1f, Bottom, 2);
         h.Run(Points(-0.3f), "wait 0.1");
         Assert.Equal(-0.3f, Bottom, 2);
+
+        // A cube just past the device's near plane grows toward the device only as far as that plane.
+        h.Run("ar pose 0 0.4 -0.6 0 0 0", "wait 0.1");
+        var cam = MainScene.ARRig.TrackedARCamera;
+        var helper = new ARPlacementHelper(cam);
+        var pivot = cam.transform.position + cam.transform.forward * (cam.nearClipPlane + 0.05f);
+        Assert.Equal(0.05f, helper.CalculateExpandedCubeScale(pivot, helper.GetPlacementRotation(), 1f), 3);
     }
 
     [Fact]

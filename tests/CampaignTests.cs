@@ -73,6 +73,17 @@ public class CampaignTests
         h.Run("down " + Hud + "/Steering/DriveButton", "wait 1", "up " + Hud + "/Steering/DriveButton");
         Assert.True(Player.transform.position.magnitude < before - 3f);
         Assert.False(Player.GetComponent<VehicleDrive>().Drive);
+
+        // A bot with its path already set finds the path's nodes; the gates are listed once after the manager is enabled again.
+        var ai = Bots[0].GetComponent<AIControl>();
+        ai.primaryNodes.Clear();
+        ai.PrepareTrack();
+        Assert.NotEmpty(ai.primaryNodes);
+        var gates = Object.FindObjectOfType<CheckpointManager>();
+        int count = gates.Checkpoints.Count;
+        gates.enabled = false;
+        gates.enabled = true;
+        Assert.Equal(count, gates.Checkpoints.Count);
     }
 
     [Fact]

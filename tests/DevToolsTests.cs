@@ -107,7 +107,8 @@ public class DevToolsTests : IDisposable
         h.Run("wait 0");
         var mesh = dots.GetComponent<MeshFilter>().sharedMesh;
         Assert.Equal((6, Color.red), (mesh.triangles.Length, mesh.colors[0]));
-        Assert.Equal(2f, (mesh.vertices[1] - mesh.vertices[0]).magnitude, 3);
+        var cam = Camera.main;   // a 2-pixel dot spans 2 pixels on the screen
+        Assert.Equal(2f, (cam.WorldToScreenPoint(mesh.vertices[1]) - cam.WorldToScreenPoint(mesh.vertices[0])).magnitude, 2);
         h.Run("wait 0");
         Assert.False(dots.activeSelf);
     }

@@ -149,6 +149,18 @@ public class QuickplayTests
     }
 
     [Fact]
+    public void ATrackAskedForWhileAnotherLoadsReplacesIt()
+    {
+        new TestHost();
+        Man.TrackManager.LoadTrack("track-desert", null);
+        Man.TrackManager.LoadTrack("track-harbour", null);
+        Until(() => Man.TrackManager.IsTrackLoaded);
+        Engine.Run(0.5f);
+        Assert.Equal("Harbour Run", Man.TrackManager.TrackName);
+        Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName(GameAssets.Tracks[0].SceneName).IsValid());
+    }
+
+    [Fact]
     public void FinishOrderIsByTimeThenSlotWithNonFinishersLast()
     {
         Engine.Reset();

@@ -17,6 +17,10 @@ namespace TormeNia
             // not highlighted.
             mat = GetComponent<Renderer>().material;
         }
+        private void OnDestroy()
+        {
+            Destroy(mat);
+        }
         private void OnMouseEnter()
         {
             switchhighlighted(true);
