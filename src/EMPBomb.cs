@@ -58,6 +58,12 @@ public class EMPBomb : PowerUp
     }
 
 
+    void OnDestroy()
+    {
+        EmpBombPlacedEventInstance.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
+        EmpBombPlacedEventInstance.release();
+    }
+
     private void OnTriggerEnter(Collider other)
     {
         if(other.GetComponentInParent<VehicleDrive>())

@@ -232,4 +232,9 @@ public class ExpAndCurrencyGainUI : MonoBehaviour
         fmodExpEvent.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
         hasStartSound = false;
     }
+
+    void OnDestroy()
+    {
+        fmodExpEvent.release();
+    }
 }

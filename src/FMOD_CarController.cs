@@ -87,6 +87,11 @@ public partial class FMOD_CarController : MonoBehaviour
         
         musicManager = FindObjectOfType<FMOD_MusicManager>();
         bankManager = GetComponent<FMOD_BankManager>();
+
+        if (!waitingToStart)
+        {
+            StartFmodEvents(); // released by OnDisable
+        }
     }
 
     private void Start()
@@ -192,6 +197,10 @@ public partial class FMOD_CarController : MonoBehaviour
         for (int i = 0; i < output.numchannels; i++)
         {
             avgSampleOutputMetering += output.peaklevel[i];
+        }
+        if (output.numchannels > 0)
+        {
+            avgSampleOutputMetering /= output.numchannels;
         }
        
         // set param

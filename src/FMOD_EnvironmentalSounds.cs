@@ -173,6 +173,7 @@ public class FMOD_EnvironmentalSounds : MonoBehaviour
                 environmentReverb.bussesToSend[i].busInstance.getChannelGroup(out environmentReverb.bussesToSend[i].busChannelGroup);               
                 environmentReverb.bussesToSend[i].busChannelGroup.setReverbProperties(environmentReverb.localReverbInstance, sendValue);
                 environmentReverb.globalReverbProperties.WetLevel = wetLevelFromDistance;
+                RaceBox_AudioManager.raceboxAudioManager.fmodLowLevelSystem.setReverbProperties(environmentReverb.localReverbInstance, ref environmentReverb.globalReverbProperties);
 
                 environmentReverb.bussesToSend[i].sendValue = sendValue;
 

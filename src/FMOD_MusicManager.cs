@@ -99,6 +99,7 @@ public class FMOD_MusicManager : MonoBehaviour
         }
         masterMusicEvent = RuntimeManager.CreateInstance("event:/Score/MUS_MasterEvent");
         EventInstance inMenuSnapshot = RuntimeManager.CreateInstance("snapshot:/SNP_InMenu");
+        inMenuSnapshot.release();
 
         musicBusSnapshotEvent = RuntimeManager.CreateInstance("snapshot:/SNP_MusicGroupBus");
 
@@ -320,6 +321,11 @@ public class FMOD_MusicManager : MonoBehaviour
     public void PlaySelectedTrack()
     {
         Debug.Log("PlaySelectedTrack: " + m_selectedTrack.ToString()); 
+        masterMusicEvent.getPlaybackState(out checkIfActive);
+        if (checkIfActive == PLAYBACK_STATE.STOPPED && m_selectedTrack != FMOD_trackSelector.Null && m_selectedTrack != FMOD_trackSelector.StopMusic)
+        {
+            masterMusicEvent.start(); // stopped by StopMusic
+        }
         switch (m_selectedTrack)
         {
             case FMOD_trackSelector.Null:
@@ -349,6 +355,12 @@ public class FMOD_MusicManager : MonoBehaviour
 
     private void OnDestroy()
     {
+        foreach (EventInstance instance in new[] { masterMusicEvent, volumeSlidersControlEvent, musicBusSnapshotEvent })
+        {
+            instance.stop(STOP_MODE.IMMEDIATE);
+            instance.release();
+        }
+
         if (playerSFXVolumeSlider)
         {
             PlayerPrefs.SetFloat("playerSFXVolume", playerSFXVolumeSlider.value);

@@ -40,6 +40,7 @@ public class ForwardAreaSlower : PowerUp
         }
         tractorBeamActivatedEventInstance.set3DAttributes(FMODUnity.RuntimeUtils.To3DAttributes(transform.parent.transform));
         tractorBeamActivatedEventInstance.start();
+        tractorBeamActivatedEventInstance.release(); // freed once it has played
 
         Destroy(this.gameObject, 3f);
     }

@@ -11,7 +11,7 @@ public partial class HookAttack : MonoBehaviour
 	private GameObject m_target;
 
 	private ActiveVehiclesTracker m_vehiclesTracker;
-	private float m_curDistToNearestVehicle;
+	private float m_curDistToNearestVehicle = float.MaxValue;
 	private bool m_hasHooked;
 	private Rigidbody m_rigidBody;
 
@@ -46,8 +46,9 @@ public partial class HookAttack : MonoBehaviour
 				{
 					float currentDistance = Vector3.Distance(transform.position, veh.transform.position);
 
-					if (currentDistance > m_curDistToNearestVehicle)
+					if (currentDistance < m_curDistToNearestVehicle)
 					{
+						m_curDistToNearestVehicle = currentDistance;
 						m_target = veh.gameObject;
 					}
 				}

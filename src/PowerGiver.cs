@@ -40,7 +40,7 @@ public partial class PowerGiver : MonoBehaviour {
         }
         else if (CurrentReadyState == WroomState.Growing)
         {
-            transform.localScale = Vector3.MoveTowards(transform.localScale, m_startSize, Time.deltaTime / GrowTime);
+            transform.localScale = Vector3.MoveTowards(transform.localScale, m_startSize, Time.deltaTime / GrowTime * m_startSize.magnitude);
 
             m_growingTimer += Time.deltaTime;
             if (m_growingTimer > GrowTime)

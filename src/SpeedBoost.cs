@@ -42,7 +42,7 @@ public partial class SpeedBoost : PowerUp
             transform.parent.GetComponent<Rigidbody>().AddForce(Physics.gravity * 2);
         }
 
-        if (usedRemote)
+        if (usedRemote && playerCar)
         {
             var volume = Mathf.Clamp01(Mathf.InverseLerp(0, -80, -60));
             

@@ -70,13 +70,13 @@ public partial class VehicleCollision : MonoBehaviour {
 
 	void OnCollisionEnter(Collision collision) {
 		foreach(var contact in collision.contacts) {
-			UpdateContact(contact, collision.impulse);
+			UpdateContact(contact, collision.impulse / collision.contacts.Length);
 		}
 	}
 	
 	void OnCollisionStay(Collision collision) {
 		foreach(var contact in collision.contacts) {
-			UpdateContact(contact, collision.impulse);
+			UpdateContact(contact, collision.impulse / collision.contacts.Length);
 		}
 	}
 	

@@ -76,6 +76,7 @@ public class VehiclePower : MonoBehaviour
             return;
 
         Debug.Log("Found wrooms event!");
+        wroomsPickupEventInstance.release(); // the previous pickup's, freed once it has played
         wroomsPickupEventInstance = FMODUnity.RuntimeManager.CreateInstance("event:/Alerts, Announcements, Stingers/PowerUps/Wrooms_Pickup");
         RuntimeManager.AttachInstanceToGameObject(wroomsPickupEventInstance, gameObject.transform, rb);
 
@@ -171,6 +172,11 @@ public class VehiclePower : MonoBehaviour
                         }
                     }
                 }
+            }
+
+            if (tempPowerList.Count == 0)
+            {
+                return; // no table entry for this vehicle count and place
             }
 
             int directionSelector = UnityEngine.Random.Range(0, tempPowerList.Count);

@@ -12,6 +12,8 @@ public class XRayClone : MonoBehaviour
         {
             GameObject clone = Instantiate(rend.gameObject, rend.transform.parent);
             clone.name = rend.gameObject.name + "(XRay)";
+            foreach (var copy in clone.GetComponents<XRayClone>()) Destroy(copy);
+            foreach (Transform child in clone.transform) Destroy(child.gameObject); // nested renderers get copies of their own
             var cloneRend = clone.GetComponent<MeshRenderer>();
 
             Material[] materials = new Material[cloneRend.materials.Length];

@@ -49,6 +49,12 @@ public class AudioTests
         Assert.True(Playing(Master));
         Assert.Equal(3f, Param(Master, "Track"));
         Assert.Equal(1f, MainScene.Music.playerMusicVolumeSlider.value);
+        MainScene.Music.trackSelect = FMOD_MusicManager.FMOD_trackSelector.StopMusic;
+        h.Run("wait 0.1");
+        Assert.False(Playing(Master));
+        MainScene.Music.trackSelect = FMOD_MusicManager.FMOD_trackSelector.MenuMusicSummed;
+        h.Run("wait 0.1");
+        Assert.True(Playing(Master));
 
         h.Run("click AppState/EULA/Accept", "click AppState/Home/Menu", "click AppState/Home/Menu/Settings",
             "type AppState/Settings/Volume/MusicVolume 0.4", "type AppState/Settings/Volume/OpponentCarVolume 0.2");
@@ -118,6 +124,13 @@ public class AudioTests
         Assert.Equal(3, bots.Count);
         foreach (var bot in bots)
             Assert.Equal(Mathf.Clamp01(Vector3.Distance(bot.transform.position, player.transform.position) / 20f), Param(bot.vehicleEngineEventInstance, "distanceToPlayer"), 2);
+
+        // A car that is disabled and enabled again sounds again.
+        var sounds = player.GetComponentInChildren<FMOD_CarController>();
+        sounds.enabled = false;
+        Assert.False(Playing(Engine1P));
+        sounds.enabled = true;
+        Assert.True(Playing(Engine1P));
     }
 
     [Fact]
@@ -169,5 +182,7 @@ public class AudioTests
         h.Run("wait 3");
         Assert.Single(Instances(Master));
         Assert.Single(Object.FindObjectsOfType<FMOD_MusicManager>());
+        StandIn.Engine.Quit();
+        Assert.False(Playing(Master) || Playing(Volumes));
     }
 }

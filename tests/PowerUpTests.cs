@@ -67,11 +67,13 @@ public class PowerUpTests
     {
         var h = Race();
         var giver = Find<PowerGiver>();
+        var size = giver.transform.localScale;
         Assert.Equal((0.2f, 0f, Vector3.zero), (giver.ReceivePower(), giver.ReceivePower(), giver.transform.localScale));
         h.Run("wait 5.1");
         Assert.Equal((PowerGiver.WroomState.Growing, 0.1f), (giver.CurrentReadyState, giver.ReceivePower()));
         h.Run("wait 8.2");
         Assert.True(giver.CurrentReadyState == PowerGiver.WroomState.Ready && giver.ReadyParticles.isPlaying);
+        Assert.Equal(size, giver.transform.localScale);
     }
 
     [Fact]
@@ -84,6 +86,10 @@ public class PowerUpTests
             Player.GetComponent<VehicleLapProgress>().CurrentRacePosition = place;
             Assert.Equal(allowed, string.Join(" ", Enumerable.Range(0, 60).Select(_ => { power.PowerIsReady = true; return power.EquipedPower.ID; }).Distinct().OrderBy(id => id)));
         }
+        Player.GetComponent<VehicleLapProgress>().CurrentRacePosition = 5;   // no table entry: nothing new is drawn
+        var before = power.EquipedPower;
+        power.PowerIsReady = true;
+        Assert.Same(before, power.EquipedPower);
     }
 
     [Fact]
@@ -116,6 +122,14 @@ public class PowerUpTests
         Use(h, "ForwardAreaSlower");
         h.Run("wait 0.3");
         Assert.True(Body(bot).velocity.x < -0.5f && Mathf.Abs(Body(Player).velocity.x) < 0.1f);
+
+        // A bomb whose user is gone goes too, and its placed loop with it.
+        Use(h, "EMPBomb");
+        Object.Destroy(Player);
+        h.Run("wait 0.1");
+        Assert.False(Find<EMPBomb>());
+        FMODUnity.RuntimeManager.GetEventDescription("event:/Alerts, Announcements, Stingers/PowerUps/EMP_placed_loop").getInstanceList(out var loops);
+        Assert.Empty(loops);
     }
 
     [Fact]
@@ -137,8 +151,12 @@ public class PowerUpTests
     [Fact]
     public void HookPullsTheCarTowardTheCarAheadAndHoldsThatCarUntilClose()
     {
-        var h = Race();
-        var bot = Place(Bots[0], 4f).GetComponent<VehicleDrive>();
+        var h = Race(1.2f, "Hard");
+        // The nearest of the cars ahead is hooked (the first listed here); the third is behind.
+        var ahead = ActiveVehiclesTracker.activeVehiclesTracker.AllRacingVehicles.Where(v => v != Player).ToList();
+        var bot = Place(ahead[0], 4f).GetComponent<VehicleDrive>();
+        Place(ahead[1], 8f);
+        Place(ahead[2], -8f);
         Assert.Contains("HookAttack(Clone)", Use(h, "HookAttack"));
         h.Run("wait 1");
         Assert.True(bot.DriveForce == 0f && Body(Player).velocity.x > 1f);
@@ -235,7 +253,8 @@ public class PowerUpTests
         foreach (var (layer, impulse) in new[] { (0, 0.4f), (0, 2.75f), (9, 1.625f), (8, 2.75f), (8, 2.75f), (8, 0f) })
         {
             var other = new GameObject("Other") { layer = layer }.AddComponent<BoxCollider>();
-            car.SendMessage("OnCollisionEnter", new Collision(new[] { new ContactPoint(car.transform.position, Vector3.up, null, other) }, Vector3.up * impulse));
+            var contact = new ContactPoint(car.transform.position, Vector3.up, null, other);   // the wall is touched at two points
+            car.SendMessage("OnCollisionEnter", new Collision(layer == 9 ? new[] { contact, contact } : new[] { contact }, Vector3.up * impulse));
             int step = steps.Count;
             Until(h, () => steps.Count > step);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using FMODUnity;
 using UnityEngine;
 using FMOD.Studio;
@@ -190,7 +191,7 @@ namespace Belberel.Audio {
 
                 GameObject mainFmodEventListener = GameObject.FindGameObjectWithTag("MainCamera");
 
-                if (mainFmodEventListener != null && mainFmodEventListener.GetComponent<FMOD_Listener>() == null)
+                if (mainFmodEventListener != null && mainFmodEventListener.GetComponent<StudioListener>() == null)
                 {
                     mainFMODListener = mainFmodEventListener.AddComponent<StudioListener>();
                     Debug.LogWarning("No FMOD Listener was found on Main Camera! This component was instead added on awake!");
@@ -225,7 +226,7 @@ namespace Belberel.Audio {
             return eventInstance;
         }
 
-        public static FMOD.Studio.ParameterInstance PlayAttachedFmodEvent(FMOD.Studio.EventInstance eventInstance, string eventString, GameObject objectToPlayFrom, Rigidbody attachedRigidbody, ParameterInstance paramInstance, string paramName)
+        public static FMOD.Studio.ParameterInstance PlayAttachedFmodEvent(ref FMOD.Studio.EventInstance eventInstance, string eventString, GameObject objectToPlayFrom, Rigidbody attachedRigidbody, ParameterInstance paramInstance, string paramName)
         {
             eventInstance = RuntimeManager.CreateInstance(eventString);
             RuntimeManager.AttachInstanceToGameObject(eventInstance, objectToPlayFrom.transform, attachedRigidbody);
@@ -241,9 +242,15 @@ namespace Belberel.Audio {
         }
         
 
+        // One instance for each snapshot, kept so that a Stop stops the one that was started.
+        Dictionary<string, EventInstance> m_firedSnapshots = new Dictionary<string, EventInstance>();
+
         public void ToggleMixerSnapshot(string snapshotName, string stateToSet, STOP_MODE stopMode = STOP_MODE.IMMEDIATE) {
             
-            EventInstance firedEventSnapshot = RuntimeManager.CreateInstance(snapshotName);
+            EventInstance firedEventSnapshot;
+            if (!m_firedSnapshots.TryGetValue(snapshotName, out firedEventSnapshot)) {
+                firedEventSnapshot = m_firedSnapshots[snapshotName] = RuntimeManager.CreateInstance(snapshotName);
+            }
 
             if(stateToSet == "Start") {
                 firedEventSnapshot.start();
@@ -255,10 +262,10 @@ namespace Belberel.Audio {
         }
 
         /// <summary>
-        /// Play custom events in another script using: RaceBox_AudioManager.PlayFmodEventAttached(eventInstance, eventName, Gameobject, Rigidbody);
+        /// Play custom events in another script using: RaceBox_AudioManager.PlayFmodEventAttached(ref eventInstance, eventName, Gameobject, Rigidbody);
         /// </summary>
 
-        public static void PlayFmodEventAttached(EventInstance eventInstance, string eventName, GameObject gameObject, Rigidbody rigidbody) {
+        public static void PlayFmodEventAttached(ref EventInstance eventInstance, string eventName, GameObject gameObject, Rigidbody rigidbody) {
 
             eventInstance = RuntimeManager.CreateInstance(eventName);
             RuntimeManager.AttachInstanceToGameObject(eventInstance, gameObject.transform, rigidbody);
@@ -268,10 +275,10 @@ namespace Belberel.Audio {
 
 
         /// <summary>
-        /// Grab FMOD parameters using: RaceBox_AudioManager.GetFmodParameter(eventInstance, eventName, parameterToAssignTo, paramName)
+        /// Grab FMOD parameters using: RaceBox_AudioManager.GetFmodParameter(eventInstance, eventName, out parameterToAssignTo, paramName)
         /// </summary>
 
-        public static void GetFmodParameter(EventInstance eventInstance, string eventName, ParameterInstance parameterToInstantiate, string paramName) {
+        public static void GetFmodParameter(EventInstance eventInstance, string eventName, out ParameterInstance parameterToInstantiate, string paramName) {
             eventInstance.getParameter(paramName, out parameterToInstantiate);
         }
 
