@@ -168,11 +168,11 @@ public class MatchmakerDebug : MonoBehaviour
 
     string FormatUTCNow
     {
-        get { return System.DateTime.UtcNow.ToUniversalTime().ToString(); }
+        get { return System.DateTime.UtcNow.ToUniversalTime().ToString(System.Globalization.CultureInfo.InvariantCulture); }
     }
     System.DateTime ParseUTC(string utc)
     {
-        return System.DateTime.Parse(utc);
+        return System.DateTime.Parse(utc, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     void CreateMatch()

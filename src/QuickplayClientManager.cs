@@ -332,6 +332,7 @@ public class QuickplayClientManager
 
         while ((enableCapture == null) || (enableCapture.ContentFrameCube == null))
         {
+            if (enableCapture == null) enableCapture = GameObject.FindObjectOfType<ARCameraTransform>();
             yield return null;
         }
         Debug.Log("[QPClient] ContentFrame Detected!");

@@ -172,6 +172,10 @@ public class QuickplayManager : NetworkManager
                 m_waitForStartRaceTimer = 0f;
             }
         }
+        else
+        {
+            m_waitForStartRaceTimer = 0f; // each wait for the start counts from its own beginning
+        }
 
         if (serverSide != null && serverSide.State == QuickplayServerManager.States.WaitForAllJoinedAndTrackSelected)
         {

@@ -153,7 +153,7 @@ public class QuickplayMatchMaker
 
     public void OnMatchList(bool success, string extendedInfo, List<MatchInfoSnapshot> matches)
     {
-        if (success && matches != null && matches.Count > 0)
+        if (success && matches != null)
         {
             RefreshedMatches = matches;
         }
@@ -288,6 +288,8 @@ public class QuickplayMatchMaker
 
     private void MatchCreated(bool success, string extendedInfo, MatchInfo matchInfo)
     {
+        if (m_state != States.WaitForCreate) return; // a late reply: matchmaking has restarted since
+
         m_coroRequest = null;
 
         if (!success)
@@ -351,7 +353,7 @@ public class QuickplayMatchMaker
     {
         if (coro != null)
         {
-            m_parent.StopCoroutine(coro);
+            (coro == m_coroRequest ? (MonoBehaviour)Matcher : m_parent).StopCoroutine(coro); // requests run on the matcher
             coro = null;
             return true;
         }

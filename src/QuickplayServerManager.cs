@@ -242,7 +242,7 @@ public class QuickplayServerManager
         for (int i = 0; i < m_parent.Slots.Length; i++)
         {
             var toSend = m_parent.Slots[i];
-            if (toSend != null)
+            if (toSend != null && toSend.Tracks != null)
             {
                 var msgCopy = new NetMsg.Quickplay.PlayerTrackListMsg();
                 msgCopy = toSend.Tracks;
@@ -539,6 +539,7 @@ public void RemovePlayer(int playerLobbySlotIndex)
 					}
 				}
 			}
+			if (m_state != States.InRace) return; // still in the lobby or loading: the others go on
 			Debug.Log("[QPServer] Ragequit from player, end if all others are finished.");
 			EndRace();
 		}
@@ -645,7 +646,7 @@ public void RemovePlayer(int playerLobbySlotIndex)
         {
             currentPickPercentage += options[i].pickPercentage;
             // if our random falls into this percentage, we choose this track
-            if (randomPickPercentage < currentPickPercentage)
+            if (randomPickPercentage < currentPickPercentage || i == options.Count - 1)
             {
                 m_selectedTrack.TrackID = options[i].TrackID;
                 break;

@@ -148,7 +148,7 @@ public partial class RaceResults : MonoBehaviour {
                     ExpAndCurrencyGain.ExpGain = 10;
                     ExpAndCurrencyGain.CurrencyGain = 1;
                 }
-                var rank = PlacementIndex[(playerIndex - 1)].PlayerCount[(slotCounter - 1)];
+                var rank = PlacementIndex[(playerIndex - 1)].PlayerCount[(PlayerProxy.NetMan.PlayerCount - 1)];
                 scoreKeeper.Rank += rank;
             }
         }
