@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 public class KryptoKittyManager : MonoBehaviour
@@ -75,9 +76,11 @@ public class KryptoKittyManager : MonoBehaviour
             {
                 //Now we need to parse it using newtonsoft library (Json.Net)
                 //We will use JObject to carry object "{" then each item within "," seperated by commas
-                JObject data = JObject.Parse(newWebRequest.downloadHandler.text);
+                JObject data = null;
+                try { data = JObject.Parse(newWebRequest.downloadHandler.text); }
+                catch (JsonReaderException e) { Debug.Log(e.Message); }
                 //We are now carrying the result of the key results here, which has an array of our kitties. Every item within the array is a kitty with kitty stats.
-                JsonKitties = (JArray)data["results"];
+                JsonKitties = (data != null ? data["results"] as JArray : null) ?? new JArray();
 
                 foreach (JToken kitty in JsonKitties)
                 {

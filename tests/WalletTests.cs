@@ -117,13 +117,14 @@ public class WalletTests : IDisposable
         // A reply that is no asset list ends the refresh with no assets.
         var other = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:" + TestHost.FreePort() });
         other.MapGet("/api/v1/assets", () => "{}");
+        other.MapGet("/kitties", () => "not json");
         await other.StartAsync();
-        Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "api.opensea.io=" + other.Urls.First().Substring(7) + ",api.cryptokitties.co=127.0.0.1:1");
+        Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "api.opensea.io=" + other.Urls.First().Substring(7) + ",api.cryptokitties.co=" + other.Urls.First().Substring(7));
         try
         {
             h.Run($"type {G}Wallet/Address 0xb0b");
             Until(() => P.BlockchainAddress == "0xb0b");
-            Until(() => !MainScene.Proxy.BlockchainManager.IsRefreshing, 5);
+            Until(() => !MainScene.Proxy.BlockchainManager.IsRefreshing && !MainScene.Proxy.KittyManager.IsRefreshing, 5);
         }
         finally { await other.StopAsync(); }
     }
