@@ -75,12 +75,6 @@ public partial class BlockchainWalletSaver : MonoBehaviour
         }
     }
 
-    void RemoveLastCharacter(string value)
-    {
-        value = value.Substring(0, value.Length - 1);
-        AddressInputField.text = value;
-    }
-
     void TryAdress()
     {
         StartCoroutine(CheckBlockchainAdress(AddressInputField.text));

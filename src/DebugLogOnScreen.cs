@@ -1,8 +1,8 @@
 /*
  * Copies Unity log messages into a UI Text as a rolling buffer with a timestamp on each line. The
  * log callback is hooked either once in Awake, unhooked at destroy, or in OnEnable, where it is
- * unhooked again in OnDisable. Each message passes the ignore, focus and highlight filters before it is stored, and
- * Update joins the stored lines into the label every frame.
+ * unhooked again in OnDisable. Each message passes the ignore, focus and highlight filters before
+ * it is stored, and Update joins the stored lines into the label every frame.
  */
 using System.Collections.Generic;
 using UnityEngine;

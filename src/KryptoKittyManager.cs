@@ -76,13 +76,12 @@ public class KryptoKittyManager : MonoBehaviour
             {
                 //Now we need to parse it using newtonsoft library (Json.Net)
                 //We will use JObject to carry object "{" then each item within "," seperated by commas
-                JObject data = null;
-                try { data = JObject.Parse(newWebRequest.downloadHandler.text); }
-                catch (JsonReaderException e) { Debug.Log(e.Message); }
                 //We are now carrying the result of the key results here, which has an array of our kitties. Every item within the array is a kitty with kitty stats.
-                JsonKitties = (data != null ? data["results"] as JArray : null) ?? new JArray();
+                JsonKitties = null;
+                try { JsonKitties = JObject.Parse(newWebRequest.downloadHandler.text)["results"] as JArray; }
+                catch (JsonReaderException e) { Debug.Log(e.Message); }
 
-                foreach (JToken kitty in JsonKitties)
+                foreach (JToken kitty in JsonKitties ?? new JArray())
                 {
                     KittyInformation kInfo = new KittyInformation();
                     kInfo.Name = (string)kitty["name"] ?? (string)kitty["id"];

@@ -525,7 +525,7 @@ public void RemovePlayer(int playerLobbySlotIndex)
 		{
 			AllOtherClientsDisconnected();
 		}
-		else
+		else if (m_state == States.InRace) // in the lobby or loading, the others go on
 		{
 			for (int i = 0; i < m_parent.Slots.Length; ++i)
 			{
@@ -539,7 +539,6 @@ public void RemovePlayer(int playerLobbySlotIndex)
 					}
 				}
 			}
-			if (m_state != States.InRace) return; // still in the lobby or loading: the others go on
 			Debug.Log("[QPServer] Ragequit from player, end if all others are finished.");
 			EndRace();
 		}

@@ -100,7 +100,6 @@ public partial class RaceResults : MonoBehaviour {
     public void MultiplayerResults() {
 
         // Setup the slot vehicles and get player index
-        int slotCounter = 0;
         int playerIndex = 0;
         foreach (QuickplaySlot slot in PlayerProxy.NetMan.Slots) {
 
@@ -108,7 +107,6 @@ public partial class RaceResults : MonoBehaviour {
                 continue;
             }
 
-            slotCounter += 1;
             int i = slot.RaceFinishPosition - 1;
 
             Debug.Log($"[RaceResults] (slot {i})");

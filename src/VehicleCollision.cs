@@ -69,14 +69,16 @@ public partial class VehicleCollision : MonoBehaviour {
 	}
 
 	void OnCollisionEnter(Collision collision) {
-		foreach(var contact in collision.contacts) {
-			UpdateContact(contact, collision.impulse / collision.contacts.Length);
+		var contacts = collision.contacts;
+		foreach(var contact in contacts) {
+			UpdateContact(contact, collision.impulse / contacts.Length);
 		}
 	}
 	
 	void OnCollisionStay(Collision collision) {
-		foreach(var contact in collision.contacts) {
-			UpdateContact(contact, collision.impulse / collision.contacts.Length);
+		var contacts = collision.contacts;
+		foreach(var contact in contacts) {
+			UpdateContact(contact, collision.impulse / contacts.Length);
 		}
 	}
 	

@@ -174,25 +174,20 @@ public class DevToolsTests : IDisposable
         debug.NetMan.matchMaker.baseUri = new Uri("http://127.0.0.1:" + s_port);
         // A match made on a device whose dates read day first is listed, with its age, on one whose dates read month first.
         var culture = System.Globalization.CultureInfo.CurrentCulture;
-        var errors = new System.Collections.Generic.List<string>();
-        Application.LogCallback log = (text, _, type) => { if (type == LogType.Exception) errors.Add(text); };
-        Application.logMessageReceivedThreaded += log;
         try
         {
-            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
-            h.Run("mouse 110 1890", "press 0", "release 0");
-            Until(() => debug.LogText.text.Contains("Create Success."));
-            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
-            h.Run("mouse 110 1845", "press 0", "release 0");
-            Until(() => Regex.IsMatch(debug.LogText.text, @"\[Page 0\] Recieved [1-9][0-9]* matches \([1-9][0-9]* acceptable\)\."));
-            h.Run("wait 0.1");
+            Assert.Empty(Errors(() =>
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
+                h.Run("mouse 110 1890", "press 0", "release 0");
+                Until(() => debug.LogText.text.Contains("Create Success."));
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                h.Run("mouse 110 1845", "press 0", "release 0");
+                Until(() => Regex.IsMatch(debug.LogText.text, @"\[Page 0\] Recieved [1-9][0-9]* matches \([1-9][0-9]* acceptable\)\."));
+                h.Run("wait 0.1");
+            }));
         }
-        finally
-        {
-            System.Globalization.CultureInfo.CurrentCulture = culture;
-            Application.logMessageReceivedThreaded -= log;
-        }
-        Assert.Empty(errors);
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]

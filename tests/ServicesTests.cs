@@ -21,23 +21,13 @@ public class ServicesTests
         return h;
     }
 
-    // The exceptions logged while `run` runs.
-    static List<string> Errors(Action run)
-    {
-        var errors = new List<string>();
-        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
-        Application.logMessageReceivedThreaded += log;
-        try { run(); } finally { Application.logMessageReceivedThreaded -= log; }
-        return errors;
-    }
-
     [Serializable] class Foreign { public static bool Made; [OnDeserialized] void Read(StreamingContext context) { Made = true; } }
 
     [Fact]
     public void ProfileChangesAreSavedToTheCloudAndReadOnANewDevice()
     {
         TestHost first = null;
-        Assert.Empty(Errors(() => first = Start()));   // its empty slot
+        Assert.Empty(TestHost.Errors(() => first = Start()));   // its empty slot
         Assert.True(Social.localUser.authenticated);
         MainScene.Profile.playerName = "Ann";
         MainScene.Profile.Currency = 42;
@@ -55,7 +45,7 @@ public class ServicesTests
 #pragma warning disable SYSLIB0011
             new BinaryFormatter().Serialize(file, new List<object> { new Foreign() });
 #pragma warning restore SYSLIB0011
-        Assert.Contains(Errors(() => Start(null, first.CloudPath)), e => e.StartsWith("SerializationException"));
+        Assert.Contains(TestHost.Errors(() => Start(null, first.CloudPath)), e => e.StartsWith("SerializationException"));
         Assert.False(Foreign.Made);
     }
 
@@ -73,7 +63,7 @@ public class ServicesTests
         Start(declined.DataPath, first.CloudPath);
         Assert.False(Social.localUser.authenticated);
         Assert.NotEqual(2, MainScene.Profile.Currency);
-        Assert.Empty(Errors(Engine.Quit));   // no slot to save to
+        Assert.Empty(TestHost.Errors(Engine.Quit));   // no slot to save to
 
         Start(null, first.CloudPath);
         Assert.Equal(2, MainScene.Profile.Currency);

@@ -94,6 +94,16 @@ public class TestHost
         Assert.True(done());
     }
 
+    // The exceptions logged while `run` runs.
+    public static System.Collections.Generic.List<string> Errors(Action run)
+    {
+        var errors = new System.Collections.Generic.List<string>();
+        UnityEngine.Application.LogCallback log = (text, stack, type) => { if (type == UnityEngine.LogType.Exception) errors.Add(text); };
+        UnityEngine.Application.logMessageReceivedThreaded += log;
+        try { run(); } finally { UnityEngine.Application.logMessageReceivedThreaded -= log; }
+        return errors;
+    }
+
     // A restart of the game on the same data folder.
     public TestHost Restart()
     {

@@ -119,7 +119,8 @@ public class WalletTests : IDisposable
         other.MapGet("/api/v1/assets", () => "{}");
         other.MapGet("/kitties", () => "not json");
         await other.StartAsync();
-        Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "api.opensea.io=" + other.Urls.First().Substring(7) + ",api.cryptokitties.co=" + other.Urls.First().Substring(7));
+        string at = other.Urls.First().Substring("http://".Length);
+        Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "api.opensea.io=" + at + ",api.cryptokitties.co=" + at);
         try
         {
             h.Run($"type {G}Wallet/Address 0xb0b");
