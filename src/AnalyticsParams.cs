@@ -26,8 +26,7 @@ public class AnalyticsParams : MonoBehaviour
             return null;
         }
 
-        AnalyticsParams ap = go.GetComponent<AnalyticsParams>();
-        return ap;
+        return go.GetComponent<AnalyticsParams>();
     }
 
     public static string GetEventID(GameObject go, string defaultEventID)

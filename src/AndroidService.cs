@@ -49,9 +49,9 @@ public class AndroidService : ISocialService
             OnSavedGameOpened);
     }
 
-    private void OnSavedGameOpened(SavedGameRequestStatus arg1, ISavedGameMetadata gameMeta)
+    private void OnSavedGameOpened(SavedGameRequestStatus status, ISavedGameMetadata gameMeta)
     {
-        if (arg1 == SavedGameRequestStatus.Success)
+        if (status == SavedGameRequestStatus.Success)
         {
             currentGame = gameMeta;
 
@@ -91,7 +91,7 @@ public class AndroidService : ISocialService
         savedGameClient.CommitUpdate(currentGame, updatedMetadata, savedData, OnSavedGameWritten);
     }
 
-    private void OnSavedGameWritten(SavedGameRequestStatus arg1, ISavedGameMetadata arg2)
+    private void OnSavedGameWritten(SavedGameRequestStatus status, ISavedGameMetadata gameMeta)
     {
     }
 

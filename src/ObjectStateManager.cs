@@ -64,8 +64,7 @@ public partial class ObjectStateManager : MonoBehaviour
         {
             if (m_stateHistory == null) return null;
             if (m_stateHistory.Count == 0) return null;
-            State state = m_stateHistory[m_stateHistory.Count - 1];
-            return state;
+            return m_stateHistory[m_stateHistory.Count - 1];
         }
     }
 
@@ -83,8 +82,7 @@ public partial class ObjectStateManager : MonoBehaviour
         get
         {
             if (transform.parent == null) return null;
-            ObjectStateManager ret = transform.parent.GetComponentInParent<ObjectStateManager>();
-            return ret;
+            return transform.parent.GetComponentInParent<ObjectStateManager>();
         }
     }
 
@@ -111,8 +109,7 @@ public partial class ObjectStateManager : MonoBehaviour
     {
         string curState = CurStateName;
         ObjectStateManager parent = Parent;
-        string fullName = parent != null ? parent.BuildStatePath() + "."+ curState : curState;
-        return fullName;
+        return parent != null ? parent.BuildStatePath() + "."+ curState : curState;
     }
 
     public string CurStateName

@@ -127,9 +127,7 @@ public class PlayerProfile : MonoBehaviour
     {
         get
         {
-            Texture texture = LocalPlayerProx.KittyManager.KittyColors.GetTextureFromName(PlayerPrefs.GetString("KryptoKittyTexturePattern"));
-
-            return texture;
+            return LocalPlayerProx.KittyManager.KittyColors.GetTextureFromName(PlayerPrefs.GetString("KryptoKittyTexturePattern"));
         }
         set
         {
@@ -145,9 +143,7 @@ public class PlayerProfile : MonoBehaviour
     {
         get
         {
-            Color color = LocalPlayerProx.KittyManager.KittyColors.GetColorFromName(PlayerPrefs.GetString("KryptoKittyPrimaryColor"));
-
-            return color;
+            return LocalPlayerProx.KittyManager.KittyColors.GetColorFromName(PlayerPrefs.GetString("KryptoKittyPrimaryColor"));
         }
         set
         {
@@ -164,9 +160,7 @@ public class PlayerProfile : MonoBehaviour
     {
         get
         {
-            Color color = LocalPlayerProx.KittyManager.KittyColors.GetColorFromName(PlayerPrefs.GetString("KryptoKittySecondaryColor"));
-
-            return color;
+            return LocalPlayerProx.KittyManager.KittyColors.GetColorFromName(PlayerPrefs.GetString("KryptoKittySecondaryColor"));
         }
         set
         {
@@ -183,9 +177,7 @@ public class PlayerProfile : MonoBehaviour
     {
         get
         {
-            Color color = LocalPlayerProx.KittyManager.KittyColors.GetColorFromName(PlayerPrefs.GetString("KryptoKittyTertiaryColor"));
-
-            return color;
+            return LocalPlayerProx.KittyManager.KittyColors.GetColorFromName(PlayerPrefs.GetString("KryptoKittyTertiaryColor"));
         }
         set
         {
@@ -201,9 +193,7 @@ public class PlayerProfile : MonoBehaviour
     {
         get
         {
-            Color iris = LocalPlayerProx.KittyManager.KittyColors.GetColorFromName(PlayerPrefs.GetString("KryptoKittyEyeColor"));
-
-            return iris;
+            return LocalPlayerProx.KittyManager.KittyColors.GetColorFromName(PlayerPrefs.GetString("KryptoKittyEyeColor"));
         }
         set
         {
@@ -274,8 +264,8 @@ public class PlayerProfile : MonoBehaviour
         }
         set
         {
-            int token = PlayerPrefs.GetInt("PlayerLevel");
-            if (value == token)
+            int storedLevel = PlayerPrefs.GetInt("PlayerLevel");
+            if (value == storedLevel)
                 return;
 
             PlayerPrefs.SetInt("PlayerLevel", value);
@@ -536,17 +526,17 @@ public class PlayerProfile : MonoBehaviour
 
     public void SetTrackWithDifficultyCompleted(string trackID, SingleplayerDifficulty.Difficulty difficulty)
     {
-        string token = trackID + difficulty;
+        string key = trackID + difficulty;
 
-        PlayerPrefs.SetInt(token, 1);
+        PlayerPrefs.SetInt(key, 1);
         PlayerPrefs.Save();
     }
 
     public bool GetTrackWithDifficultyCompleted(string trackID, string difficulty)
     {
-        string token = trackID + difficulty;
+        string key = trackID + difficulty;
 
-        if (PlayerPrefs.GetInt(token) == 1)
+        if (PlayerPrefs.GetInt(key) == 1)
         {
             return true;
         }

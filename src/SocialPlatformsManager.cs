@@ -94,10 +94,10 @@ public class SocialPlatformsManager
     /// <summary>
     /// save the achievement answer in case there is no internet conection and states are unknow
     /// </summary>
-    /// <param name="aut"></param>
-    void saveAnswer(bool aut)
+    /// <param name="success"></param>
+    void saveAnswer(bool success)
     {
-        if (aut)
+        if (success)
             PlayerPrefs.SetInt("SocialServicesLogin", 1);
         else
             PlayerPrefs.SetInt("SocialServicesLogin", 0);
@@ -151,9 +151,9 @@ public class SocialPlatformsManager
         else
         {
 
-            Social.localUser.Authenticate((bool suc) =>
+            Social.localUser.Authenticate((bool success) =>
                 {
-                    authenticationCallback(suc);
+                    authenticationCallback(success);
                     Social.ShowAchievementsUI();
                 });
         }
@@ -168,9 +168,9 @@ public class SocialPlatformsManager
         else
         {
 
-            Social.localUser.Authenticate((bool suc) =>
+            Social.localUser.Authenticate((bool success) =>
             {
-                authenticationCallback(suc);
+                authenticationCallback(success);
                 Social.ShowLeaderboardUI();
             });
         }

@@ -62,7 +62,7 @@ public class StateScene : MonoBehaviour
             case States.Loaded:
                 if (! m_shouldBeLoaded)
                 {
-                    UnloadSceneInternel();
+                    UnloadSceneInternal();
                 }
                 break;
         }
@@ -107,7 +107,7 @@ public class StateScene : MonoBehaviour
         };
     }
 
-    void UnloadSceneInternel()
+    void UnloadSceneInternal()
     {
         Debug.Log("[StateScene] UnloadScene " + SceneName + " started...");
         m_async = SceneManager.UnloadSceneAsync(SceneName);
