@@ -40,7 +40,7 @@ public partial class BlockchainWalletSaver : MonoBehaviour
             SceneProxy = FindObjectOfType<LocalPlayerProxy>();
         }
 
-        AddressInputField.onDeselect.AddListener(delegate { TryAdress(); });
+        AddressInputField.onDeselect.AddListener(delegate { TryAddress(); });
         AddressInputField.onValueChanged.AddListener(delegate { CheckValue(); });
     }
 
@@ -75,16 +75,16 @@ public partial class BlockchainWalletSaver : MonoBehaviour
         }
     }
 
-    void TryAdress()
+    void TryAddress()
     {
-        StartCoroutine(CheckBlockchainAdress(AddressInputField.text));
+        StartCoroutine(CheckBlockchainAddress(AddressInputField.text));
     }
 
-    IEnumerator CheckBlockchainAdress(string adress)
+    IEnumerator CheckBlockchainAddress(string address)
     {
         m_canCheckForAssets = true;
 
-        using (UnityWebRequest www = UnityWebRequest.Get("https://api.opensea.io/api/v1/assets?owner=" + adress))
+        using (UnityWebRequest www = UnityWebRequest.Get("https://api.opensea.io/api/v1/assets?owner=" + address))
         {
             yield return www.SendWebRequest();
 
@@ -97,7 +97,7 @@ public partial class BlockchainWalletSaver : MonoBehaviour
             else
             {
                 Debug.Log("assets added!");
-                SceneProxy.LocalPlayerProfile.BlockchainAddress = adress;
+                SceneProxy.LocalPlayerProfile.BlockchainAddress = address;
             }
         }
 

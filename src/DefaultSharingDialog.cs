@@ -17,7 +17,7 @@ public class DefaultSharingDialog : MonoBehaviour {
 	void Start () {
 		// Every edit in the input field copies the full field text into ShareText, so the sheet
 		// always sends the latest wording.
-		TextInputField.onValueChanged.AddListener((string texT) => { SetNewText(); });	    
+		TextInputField.onValueChanged.AddListener((string text) => { SetNewText(); });	    
 	}
 
 	public void SetNewText() {		

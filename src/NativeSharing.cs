@@ -28,10 +28,9 @@ public partial class NativeSharing : MonoBehaviour
 
         string message = TextInputField.text + "\n" + "https://play.google.com/store/apps/details?id=" + Application.identifier;
         var shareSubject = "";
-        var destination = path;
         if (File.Exists(path))
         {
-            NativeShare.Share(message, destination, string.Empty, shareSubject, "image/png", true, string.Empty);
+            NativeShare.Share(message, path, string.Empty, shareSubject, "image/png", true, string.Empty);
         }
     }
 }

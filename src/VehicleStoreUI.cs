@@ -61,18 +61,18 @@ public class VehicleStoreUI : InGameStoreUI {
 
         m_appliedSkinColor = PlayerProxy.LocalPlayerProfile.CurrentSelectedSkinColor;
 
-        Color ThumbnailColor = m_appliedSkinColor;
+        Color thumbnailColor = m_appliedSkinColor;
 
         // The thumbnail overlay keeps the skin hue but uses SkinColorAlpha, 0.4 by default, as its
         // opacity.
-        ThumbnailColor.a = SkinColorAlpha;
+        thumbnailColor.a = SkinColorAlpha;
 
-        foreach (var gameObject in m_items)
+        foreach (var itemObject in m_items)
         {
-            var item = gameObject.GetComponent<StoreItemUI>();
+            var item = itemObject.GetComponent<StoreItemUI>();
             if(item)
             {
-                item.ThumbnailColor.color = ThumbnailColor;
+                item.ThumbnailColor.color = thumbnailColor;
             }
         }
     }
@@ -95,12 +95,12 @@ public class VehicleStoreUI : InGameStoreUI {
 
     private void AddVehicleToStore(VehicleDesc desc)
     {
-        GameObject StoreItem = Instantiate(VehicleStoreItemPrefab, Scroller);
-        StoreItem.transform.localScale = new Vector3(1, 1, 1);
-        StoreItem.transform.localPosition = Vector3.zero;
-        StoreItem.SetActive(true);
+        GameObject storeItemGameObject = Instantiate(VehicleStoreItemPrefab, Scroller);
+        storeItemGameObject.transform.localScale = new Vector3(1, 1, 1);
+        storeItemGameObject.transform.localPosition = Vector3.zero;
+        storeItemGameObject.SetActive(true);
 
-        StoreItemUI storeItemUI = StoreItem.GetComponent<StoreItemUI>();
+        StoreItemUI storeItemUI = storeItemGameObject.GetComponent<StoreItemUI>();
         storeItemUI.Thumbnail.sprite = desc.Thumbnail;
         storeItemUI.ThumbnailColor.sprite = desc.ThumbnailColor;
 
@@ -120,16 +120,16 @@ public class VehicleStoreUI : InGameStoreUI {
         // Owned vehicles go to the top with no buy button; unowned ones go to the bottom.
         if (savedIDOwned != "Owned")
         {
-            StoreItem.transform.SetAsLastSibling();
+            storeItemGameObject.transform.SetAsLastSibling();
             storeItemUI.BuyButton.gameObject.SetActive(true);
         }
         else
         {
-            StoreItem.transform.SetAsFirstSibling();
+            storeItemGameObject.transform.SetAsFirstSibling();
             storeItemUI.BuyButton.gameObject.SetActive(false);
         }
 
-        m_items.Add(StoreItem);
+        m_items.Add(storeItemGameObject);
 
         // Re-highlights the equipped vehicle after each rebuild.
         if (PlayerProxy.LocalPlayerProfile.CurrentSelectedSkinID == desc.ID)
@@ -378,11 +378,11 @@ public class VehicleStoreUI : InGameStoreUI {
 
         for (int i = 0; i < PlayerProxy.BlockchainManager.BlockchainVehicles.Count; i++)
         {
-            var blockchianVehicle = PlayerProxy.BlockchainManager.BlockchainVehicles[i];
+            var blockchainVehicle = PlayerProxy.BlockchainManager.BlockchainVehicles[i];
             // Entries without a descriptor are skipped and not counted.
-            if (blockchianVehicle.Desc != null)
+            if (blockchainVehicle.Desc != null)
             {
-                AddBlockchainVehicleToStore(blockchianVehicle);
+                AddBlockchainVehicleToStore(blockchainVehicle);
                 BlockchainAmount++;
             }
         }
