@@ -38,7 +38,7 @@ public partial class AIControl : MonoBehaviour
     private float tryPrepareTrackTimer;
     private int m_powerSearchAngle = 60;
 
-    private float m_vehicleSteepnesBeforeApplyingBonusSpeed = 45;
+    private float m_vehicleSteepnessBeforeApplyingBonusSpeed = 45;
     private float m_stuckSpeedValue = 0.8f;
 
     /// <summary> All paths the AI has to go on </summary>
@@ -50,7 +50,7 @@ public partial class AIControl : MonoBehaviour
     public int currentNode;
     public Vector3 nodeAimOffset;
     private bool m_trackIsPrepared;
-    private ArcadeCollectable currentCrytalChase;
+    private ArcadeCollectable currentCrystalChase;
     private PowerGiver[] m_powerGivers;
     public float BonusSpeed;
 
@@ -96,13 +96,13 @@ public partial class AIControl : MonoBehaviour
 
     private void AddPathTransforms(Transform path, List<Transform> pathNodes)
     {
-        Transform[] pathtransforms = path.GetComponentsInChildren<Transform>();
+        Transform[] pathTransforms = path.GetComponentsInChildren<Transform>();
         pathNodes.Clear();
-        for(int i = 0; i < pathtransforms.Length; i++)
+        for(int i = 0; i < pathTransforms.Length; i++)
         {
-            if(pathtransforms[i] != path.transform)
+            if(pathTransforms[i] != path.transform)
             {
-                pathNodes.Add(pathtransforms[i]);
+                pathNodes.Add(pathTransforms[i]);
             }
         }
     }
@@ -163,7 +163,7 @@ public partial class AIControl : MonoBehaviour
         {
             if(m_vehicleDrive)
             {
-                if(Mathf.Abs(Mathf.DeltaAngle(0, transform.localEulerAngles.x)) > m_vehicleSteepnesBeforeApplyingBonusSpeed)
+                if(Mathf.Abs(Mathf.DeltaAngle(0, transform.localEulerAngles.x)) > m_vehicleSteepnessBeforeApplyingBonusSpeed)
                 {
                     BonusSpeed = Mathf.MoveTowards(BonusSpeed, 2, Time.deltaTime);
                 }
@@ -189,8 +189,8 @@ public partial class AIControl : MonoBehaviour
                 {
                     Vector3 direction = transform.position - m_powerGivers[i].transform.position;
                     float angle = Vector3.Angle(transform.forward, direction);
-                    int halfRadius = m_powerSearchAngle / 2;
-                    if(Mathf.Abs(angle) > 180 - halfRadius && Mathf.Abs(angle) < 180 + halfRadius)
+                    int halfAngle = m_powerSearchAngle / 2;
+                    if(Mathf.Abs(angle) > 180 - halfAngle && Mathf.Abs(angle) < 180 + halfAngle)
                     {
                         float dist = Vector3.Distance(transform.position, m_powerGivers[i].transform.position);
                         if(dist < 7)

@@ -21,7 +21,7 @@ public partial class ArcadeCollectableSpawn : MonoBehaviour
 
     public void Spawn()
     {
-        GameObject spawnedCollectable = Instantiate(CollectablePrefab, transform);
+        Instantiate(CollectablePrefab, transform);
     }
 
     private void OnDrawGizmos()

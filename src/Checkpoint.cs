@@ -44,9 +44,9 @@ public class Checkpoint : MonoBehaviour {
 
 		m_visible = visible;
 
-		var rs = GetComponentsInChildren<Renderer>();
+		var renderers = GetComponentsInChildren<Renderer>();
 
-		foreach (var renderer in rs) {
+		foreach (var renderer in renderers) {
 			renderer.enabled = visible;
 		}
 	}

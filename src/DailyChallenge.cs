@@ -295,8 +295,7 @@ public partial class DailyChallenge : MonoBehaviour {
     /// </summary>
     ChallengeSettings GetStandbyChallenge(string challengeTypeString) {
         foreach (ChallengeSettings settings in Challenges) {
-            string chalString = challengeTypeString;
-            if (settings.Challenge.ToString() == chalString) {
+            if (settings.Challenge.ToString() == challengeTypeString) {
                 return settings;
             }
         }

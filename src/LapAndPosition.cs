@@ -36,7 +36,7 @@ public class LapAndPosition : MonoBehaviour
     // Internal
     private SingleplayerTrackInformation m_trackInfo;
 
-    private SingleplayerRaceManager SingleplayerRaceManager;
+    private SingleplayerRaceManager m_singleplayerRaceManager;
 
     public TrackManager TrackManager;
 
@@ -52,7 +52,7 @@ public class LapAndPosition : MonoBehaviour
 		SceneProxy.ActiveLapAndPosition = GetComponent<LapAndPosition>();
 
         if (GetComponentInParent<SingleplayerRaceManager>()) {
-            SingleplayerRaceManager = GetComponentInParent<SingleplayerRaceManager>();
+            m_singleplayerRaceManager = GetComponentInParent<SingleplayerRaceManager>();
         }
 
 		WriteLapText(1);
@@ -62,11 +62,11 @@ public class LapAndPosition : MonoBehaviour
 	{
 		var retVal = new List<VehicleLapProgress>();
 
-        if (SingleplayerRaceManager && !SingleplayerRaceManager.AllCarsHasFinished && ActiveVehiclesTracker.activeVehiclesTracker.HasFoundVehicles) {
-            List<GameObject> activeVehicles = SingleplayerRaceManager.ActiveVehicles.AllRacingVehicles;
+        if (m_singleplayerRaceManager && !m_singleplayerRaceManager.AllCarsHasFinished && ActiveVehiclesTracker.activeVehiclesTracker.HasFoundVehicles) {
+            List<GameObject> activeVehicles = m_singleplayerRaceManager.ActiveVehicles.AllRacingVehicles;
 
-            foreach (GameObject av in activeVehicles) {
-                retVal.Add(av.GetComponent<VehicleLapProgress>());
+            foreach (GameObject vehicle in activeVehicles) {
+                retVal.Add(vehicle.GetComponent<VehicleLapProgress>());
             }
 
             return retVal;

@@ -33,10 +33,10 @@ public partial class LevelPath : MonoBehaviour {
 		Gizmos.color = lineColor;
 
 		for (int n = 0; n < m_nodes.Length; ++n) {
-			var currNode = (n+1) % m_nodes.Length;
+			var nextNode = (n+1) % m_nodes.Length;
 
 			Vector3 start = m_nodes[n].position;
-			Vector3 end = m_nodes[currNode].position;
+			Vector3 end = m_nodes[nextNode].position;
 
 			Gizmos.DrawLine(start, end);
 			Gizmos.DrawWireSphere(start, 0.3f);

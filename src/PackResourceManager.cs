@@ -89,8 +89,8 @@ public class PackResourceManager : MonoBehaviour
     {
         PlayerProfile playerProfile = FindObjectOfType<PlayerProfile>();
 
-        int randomDescID = UnityEngine.Random.Range(0, Vehicles.Count);
+        int randomDescIndex = UnityEngine.Random.Range(0, Vehicles.Count);
 
-        playerProfile.CurrentSelectedSkinID = Vehicles[randomDescID].ID;
+        playerProfile.CurrentSelectedSkinID = Vehicles[randomDescIndex].ID;
     }
 }

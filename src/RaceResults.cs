@@ -57,16 +57,15 @@ public partial class RaceResults : MonoBehaviour {
     public void SingleplayerResults() {
         var singleplayerRaceManager = FindObjectOfType<SingleplayerRaceManager>();
 
-        for (int slotO = 0; slotO < singleplayerRaceManager.FinishedVehicles.Count; slotO++) {
-            int slot = slotO;
+        for (int slot = 0; slot < singleplayerRaceManager.FinishedVehicles.Count; slot++) {
             Debug.Log($"[RaceResults] (slot {slot})");
 
-            var p = Instantiate(PlayerVehiclePrefab, ResultSlots[slotO].VehicleTransform);
-            ResultSlots[slotO].PlayerVehicle = p;
+            var p = Instantiate(PlayerVehiclePrefab, ResultSlots[slot].VehicleTransform);
+            ResultSlots[slot].PlayerVehicle = p;
 
-            ResultSlots[slotO].PlayerNameText.text = singleplayerRaceManager.FinishedVehicles[slotO].Name;
-            p.GetComponent<VehicleSkinSwapper>().SetSkin(singleplayerRaceManager.FinishedVehicles[slotO].VehicleDesc.ID);
-            p.GetComponent<VehicleSkinSwapper>().SetColor(singleplayerRaceManager.FinishedVehicles[slotO].VehicleColor);
+            ResultSlots[slot].PlayerNameText.text = singleplayerRaceManager.FinishedVehicles[slot].Name;
+            p.GetComponent<VehicleSkinSwapper>().SetSkin(singleplayerRaceManager.FinishedVehicles[slot].VehicleDesc.ID);
+            p.GetComponent<VehicleSkinSwapper>().SetColor(singleplayerRaceManager.FinishedVehicles[slot].VehicleColor);
 
             // Stop from sending off vehicles at random velocities the frame it's instantiated.
             var rb = p.GetComponent<Rigidbody>();

@@ -58,11 +58,11 @@ public partial class SingleplayerRaceManager : MonoBehaviour
 	{
 		Debug.Log("[SingleplayerRaceManager] Waiting for ContentFrame...");
 
-		ARCameraTransform cambro = FindObjectOfType<ARCameraTransform>();
+		ARCameraTransform cameraTransform = FindObjectOfType<ARCameraTransform>();
 
-		while (cambro == null || cambro.ContentFrameCube == null)
+		while (cameraTransform == null || cameraTransform.ContentFrameCube == null)
 		{
-			if (cambro == null) cambro = FindObjectOfType<ARCameraTransform>();
+			if (cameraTransform == null) cameraTransform = FindObjectOfType<ARCameraTransform>();
 			yield return null;
 		}
 
@@ -170,8 +170,8 @@ public partial class SingleplayerRaceManager : MonoBehaviour
 
 		FinishedVehicleInfo	fvi = new FinishedVehicleInfo();
 
-		string				SkinID = vehicle.GetComponent<VehicleSkinSwapper>().AppliedSkinID;
-		VehicleDesc			appliedDesc = PlayerProxy.PackResManager.GetVehicleDescByID(SkinID);
+		string				skinID = vehicle.GetComponent<VehicleSkinSwapper>().AppliedSkinID;
+		VehicleDesc			appliedDesc = PlayerProxy.PackResManager.GetVehicleDescByID(skinID);
 
 		fvi.VehicleDesc = appliedDesc;
 		fvi.Time = RacingTime.RaceElapsedTime;
@@ -203,10 +203,10 @@ public partial class SingleplayerRaceManager : MonoBehaviour
 		OnRaceFinish.Invoke();
 		yield return new WaitForSeconds(2f);
 
-		string				CurSelectedTrackSceneName = TrackInformation.CurrentSelectedDesc.ID;
+		string				curSelectedTrackID = TrackInformation.CurrentSelectedDesc.ID;
 		SingleplayerDifficulty.Difficulty
-							CurSelectedTrackDifficulty = Difficulty.CurrentSelectedTrackDifficulty;
-		bool				CurSelectedTrackDifficulty_Completed = PlayerProxy.LocalPlayerProfile.GetTrackWithDifficultyCompleted(CurSelectedTrackSceneName, CurSelectedTrackDifficulty.ToString());
+							curSelectedTrackDifficulty = Difficulty.CurrentSelectedTrackDifficulty;
+		bool				curSelectedTrackDifficultyCompleted = PlayerProxy.LocalPlayerProfile.GetTrackWithDifficultyCompleted(curSelectedTrackID, curSelectedTrackDifficulty.ToString());
 
 		// Add Wins and Losses, Reward the Player, Experience
 		// If Player is the first to finish the Race
@@ -214,9 +214,9 @@ public partial class SingleplayerRaceManager : MonoBehaviour
 		{
 			PlayerProxy.LocalPlayerProfile.MatchesWon += 1;
 
-			if (!CurSelectedTrackDifficulty_Completed)
+			if (!curSelectedTrackDifficultyCompleted)
 			{// Track&Difficulty not Completed before, give respective rewards
-				PlayerProxy.LocalPlayerProfile.SetTrackWithDifficultyCompleted(CurSelectedTrackSceneName, CurSelectedTrackDifficulty);
+				PlayerProxy.LocalPlayerProfile.SetTrackWithDifficultyCompleted(curSelectedTrackID, curSelectedTrackDifficulty);
 				CompletedDifficulty = TrackInformation.GetCurrentTrackSetting();
 			}
 			else

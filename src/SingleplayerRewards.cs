@@ -15,11 +15,11 @@ public class SingleplayerRewards : MonoBehaviour
 	{
 		if (TrackInformation.CurrentSelectedDesc == null)
 			return;
-		string	curSelectedTrackSceneName = TrackInformation.CurrentSelectedDesc.ID;
+		string	curSelectedTrackID = TrackInformation.CurrentSelectedDesc.ID;
 		SingleplayerDifficulty.Difficulty
 				curSelectedTrackDifficulty = Difficulty.CurrentSelectedTrackDifficulty;
 
-		if (PlayerProxy.LocalPlayerProfile.GetTrackWithDifficultyCompleted(curSelectedTrackSceneName, curSelectedTrackDifficulty.ToString()))
+		if (PlayerProxy.LocalPlayerProfile.GetTrackWithDifficultyCompleted(curSelectedTrackID, curSelectedTrackDifficulty.ToString()))
 		{
 			RewardText.text = "Completed";
 			return;

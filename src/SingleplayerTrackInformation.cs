@@ -55,11 +55,11 @@ public class SingleplayerTrackInformation : MonoBehaviour
 
 	public TrackDifficultySettings GetCurrentTrackSetting()
     {
-		string	curTrackSceneName = CurrentSelectedDesc.ID;
-        Debug.Log("curTrackSceneName: " + curTrackSceneName);
+		string	curTrackID = CurrentSelectedDesc.ID;
+        Debug.Log("curTrackID: " + curTrackID);
 		foreach (TrackSettings trackSetting in CampaignTracks)
 		{
-			if (trackSetting.TrackDescription.ID == curTrackSceneName)
+			if (trackSetting.TrackDescription.ID == curTrackID)
 			{
 				switch (Difficulty.CurrentSelectedTrackDifficulty)
 				{

@@ -7,9 +7,9 @@ public class SpawnLocations : MonoBehaviour
 
     void Awake()
     {
-        foreach(Transform transform in this.transform)
+        foreach(Transform spawnLocation in transform)
         {
-            VehicleSpawnLocations.Add(transform);
+            VehicleSpawnLocations.Add(spawnLocation);
         }
     }
 }

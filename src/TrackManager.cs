@@ -32,7 +32,7 @@ public class TrackManager : MonoBehaviour
         public Scene scene;
         public event StateChangeHandler StateChange;
 
-        public void InvokeCallack()
+        public void InvokeCallback()
         {
             if(StateChange != null)
             {
@@ -205,7 +205,7 @@ public class TrackManager : MonoBehaviour
             if (m_tracks.IndexOf(track) > 0) { m_tracks.Remove(track); SceneManager.UnloadSceneAsync(track.desc.SceneName); return; } // another track was asked for meanwhile
 
             track.SetLoaded();
-            track.InvokeCallack();
+            track.InvokeCallback();
         };
     }
 
