@@ -57,8 +57,8 @@ public partial class ARCameraTransform : MonoBehaviour
         Vector3 scale = TrackedARCamera.transform.localScale;
 
         bool bIsSessionTracking = (Session.Status == ARSession.TrackingStatus.Normal);
-        TrackedPoseDriver tpd = TrackedARCamera.GetComponent<TrackedPoseDriver> ();
-        tpd.enabled = bIsSessionTracking;
+        TrackedPoseDriver poseDriver = TrackedARCamera.GetComponent<TrackedPoseDriver> ();
+        poseDriver.enabled = bIsSessionTracking;
 
         if (bIsSessionTracking)
         {

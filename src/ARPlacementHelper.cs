@@ -3,8 +3,8 @@ using UnityEngine;
 
 public class ARPlacementHelper
 {
-	public ARPlacementHelper(Camera TrackedARCamera) {
-		m_cam = TrackedARCamera;
+	public ARPlacementHelper(Camera trackedARCamera) {
+		m_cam = trackedARCamera;
 	}
 
 	public Vector3 CalculateCastOrigin() {

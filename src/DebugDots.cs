@@ -58,25 +58,21 @@ public partial class DebugDots : MonoBehaviour
 		// Re-activates the object in case Update hid it after an empty frame.
 		gameObject.SetActive(true);
 
-		Vector3 camPos = Camera.main.transform.position;
-		Vector3 CamToCenter = (centerWorld - camPos).normalized;
-
-
 		Vector3 upWorld = Camera.main.transform.up;
 		Vector3 rightWorld = Camera.main.transform.right;
-		Vector3 dotToUp = -upWorld;
-		Vector3 dotToRight = -rightWorld;
+		Vector3 downWorld = -upWorld;
+		Vector3 leftWorld = -rightWorld;
 
 		// Corners are the centre ± half the size along the camera's right and up: slot 3 with size
 		// 2 writes vertices 12 to 15, the first at centre - right + up.
 		m_pos[(m_dotCount * VertexCountPerDot) + 0] =
-			centerWorld + (dotToRight + upWorld) * sizeWorld * 0.5f;
+			centerWorld + (leftWorld + upWorld) * sizeWorld * 0.5f;
 		m_pos[(m_dotCount * VertexCountPerDot) + 1] =
 			centerWorld + (rightWorld + upWorld) * sizeWorld * 0.5f;
 		m_pos[(m_dotCount * VertexCountPerDot) + 2] =
-			centerWorld + (dotToRight + dotToUp) * sizeWorld * 0.5f;
+			centerWorld + (leftWorld + downWorld) * sizeWorld * 0.5f;
 		m_pos[(m_dotCount * VertexCountPerDot) + 3] =
-			centerWorld + (rightWorld + dotToUp) * sizeWorld * 0.5f;
+			centerWorld + (rightWorld + downWorld) * sizeWorld * 0.5f;
 
 		m_color[(m_dotCount * 4) + 0] = color;
 		m_color[(m_dotCount * 4) + 1] = color;

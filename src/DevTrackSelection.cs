@@ -30,7 +30,7 @@ public partial class DevTrackSelection : MonoBehaviour {
   }
 
   private void AddTrackButton(GameObject container, string trackName, string trackID) {
-    GameObject newButton = Object.Instantiate(TrackButtonTemplate, container.transform) as GameObject;
+    GameObject newButton = Object.Instantiate(TrackButtonTemplate, container.transform);
     newButton.transform.GetChild(0).GetComponent<Text>().text = trackName;
     newButton.gameObject.SetActive(true);
     // The lambda captures this call's trackID, so each button selects its own track.
@@ -69,14 +69,14 @@ public partial class DevTrackSelection : MonoBehaviour {
       // missing key throws and stops adding buttons.
       JArray entries = json["files"].Value<JArray>();
       foreach (JToken entry in entries) {
-        string url = entry["filename"].Value<string>();
+        string filename = entry["filename"].Value<string>();
         // Files whose names end in "manifest" are skipped, so only the bundle files themselves get
         // buttons.
-        if (url.EndsWith("manifest")) {
+        if (filename.EndsWith("manifest")) {
           continue;
         }
 
-        url = entry["url"].Value<string>();
+        string url = entry["url"].Value<string>();
         AddTrackButton(ServerTracksContainer, entry["filename"].Value<string>(), url);
       }
     }

@@ -89,16 +89,14 @@ public class DistHist
 	public void Smooth(int bucketSpan = 10) {
 		var histogram = new float[m_histogram.Length];
 
-		var SPAN = bucketSpan;
-
 		for (int i = 0; i<m_histogram.Length; ++i ) {
 			float totalWeight = 0;
 			float totalValue = 0;
 
-			for (int j = -SPAN; j <= SPAN; ++j) {
+			for (int j = -bucketSpan; j <= bucketSpan; ++j) {
 				int lookup = i + j;
 				lookup = Mathf.Clamp(lookup, 0, m_histogram.Length - 1);
-				float indexFactor = SPAN == 0 ? 0 : (float)j / (float)SPAN; // [-1,1]
+				float indexFactor = bucketSpan == 0 ? 0 : (float)j / bucketSpan; // [-1,1]
 
 				float weight = 1 - Mathf.Abs(indexFactor); // [0,1]
 				weight = 1 - Mathf.Pow(1 - weight, 2);     // [0,1]

@@ -28,9 +28,9 @@ public static class Geom
         Vector3 p_relativeRay = rayOrigin - planePoint;
         float d = Vector3.Dot(p_relativeRay, planeNormal);
         float abs_cosine = Mathf.Abs(Vector3.Dot(rayDir, -planeNormal));
-        float imp = d / abs_cosine;
+        float frac = d / abs_cosine;
 
-        return imp;
+        return frac;
     }
 
     public static float PointOffsetAlongRay(Vector3 rayOrigin, Vector3 rayDir, Vector3 point)
@@ -175,12 +175,12 @@ public static class Geom
 
     public static Bounds GetTotalBounds(GameObject go)
     {
-        MeshRenderer[] mfs = go.GetComponentsInChildren<MeshRenderer>();
+        MeshRenderer[] renderers = go.GetComponentsInChildren<MeshRenderer>();
         List<Bounds> mbs = new List<Bounds>();
 
-        foreach (MeshRenderer mf in mfs)
+        foreach (MeshRenderer renderer in renderers)
         {
-            mbs.Add(mf.bounds);
+            mbs.Add(renderer.bounds);
         }
 
         Bounds total = mbs[0];

@@ -130,9 +130,9 @@ public class MatchmakerDebug : MonoBehaviour
             int ox = MatchListOriginX;
             int oy = MatchListOriginY;
 
-            foreach (KeyValuePair<Coroutine, MatchPageRequest> kv_p in m_matchPageRequests)
+            foreach (KeyValuePair<Coroutine, MatchPageRequest> pair in m_matchPageRequests)
             {
-                var pageReq = kv_p.Value;
+                var pageReq = pair.Value;
                 GUI.Label(new Rect(ox, oy, MatchListItemSizeX, MatchListItemSizeY), pageReq.ToString(), ListItemStyle);
                 oy += MatchListItemSizeY;
 

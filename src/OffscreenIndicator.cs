@@ -50,10 +50,10 @@ public class OffscreenIndicator : MonoBehaviour
 
         //Reconstruct a ray from the camera to the target using the transform
         Vector3 cameraForward = Camera.transform.position + Camera.transform.forward * 0.1f;
-        var ray = (ObjectToTrack.transform.position - cameraForward);
-        var totalMagnitude = ray.magnitude;
-        var normalized = ray / totalMagnitude;
-        var tRay = new Ray(cameraForward, normalized);
+        var toTarget = (ObjectToTrack.transform.position - cameraForward);
+        var totalMagnitude = toTarget.magnitude;
+        var normalized = toTarget / totalMagnitude;
+        var ray = new Ray(cameraForward, normalized);
 
         var closestCollisionPoint = float.PositiveInfinity;
         var point = Vector3.zero;
@@ -62,12 +62,12 @@ public class OffscreenIndicator : MonoBehaviour
         for (int i = 0; i < remappedPlanes.Length; i++)
         {
             float t;
-            bool hasIntersection = remappedPlanes[i].Raycast(tRay, out t);
+            bool hasIntersection = remappedPlanes[i].Raycast(ray, out t);
 
             //  Have to be infront and closer (to avoid duplicate triggers)
             if (hasIntersection && t < closestCollisionPoint && t < totalMagnitude)
             {
-                var hit = tRay.origin + tRay.direction * t;
+                var hit = ray.origin + ray.direction * t;
                 closestCollisionPoint = t;
                 point = hit;
 
