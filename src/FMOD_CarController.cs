@@ -210,14 +210,14 @@ public partial class FMOD_CarController : MonoBehaviour
       
     void Update()
     {
-        FMOD.Studio.PLAYBACK_STATE isRemotePlaying;
-        vehicleEngineEventInstance.getPlaybackState(out isRemotePlaying);
+        FMOD.Studio.PLAYBACK_STATE enginePlaybackState;
+        vehicleEngineEventInstance.getPlaybackState(out enginePlaybackState);
 
-        FMOD.Studio.PLAYBACK_STATE isDriftingPlaying;
-        vehicleSandDriftingEventInstance.getPlaybackState(out isDriftingPlaying);
+        FMOD.Studio.PLAYBACK_STATE driftingPlaybackState;
+        vehicleSandDriftingEventInstance.getPlaybackState(out driftingPlaybackState);
 
         var vehicleDrive = this.VehicleDrive;
-        var isTouchingGround = vehicleDrive.TouchingGround ? true : false;
+        var isTouchingGround = vehicleDrive.TouchingGround;
 
         var wallAngle = Mathf.Rad2Deg * Mathf.Asin(vehicleDrive.transform.forward.y);
         var wallAngleNormalized = wallAngle / 90;
@@ -251,13 +251,13 @@ public partial class FMOD_CarController : MonoBehaviour
                 vehicleSandDriftingEventInstance.setParameterValue("distanceToPlayer", clampedDist);
                 distanceToPlayer = clampedDist;
 
-                if (isRemotePlaying == FMOD.Studio.PLAYBACK_STATE.STOPPED)
+                if (enginePlaybackState == FMOD.Studio.PLAYBACK_STATE.STOPPED)
                 {
                     vehicleEngineEventInstance.start();
                     Debug.Log("Event: " + remoteEngineEventString + " was stopped and started again!");
                 }
 
-                if (isDriftingPlaying == FMOD.Studio.PLAYBACK_STATE.STOPPED)
+                if (driftingPlaybackState == FMOD.Studio.PLAYBACK_STATE.STOPPED)
                 {
                     vehicleSandDriftingEventInstance.start();
                     Debug.Log("Event: event:/Environmental/3P_skidding_sand_debris was stopped and started again!");
@@ -276,13 +276,13 @@ public partial class FMOD_CarController : MonoBehaviour
             }
             else
             {
-                if (isRemotePlaying == FMOD.Studio.PLAYBACK_STATE.STOPPED)
+                if (enginePlaybackState == FMOD.Studio.PLAYBACK_STATE.STOPPED)
                 {
                     vehicleEngineEventInstance.start();
                     Debug.Log("Event: event:/Car Heirarchy/1st Person/1P_Car_Engine_Master_Struct was stopped and started again!");
                 }
 
-                if (isDriftingPlaying == FMOD.Studio.PLAYBACK_STATE.STOPPED)
+                if (driftingPlaybackState == FMOD.Studio.PLAYBACK_STATE.STOPPED)
                 {
                     vehicleSandDriftingEventInstance.start();
                     Debug.Log("Event: event:/Environmental/1P_skidding_sand_debris was stopped and started again!");
@@ -378,33 +378,33 @@ public partial class FMOD_CarController : MonoBehaviour
     {
         float collisionForce = VehicleCollisionScript.GetImpulseFrac(VehicleCollision.CollisionType.Wall);
         lastWallImpactDebug = collisionForce;
-        FMOD.Studio.EventInstance vehicleImpactsEventInstance = RuntimeManager.CreateInstance(vehicleImpactsEventString);
-        RuntimeManager.AttachInstanceToGameObject(vehicleImpactsEventInstance, gameObject.transform, carRigidbody);
-        vehicleImpactsEventInstance.setParameterValue("impactForce", Mathf.Lerp(0, 1, collisionForce));
-        vehicleImpactsEventInstance.start();
-        vehicleImpactsEventInstance.release();
+        FMOD.Studio.EventInstance impactEvent = RuntimeManager.CreateInstance(vehicleImpactsEventString);
+        RuntimeManager.AttachInstanceToGameObject(impactEvent, gameObject.transform, carRigidbody);
+        impactEvent.setParameterValue("impactForce", Mathf.Lerp(0, 1, collisionForce));
+        impactEvent.start();
+        impactEvent.release();
     }
 
     void OnCollisionWall()
     {
         float collisionForce = VehicleCollisionScript.GetImpulseFrac(VehicleCollision.CollisionType.Wall);
         lastWallImpactDebug = collisionForce;
-        FMOD.Studio.EventInstance vehicleImpactsEventInstance = RuntimeManager.CreateInstance(vehicleImpactsEventString);
-        RuntimeManager.AttachInstanceToGameObject(vehicleImpactsEventInstance, gameObject.transform, carRigidbody);
-        vehicleImpactsEventInstance.setParameterValue("impactForce", Mathf.Lerp(0, 1, collisionForce));
-        vehicleImpactsEventInstance.start();
-        vehicleImpactsEventInstance.release();
+        FMOD.Studio.EventInstance impactEvent = RuntimeManager.CreateInstance(vehicleImpactsEventString);
+        RuntimeManager.AttachInstanceToGameObject(impactEvent, gameObject.transform, carRigidbody);
+        impactEvent.setParameterValue("impactForce", Mathf.Lerp(0, 1, collisionForce));
+        impactEvent.start();
+        impactEvent.release();
     }
 
     void OnCollisionOpponent()
     {
         float collisionForce = VehicleCollisionScript.GetImpulseFrac(VehicleCollision.CollisionType.Opponent);
         lastWallImpactDebug = collisionForce;
-        FMOD.Studio.EventInstance vehicleImpactsEventInstance = RuntimeManager.CreateInstance(vehicleImpactsEventString);
-        RuntimeManager.AttachInstanceToGameObject(vehicleImpactsEventInstance, gameObject.transform, carRigidbody);
-        vehicleImpactsEventInstance.setParameterValue("impactForce", Mathf.Lerp(0, 1, collisionForce));
-        vehicleImpactsEventInstance.start();
-        vehicleImpactsEventInstance.release();
+        FMOD.Studio.EventInstance impactEvent = RuntimeManager.CreateInstance(vehicleImpactsEventString);
+        RuntimeManager.AttachInstanceToGameObject(impactEvent, gameObject.transform, carRigidbody);
+        impactEvent.setParameterValue("impactForce", Mathf.Lerp(0, 1, collisionForce));
+        impactEvent.start();
+        impactEvent.release();
         Debug.Log("Hit Opponent!");
     }
 

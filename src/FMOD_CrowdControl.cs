@@ -41,13 +41,12 @@ public partial class FMOD_CrowdControl : MonoBehaviour
     float m_carFetchTimeDelay = 3f;
 
     private ActiveVehiclesTracker allVehicles;
-    private bool retrivedCars;
+    private bool retrievedCars;
 
 
     float GetDistancesToPlayerCar(Vector3 playerCar, Vector3 remoteCar)
     {
-        float distance = Vector3.Distance(playerCar, remoteCar);
-        return distance;
+        return Vector3.Distance(playerCar, remoteCar);
     }
 
     int CompareDistancesToPlayerCar(RemoteCar firstRemoteCar, RemoteCar secondRemoteCar)
@@ -116,10 +115,10 @@ public partial class FMOD_CrowdControl : MonoBehaviour
             return;
         }
 
-        if (!retrivedCars)
+        if (!retrievedCars)
         {
             RetrieveVehicles();
-            retrivedCars = true;
+            retrievedCars = true;
         }
 
         for (int i = 0; i < m_remoteCarDistances.Count; i++)
@@ -173,7 +172,7 @@ public partial class FMOD_CrowdControl : MonoBehaviour
     void OnDisable()
     {
         m_remoteCarDistances.Clear();
-        retrivedCars = false;
+        retrievedCars = false;
         m_timer = 0;
     }
 }

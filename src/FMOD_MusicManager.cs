@@ -78,7 +78,7 @@ public class FMOD_MusicManager : MonoBehaviour
     public Slider playerOpponentCarVolumeSlider;
 
     bool isPlayingMusic;
-    PLAYBACK_STATE checkIfActive;
+    PLAYBACK_STATE playbackState;
 
     Coroutine m_trackBlendCo;
     Coroutine m_trackDynamicsCo;
@@ -249,9 +249,9 @@ public class FMOD_MusicManager : MonoBehaviour
     void PlayMenuMusicSummed()
     {
         masterMusicEvent.setParameterValue("Track", 3);
-        musicBusSnapshotEvent.getPlaybackState(out checkIfActive);
+        musicBusSnapshotEvent.getPlaybackState(out playbackState);
 
-        if(checkIfActive == PLAYBACK_STATE.PLAYING)
+        if(playbackState == PLAYBACK_STATE.PLAYING)
         {
             musicBusSnapshotEvent.stop(STOP_MODE.IMMEDIATE);
         }
@@ -321,8 +321,8 @@ public class FMOD_MusicManager : MonoBehaviour
     public void PlaySelectedTrack()
     {
         Debug.Log("PlaySelectedTrack: " + m_selectedTrack.ToString()); 
-        masterMusicEvent.getPlaybackState(out checkIfActive);
-        if (checkIfActive == PLAYBACK_STATE.STOPPED && m_selectedTrack != FMOD_trackSelector.Null && m_selectedTrack != FMOD_trackSelector.StopMusic)
+        masterMusicEvent.getPlaybackState(out playbackState);
+        if (playbackState == PLAYBACK_STATE.STOPPED && m_selectedTrack != FMOD_trackSelector.Null && m_selectedTrack != FMOD_trackSelector.StopMusic)
         {
             masterMusicEvent.start(); // stopped by StopMusic
         }

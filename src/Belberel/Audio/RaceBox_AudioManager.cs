@@ -189,11 +189,11 @@ namespace Belberel.Audio {
                 fmodLowLevelSystem.init(128, FMOD.INITFLAGS.PROFILE_ENABLE | FMOD.INITFLAGS.VOL0_BECOMES_VIRTUAL, IntPtr.Zero);
                
 
-                GameObject mainFmodEventListener = GameObject.FindGameObjectWithTag("MainCamera");
+                GameObject mainCamera = GameObject.FindGameObjectWithTag("MainCamera");
 
-                if (mainFmodEventListener != null && mainFmodEventListener.GetComponent<StudioListener>() == null)
+                if (mainCamera != null && mainCamera.GetComponent<StudioListener>() == null)
                 {
-                    mainFMODListener = mainFmodEventListener.AddComponent<StudioListener>();
+                    mainFMODListener = mainCamera.AddComponent<StudioListener>();
                     Debug.LogWarning("No FMOD Listener was found on Main Camera! This component was instead added on awake!");
                 }
               
