@@ -5,7 +5,7 @@ public class AIPowerControl : MonoBehaviour
 {
     private VehiclePower m_vehiclePower;
     private PowerUpSystem m_selectedPowerUpSystem;
-    private int m_slowerAngleRadius = 120;
+    private int m_slowerSearchAngle = 120;
     private float m_shieldTimer;
     private float m_timeBeforeWastingShield = 10;
 
@@ -30,8 +30,8 @@ public class AIPowerControl : MonoBehaviour
                 {
                     Vector3 direction = transform.position - go.transform.position;
                     float angle = Vector3.Angle(transform.forward, direction);
-                    int halfRadius = m_slowerAngleRadius / 2;
-                    if(Mathf.Abs(angle) > 180 - halfRadius && Mathf.Abs(angle) < 180 + halfRadius)
+                    int halfAngle = m_slowerSearchAngle / 2;
+                    if(Mathf.Abs(angle) > 180 - halfAngle && Mathf.Abs(angle) < 180 + halfAngle)
                     {
                         float dist = Vector3.Distance(transform.position, go.transform.position);
                         if(dist < 5)

@@ -83,15 +83,15 @@ public class EMPBomb : PowerUp
 
     void ExplosionEffect()
     {
-       GameObject EmpActivatedPowerUp = Instantiate(ImpactEffect,transform.position, transform.rotation) as GameObject;
+       GameObject empActivatedPowerUp = Instantiate(ImpactEffect,transform.position, transform.rotation);
 
         //for spatial audio testing
-        float distance = Vector3.Distance(EmpActivatedPowerUp.transform.position, playerCar.transform.position);
+        float distance = Vector3.Distance(empActivatedPowerUp.transform.position, playerCar.transform.position);
         scaledMaxAttenuationForActivated = Mathf.Clamp01(Mathf.InverseLerp(0, -80.0f, -60.0f));
         float scaleActivated = Mathf.Lerp(0, scaledMaxAttenuationForActivated, Mathf.Clamp(distance / 20f, 0, 20f));
         EmpBombActivatedEventInstance = FMODUnity.RuntimeManager.CreateInstance("event:/Alerts, Announcements, Stingers/PowerUps/1P/1p_EMP_Activated");
 
-        EmpBombActivatedEventInstance.set3DAttributes(FMODUnity.RuntimeUtils.To3DAttributes(EmpActivatedPowerUp.transform));
+        EmpBombActivatedEventInstance.set3DAttributes(FMODUnity.RuntimeUtils.To3DAttributes(empActivatedPowerUp.transform));
         EmpBombActivatedEventInstance.setParameterValue("distanceToPlayer", scaleActivated);
         EmpBombActivatedEventInstance.start();
         EmpBombActivatedEventInstance.release();
@@ -99,8 +99,8 @@ public class EMPBomb : PowerUp
         EmpBombPlacedEventInstance.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
         EmpBombPlacedEventInstance.release();
 
-        float duration = EmpActivatedPowerUp.GetComponent<ParticleSystem>().main.duration;
+        float duration = empActivatedPowerUp.GetComponent<ParticleSystem>().main.duration;
 
-        Destroy(EmpActivatedPowerUp, duration);
+        Destroy(empActivatedPowerUp, duration);
     }
 }

@@ -52,8 +52,8 @@ public class ForwardAreaSlower : PowerUp
 
             //for spatial audio testing
             float distance = Vector3.Distance(m_user.transform.transform.position, playerCar.transform.position);
-            float maxAttentuationSoFar = Mathf.Clamp01(Mathf.InverseLerp(0, -80.0f, -60.0f));
-            float scaleFinal = Mathf.Lerp(0, maxAttentuationSoFar, Mathf.Clamp(distance / 20f, 0, 20f));
+            float maxAttenuation = Mathf.Clamp01(Mathf.InverseLerp(0, -80.0f, -60.0f));
+            float scaleFinal = Mathf.Lerp(0, maxAttenuation, Mathf.Clamp(distance / 20f, 0, 20f));
             tractorBeamActivatedEventInstance.setParameterValue("distanceToPlayer", scaleFinal);
         }
     }

@@ -42,7 +42,7 @@ public partial class VehicleAim : MonoBehaviour {
 	public Joystick DriveJoystick {
 		get {
 			if(!m_joystick) {
-				m_joystick = FindObjectOfType(typeof(Joystick)) as Joystick;
+				m_joystick = FindObjectOfType<Joystick>();
 			}
 			return m_joystick;	
 		}

@@ -29,7 +29,7 @@ public class VehicleAimLine : MonoBehaviour {
 	// Update is called once per frame
 	void LateUpdate () {
 		if(!m_aimObjectsAreSet && drive.SetSavedDriveMode) {
-			singleplayer = FindObjectOfType(typeof(SingleplayerRaceManager)) as SingleplayerRaceManager;
+			singleplayer = FindObjectOfType<SingleplayerRaceManager>();
 			
 			if(drive.IsLocalOrSinglePlayer) {
 				switch(drive.m_mode)

@@ -67,7 +67,7 @@ public class VehicleDrive : MonoBehaviour {
 	public LocalPlayerProxy SceneProxy {
 		get {
 			if(!m_localPlayerProxy) {
-				m_localPlayerProxy = FindObjectOfType(typeof(LocalPlayerProxy)) as LocalPlayerProxy;
+				m_localPlayerProxy = FindObjectOfType<LocalPlayerProxy>();
 			}
 			return m_localPlayerProxy;
 		}

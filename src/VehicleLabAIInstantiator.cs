@@ -10,17 +10,17 @@ public partial class VehicleLabAIInstantiator : MonoBehaviour
 
 	public void CreateBot ()
 	{
-		NetworkStartPosition temp = FindObjectOfType<NetworkStartPosition> ();
+		NetworkStartPosition startPosition = FindObjectOfType<NetworkStartPosition> ();
 
-		if (temp == null)
+		if (startPosition == null)
 			return;
 
-		spawn = temp.gameObject;
+		spawn = startPosition.gameObject;
 
 		if (spawn == null)
 			return;
 
-		var bot = (GameObject)Instantiate(BotPrefab, null);
+		var bot = Instantiate(BotPrefab, null);
 		Debug.Log (spawn);
 
 		bot.transform.position = spawn.transform.position;

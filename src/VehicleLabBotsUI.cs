@@ -17,13 +17,13 @@ public partial class VehicleLabBotsUI : MonoBehaviour
 
     public float CalculateGroundDist(Vector3 pivotInWorld)
     {
-        float camDist = Geom.RayFracToPlane(
+        float fracAlongDir = Geom.RayFracToPlane(
             pivotInWorld, -transform.up,
             Vector3.zero, Vector3.up);
 
-        Vector3 camHandle = pivotInWorld + (-transform.up) * camDist;
-        DebugRender.DrawLine(pivotInWorld, camHandle, Color.white, 5f, 0f);
-        return camDist;
+        Vector3 intersection = pivotInWorld + (-transform.up) * fracAlongDir;
+        DebugRender.DrawLine(pivotInWorld, intersection, Color.white, 5f, 0f);
+        return fracAlongDir;
     }
 
     void Update()

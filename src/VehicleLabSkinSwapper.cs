@@ -85,7 +85,7 @@ public partial class VehicleLabSkinSwapper : MonoBehaviour
 
 	void CreateSkinFromPrefab(GameObject prefab)
 	{
-		m_currentSkin = (GameObject)Instantiate(prefab, VehicleSkinParent);
+		m_currentSkin = Instantiate(prefab, VehicleSkinParent);
 
 		VehicleSkinParent.transform.localScale = Vector3.one * SkinScale;
 

@@ -131,16 +131,16 @@ public class VehiclePower : MonoBehaviour
             if (m_vehicleDrive.IsLocalOrSinglePlayer)
             {
 
-                EventTrigger.Entry d1 = new EventTrigger.Entry();
-                d1.eventID = EventTriggerType.PointerDown;
-                d1.callback.AddListener((eventData) => UsePower());
+                EventTrigger.Entry pointerDown = new EventTrigger.Entry();
+                pointerDown.eventID = EventTriggerType.PointerDown;
+                pointerDown.callback.AddListener((eventData) => UsePower());
 
                 if (m_playerProxy != null &&
                     m_playerProxy.ActivePowerUI != null &&
                     m_playerProxy.ActivePowerUI.PowerButton != null &&
                     m_playerProxy.ActivePowerUI.PowerButton.triggers != null)
                 {
-                    m_playerProxy.ActivePowerUI.PowerButton.triggers.Add(d1);
+                    m_playerProxy.ActivePowerUI.PowerButton.triggers.Add(pointerDown);
                 }
             }
 
@@ -155,18 +155,18 @@ public class VehiclePower : MonoBehaviour
             List<PowerUpSystem.PowerDirection> tempPowerList = new List<PowerUpSystem.PowerDirection>();
             bool powerListFound = false;
 
-            foreach (PowerUpSystem.PowerVehicleAmountSettings val in PowerSystem.PowersComp.PowerFinder)
+            foreach (PowerUpSystem.PowerVehicleAmountSettings amountSettings in PowerSystem.PowersComp.PowerFinder)
             {
                 if (powerListFound)
                     break;
 
-                if (val.VehicleAmount == playerAmount)
+                if (amountSettings.VehicleAmount == playerAmount)
                 {
-                    foreach (PowerUpSystem.PowerDirectionSettings val2 in val.PowerDirectionOnPlacement)
+                    foreach (PowerUpSystem.PowerDirectionSettings directionSettings in amountSettings.PowerDirectionOnPlacement)
                     {
-                        if (val2.RacePlace == m_progress.CurrentRacePosition)
+                        if (directionSettings.RacePlace == m_progress.CurrentRacePosition)
                         {
-                            tempPowerList = val2.AvailablePowerDirections;
+                            tempPowerList = directionSettings.AvailablePowerDirections;
                             powerListFound = true;
                             break;
                         }
@@ -186,11 +186,11 @@ public class VehiclePower : MonoBehaviour
             PowerUpSystem.PowerDirection powerFinder = tempPowerList[directionSelector];
             List<PowerUpSystem.PowerUpSettings> powerList = new List<PowerUpSystem.PowerUpSettings>();
 
-            foreach (PowerUpSystem.PowerUpSettings val2 in PowerSystem.PowersComp.Powers)
+            foreach (PowerUpSystem.PowerUpSettings power in PowerSystem.PowersComp.Powers)
             {
-                if (val2.DirectionOfPower == powerFinder)
+                if (power.DirectionOfPower == powerFinder)
                 {
-                    powerList.Add(val2);
+                    powerList.Add(power);
                 }
             }
 
@@ -228,7 +228,7 @@ public class VehiclePower : MonoBehaviour
 
     public void InitatePowerSingleplayer()
     {
-        GameObject powerUpObj = Instantiate(EquipedPower.Prefab, transform);
+        Instantiate(EquipedPower.Prefab, transform);
         PowerIsReady = false;
         PowerCrystalGathered = 0f;
     }
@@ -239,7 +239,7 @@ public class VehiclePower : MonoBehaviour
         {
             if (item.ID == powerID)
             {
-                GameObject powerUpObj = Instantiate(item.Prefab, transform);
+                Instantiate(item.Prefab, transform);
                 PowerIsReady = false;
                 PowerCrystalGathered = 0f;
                 break;

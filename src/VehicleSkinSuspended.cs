@@ -22,20 +22,20 @@ public partial class VehicleSkinSuspended : MonoBehaviour
             return;
 
         Vector3 originInWorld = m_drive.transform.TransformPoint(m_originInVehicle);
-        float camDist = m_drive.CalculateGroundDist(originInWorld);
+        float groundDist = m_drive.CalculateGroundDist(originInWorld);
 
-        if (camDist < 0)
+        if (groundDist < 0)
         {
-            camDist = 0;
+            groundDist = 0;
         }
 
-        if (camDist > m_dist)
+        if (groundDist > m_dist)
         {
-            m_dist = Mathf.Lerp(m_dist, camDist, Time.deltaTime / 0.1f);
+            m_dist = Mathf.Lerp(m_dist, groundDist, Time.deltaTime / 0.1f);
         }
         else
         {
-            m_dist = camDist;
+            m_dist = groundDist;
         }
 
         transform.position = originInWorld - m_drive.transform.up * m_dist;

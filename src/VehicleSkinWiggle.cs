@@ -38,48 +38,44 @@ public class VehicleSkinWiggle : MonoBehaviour
         if (!SkinEffects)
             return;
 
-        float Sidewayswiggle = SkinEffects.SidewayBodyWiggleFrac;
-        float BackAndForthwiggle = SkinEffects.BackAndForthBodyWiggleFrac;
-        Quaternion q = new Quaternion();
-        Quaternion q2 = new Quaternion();
+        float sidewaysWiggle = SkinEffects.SidewayBodyWiggleFrac;
+        float backAndForthWiggle = SkinEffects.BackAndForthBodyWiggleFrac;
+        Quaternion sidewaysRotation = new Quaternion();
+        Quaternion backAndForthRotation = new Quaternion();
 
         if (InvertSidewayWiggle)
         {
-            Sidewayswiggle = -Sidewayswiggle;
+            sidewaysWiggle = -sidewaysWiggle;
         }
 
         if (InvertBackAndForthWiggle)
         {
-            BackAndForthwiggle = -BackAndForthwiggle;
+            backAndForthWiggle = -backAndForthWiggle;
         }
 
-        if (Sidewayswiggle > 0)
+        if (sidewaysWiggle > 0)
         {
-            float rot = Mathf.Clamp(-Sidewayswiggle * SidewaysRightWiggleAngle, -SidewaysRightWiggleAngle, 0);
-            Quaternion newRot = Quaternion.AngleAxis(rot, Vector3.forward);
-            q = newRot;
+            float rot = Mathf.Clamp(-sidewaysWiggle * SidewaysRightWiggleAngle, -SidewaysRightWiggleAngle, 0);
+            sidewaysRotation = Quaternion.AngleAxis(rot, Vector3.forward);
         }
         else
         {
-            float rot = Mathf.Clamp(-Sidewayswiggle * SidewaysLeftWiggleAngle, 0, SidewaysLeftWiggleAngle);
-            Quaternion newRot = Quaternion.AngleAxis(rot, Vector3.forward);
-            q = newRot;
+            float rot = Mathf.Clamp(-sidewaysWiggle * SidewaysLeftWiggleAngle, 0, SidewaysLeftWiggleAngle);
+            sidewaysRotation = Quaternion.AngleAxis(rot, Vector3.forward);
         }
-        if (BackAndForthwiggle > 0)
+        if (backAndForthWiggle > 0)
         {
-            float rot = Mathf.Clamp(-BackAndForthwiggle * BackWiggleAngle, -BackWiggleAngle, 0);
-            Quaternion newRot = Quaternion.AngleAxis(rot, Vector3.right);
-            q2 = newRot;
+            float rot = Mathf.Clamp(-backAndForthWiggle * BackWiggleAngle, -BackWiggleAngle, 0);
+            backAndForthRotation = Quaternion.AngleAxis(rot, Vector3.right);
         }
         else
         {
-            float rot = Mathf.Clamp(-BackAndForthwiggle * ForthWiggleAngle, 0, ForthWiggleAngle);
-            Quaternion newRot = Quaternion.AngleAxis(rot, Vector3.right);
-            q2 = newRot;
+            float rot = Mathf.Clamp(-backAndForthWiggle * ForthWiggleAngle, 0, ForthWiggleAngle);
+            backAndForthRotation = Quaternion.AngleAxis(rot, Vector3.right);
         }
         if (BodyToWiggle != null)
         {
-            BodyToWiggle.transform.localRotation = q * q2;
+            BodyToWiggle.transform.localRotation = sidewaysRotation * backAndForthRotation;
         }
     }
 }
