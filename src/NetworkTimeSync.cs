@@ -117,7 +117,7 @@ public class NetworkTimeSync : MonoBehaviour
             m_pingAvg += p;
         }
 
-        m_pingAvg /= (float)(m_pings.Count);
+        m_pingAvg /= m_pings.Count;
     }
 
     public void Update()

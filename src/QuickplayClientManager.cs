@@ -328,11 +328,11 @@ public class QuickplayClientManager
     IEnumerator WaitForContentFrame()
     {
         Debug.Log("[QPClient] Waiting for ContentFrame...");
-        var enableCapture = GameObject.FindObjectOfType<ARCameraTransform>();
+        var cameraTransform = GameObject.FindObjectOfType<ARCameraTransform>();
 
-        while ((enableCapture == null) || (enableCapture.ContentFrameCube == null))
+        while ((cameraTransform == null) || (cameraTransform.ContentFrameCube == null))
         {
-            if (enableCapture == null) enableCapture = GameObject.FindObjectOfType<ARCameraTransform>();
+            if (cameraTransform == null) cameraTransform = GameObject.FindObjectOfType<ARCameraTransform>();
             yield return null;
         }
         Debug.Log("[QPClient] ContentFrame Detected!");

@@ -80,12 +80,12 @@ public class QuickplayMatchMaker
 
     private void GotoStateAnalyticsEvent(States state)
     {
-        var ceData = new Dictionary<string, object>();
-        ceData.Add("RestartIterationCount", m_analytics_restartIterationCount);
-        ceData.Add("MatchesListedCount", m_analytics_matchedListedCount);
-        ceData.Add("MatchesRejectedCount", m_analytics_matchedRejectedCount);
+        var eventData = new Dictionary<string, object>();
+        eventData.Add("RestartIterationCount", m_analytics_restartIterationCount);
+        eventData.Add("MatchesListedCount", m_analytics_matchedListedCount);
+        eventData.Add("MatchesRejectedCount", m_analytics_matchedRejectedCount);
 
-        AnalyticsService.CustomEvent(null, "MatchMakerState_" + state.ToString(), ceData);
+        AnalyticsService.CustomEvent(null, "MatchMakerState_" + state.ToString(), eventData);
     }
 
     private void GotoStateWithTimeout(States state, float timeoutDuration, StateTimeoutCallback callback)

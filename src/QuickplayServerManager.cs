@@ -198,7 +198,7 @@ public class QuickplayServerManager
 		}
 
 		GotoState(States.ClientsLoading_WaitAllReadyToRace);
-		SendMsgToAllSlots((short)(int)NetMsg.Quickplay.MsgType.CONTENT_SELECTED, SelectedTrack);
+		SendMsgToAllSlots((short)NetMsg.Quickplay.MsgType.CONTENT_SELECTED, SelectedTrack);
 	}
 
 
@@ -221,7 +221,7 @@ public class QuickplayServerManager
         Debug.Log("Attack registrered on server");
 
         // send the attack to all players
-        SendMsgToAllSlots((short)(int)NetMsg.Quickplay.MsgType.POWER_UP, powerUpMsg);
+        SendMsgToAllSlots((short)NetMsg.Quickplay.MsgType.POWER_UP, powerUpMsg);
     }
 
 
@@ -244,9 +244,7 @@ public class QuickplayServerManager
             var toSend = m_parent.Slots[i];
             if (toSend != null && toSend.Tracks != null)
             {
-                var msgCopy = new NetMsg.Quickplay.PlayerTrackListMsg();
-                msgCopy = toSend.Tracks;
-                SendMsgToAllSlots((short)(int)NetMsg.Quickplay.MsgType.PLAYERTRACKLIST, msgCopy);
+                SendMsgToAllSlots((short)NetMsg.Quickplay.MsgType.PLAYERTRACKLIST, toSend.Tracks);
             }
         }
 
@@ -259,17 +257,17 @@ public class QuickplayServerManager
 
 	public void OnMsg_DevTrackSelected(NetworkMessage msg)
 	{
-		var selectTracklistMsg = new NetMsg.Quickplay.SelectedTrackMsg();
-		msg.ReadMessage(selectTracklistMsg);
+		var selectedTrackMsg = new NetMsg.Quickplay.SelectedTrackMsg();
+		msg.ReadMessage(selectedTrackMsg);
 
         if (m_parent.ManualDevTrackSelect)
         {
-		    Debug.Log("[QPServer] OnMsg_DevTrackSelected " + selectTracklistMsg.TrackID);
-		    m_selectedTrack = selectTracklistMsg;
+		    Debug.Log("[QPServer] OnMsg_DevTrackSelected " + selectedTrackMsg.TrackID);
+		    m_selectedTrack = selectedTrackMsg;
         }
         else
         {
-            Debug.Log("[QPServer] OnMsg_DevTrackSelected " + selectTracklistMsg.TrackID + " (IGNORED)");
+            Debug.Log("[QPServer] OnMsg_DevTrackSelected " + selectedTrackMsg.TrackID + " (IGNORED)");
         }
         
     }
@@ -349,7 +347,7 @@ public class QuickplayServerManager
 
 
             Debug.Log("[QPServer] Forced end race timer started");
-            SendMsgToAllSlots((short)(int)Match.MsgTypes.EndRace, endRaceMsg);
+            SendMsgToAllSlots((short)Match.MsgTypes.EndRace, endRaceMsg);
 
             m_firstPlayerFinished = true;
         }
@@ -382,21 +380,21 @@ public class QuickplayServerManager
 		{
 			Debug.LogWarning("[QPServer] no space for more players");
 			var emptyMsg = new UnityEngine.Networking.NetworkSystem.EmptyMessage();
-			connection.Send((short)(int)Match.MsgTypes.JoinFail,  emptyMsg);
+			connection.Send((short)Match.MsgTypes.JoinFail,  emptyMsg);
 			return;
 		}
 
 		Debug.Log("[QPServer] SpawnLobbyPlayer (Slot " + slotIndex + ")");
 		var go = GameObject.Instantiate(m_parent.PlayerLobbyPrefab.gameObject, Vector3.zero, Quaternion.identity);
-		var component = go.GetComponent<QuickplaySlot>();
+		var slot = go.GetComponent<QuickplaySlot>();
 
-		component.NetworkIndex = (byte)slotIndex;
-		component.IsVehicle = false;
+		slot.NetworkIndex = (byte)slotIndex;
+		slot.IsVehicle = false;
 
 		NetworkServer.AddPlayerForConnection(connection, go, playerControllerId);
-		component.NetworkLobbyPlayer = go;
+		slot.NetworkLobbyPlayer = go;
 
-		m_parent.Slots[slotIndex] = component;
+		m_parent.Slots[slotIndex] = slot;
 
 		var joinTimeout = new NetMsg.Quickplay.TimeMsg();
 		joinTimeout.TimeOnServer = JoinTimeoutTime;
@@ -436,7 +434,7 @@ public class QuickplayServerManager
 				continue;
 			}
 			var connection = slot.connectionToClient;
-			connection.Send((short)(int)NetMsg.Quickplay.MsgType.START_RACE, startMsg);
+			connection.Send((short)NetMsg.Quickplay.MsgType.START_RACE, startMsg);
 
 
             // ---- change to vehicle
@@ -495,7 +493,7 @@ public class QuickplayServerManager
             NetworkServer.Destroy(slot.PlayerVehicle);
             NetworkServer.ReplacePlayerForConnection(connection, slot.LobbyPlayer.gameObject, 0);
             
-            connection.Send((short)(int)NetMsg.Quickplay.MsgType.END_RACE, msg);
+            connection.Send((short)NetMsg.Quickplay.MsgType.END_RACE, msg);
         }
     }
 
@@ -626,7 +624,7 @@ public void RemovePlayer(int playerLobbySlotIndex)
         // clamping selection and giving each a percentage of being chosen
         for (int i = 0; i < options.Count; ++i)
         {
-            options[i].pickPercentage = (float)options[i].sumPreference / sumOfPref;            
+            options[i].pickPercentage = options[i].sumPreference / sumOfPref;            
         }
 
         // select track with a uniform distribution 0 to 1

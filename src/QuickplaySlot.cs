@@ -13,8 +13,8 @@ public partial class QuickplaySlot : NetworkBehaviour {
     /// Static method that gets a match slot from a gameobject.
     /// </summary>
     public static QuickplaySlot GetMatchSlot(GameObject go) {
-        var chooser = go.GetComponent<QuickplaySlot>();
-        return GetMatchSlot(chooser);
+        var slot = go.GetComponent<QuickplaySlot>();
+        return GetMatchSlot(slot);
     }
 
     /// <summary>
@@ -32,8 +32,7 @@ public partial class QuickplaySlot : NetworkBehaviour {
             return null;
         }
 
-        var chooser = netPlayer.GetComponent<QuickplaySlot>();
-        return chooser;
+        return netPlayer.GetComponent<QuickplaySlot>();
     }
 
     /// <summary>
@@ -141,7 +140,7 @@ public partial class QuickplaySlot : NetworkBehaviour {
         Color playerVehicleSkinColor,
         string playerKittyVehicleTexturePattern,
         Color playerKittyVehiclePrimaryColor,
-        Color playerKittyVehicleSecondaryCOlor,
+        Color playerKittyVehicleSecondaryColor,
         Color playerKittyVehicleEyeColor
     ) {
         NetworkPlayerID = playerID;
@@ -151,7 +150,7 @@ public partial class QuickplaySlot : NetworkBehaviour {
         NetworkPlayerVehicleSkinColor = playerVehicleSkinColor;
         NetworkPlayerKittyVehicleTexturePatternName = playerKittyVehicleTexturePattern;
         NetworkPlayerKittyVehiclePrimaryColor = playerKittyVehiclePrimaryColor;
-        NetworkPlayerKittyVehicleSecondaryColor = playerKittyVehicleSecondaryCOlor;
+        NetworkPlayerKittyVehicleSecondaryColor = playerKittyVehicleSecondaryColor;
         NetworkPlayerKittyVehicleEyeColor = playerKittyVehicleEyeColor;
     }
 
@@ -516,7 +515,7 @@ public partial class QuickplaySlot : NetworkBehaviour {
         Color playerVehicleSkinColor,
         string playerKittyVehicleTexturePattern,
         Color playerKittyVehiclePrimaryColor,
-        Color playerKittyVehicleSecondaryCOlor,
+        Color playerKittyVehicleSecondaryColor,
         Color playerKittyVehicleEyeColor
     ) {
         if (!NetworkClient.active) {
@@ -533,7 +532,7 @@ public partial class QuickplaySlot : NetworkBehaviour {
                 playerVehicleSkinColor,
                 playerKittyVehicleTexturePattern,
                 playerKittyVehiclePrimaryColor,
-                playerKittyVehicleSecondaryCOlor,
+                playerKittyVehicleSecondaryColor,
                 playerKittyVehicleEyeColor
             );
             return;
@@ -551,7 +550,7 @@ public partial class QuickplaySlot : NetworkBehaviour {
         writer.Write(playerVehicleSkinColor);
         writer.Write(playerKittyVehicleTexturePattern);
         writer.Write(playerKittyVehiclePrimaryColor);
-        writer.Write(playerKittyVehicleSecondaryCOlor);
+        writer.Write(playerKittyVehicleSecondaryColor);
         writer.Write(playerKittyVehicleEyeColor);
         SendCommandInternal(writer, 0, "Cmd_SendPlayerInfo");
     }
@@ -582,134 +581,134 @@ public partial class QuickplaySlot : NetworkBehaviour {
             return true;
         }
 
-        bool flag = false;
+        bool wroteSyncVar = false;
         if ((syncVarDirtyBits & 1u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.WritePackedUInt32((uint) Index);
         }
 
         if ((syncVarDirtyBits & 2u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(PlayerID);
         }
 
         if ((syncVarDirtyBits & 4u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.WritePackedUInt32((uint) PlayerLevel);
         }
 
         if ((syncVarDirtyBits & 8u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(PlayerName);
         }
 
         if ((syncVarDirtyBits & 16u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(PlayerVehicleSkinID);
         }
 
         if ((syncVarDirtyBits & 32u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(PlayerVehicleSkinColor);
         }
 
         if ((syncVarDirtyBits & 64u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(PlayerKittyVehicleTexturePatternName);
         }
 
         if ((syncVarDirtyBits & 128u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(PlayerKittyVehiclePrimaryColor);
         }
 
         if ((syncVarDirtyBits & 256u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(PlayerKittyVehicleSecondaryColor);
         }
 
         if ((syncVarDirtyBits & 512u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(PlayerKittyVehicleEyeColor);
         }
 
         if ((syncVarDirtyBits & 1024u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(LobbyPlayer);
         }
 
         if ((syncVarDirtyBits & 2048u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(PlayerVehicle);
         }
 
         if ((syncVarDirtyBits & 4096u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.Write(RaceFinishDuration);
         }
 
         if ((syncVarDirtyBits & 8192u) != 0u) {
-            if (!flag) {
+            if (!wroteSyncVar) {
                 writer.WritePackedUInt32(syncVarDirtyBits);
-                flag = true;
+                wroteSyncVar = true;
             }
 
             writer.WritePackedUInt32((uint) RaceFinishPosition);
         }
 
-        if (flag) {
+        if (wroteSyncVar) {
             return true;
         }
 
@@ -739,21 +738,21 @@ public partial class QuickplaySlot : NetworkBehaviour {
             return;
         }
 
-        int num = (int) reader.ReadPackedUInt32();
-        if ((num & 1) != 0)              { Index = (byte) reader.ReadPackedUInt32(); }
-        if ((num & 2) != 0)              { PlayerID = reader.ReadString(); }
-        if ((num & 4) != 0)              { PlayerLevel = (int) reader.ReadPackedUInt32(); }
-        if ((num & 8) != 0)              { OnPlayerName(reader.ReadString()); }
-        if ((num & 16) != 0)             { OnSkinID(reader.ReadString()); }
-        if ((num & 32) != 0)             { OnSkinColor(reader.ReadColor()); }
-        if ((num & 64) != 0)             { OnKittyTexturePattern(reader.ReadString()); }
-        if ((num & 128) != 0)            { OnKittyPrimaryColor(reader.ReadColor()); }
-        if ((num & 256) != 0)            { OnKittySecondaryColor(reader.ReadColor()); }
-        if ((num & 512) != 0)            { OnKittyEyeColor(reader.ReadColor()); }
-        if ((num & 1024) != 0)           { LobbyPlayer = reader.ReadGameObject(); }
-        if ((num & 2048) != 0)           { PlayerVehicle = reader.ReadGameObject(); }
-        if ((num & 4096) != 0)           { RaceFinishDuration = reader.ReadSingle(); }
-        if ((num & 8192) != 0)           { RaceFinishPosition = (int) reader.ReadPackedUInt32(); }
+        int dirtyBits = (int) reader.ReadPackedUInt32();
+        if ((dirtyBits & 1) != 0)              { Index = (byte) reader.ReadPackedUInt32(); }
+        if ((dirtyBits & 2) != 0)              { PlayerID = reader.ReadString(); }
+        if ((dirtyBits & 4) != 0)              { PlayerLevel = (int) reader.ReadPackedUInt32(); }
+        if ((dirtyBits & 8) != 0)              { OnPlayerName(reader.ReadString()); }
+        if ((dirtyBits & 16) != 0)             { OnSkinID(reader.ReadString()); }
+        if ((dirtyBits & 32) != 0)             { OnSkinColor(reader.ReadColor()); }
+        if ((dirtyBits & 64) != 0)             { OnKittyTexturePattern(reader.ReadString()); }
+        if ((dirtyBits & 128) != 0)            { OnKittyPrimaryColor(reader.ReadColor()); }
+        if ((dirtyBits & 256) != 0)            { OnKittySecondaryColor(reader.ReadColor()); }
+        if ((dirtyBits & 512) != 0)            { OnKittyEyeColor(reader.ReadColor()); }
+        if ((dirtyBits & 1024) != 0)           { LobbyPlayer = reader.ReadGameObject(); }
+        if ((dirtyBits & 2048) != 0)           { PlayerVehicle = reader.ReadGameObject(); }
+        if ((dirtyBits & 4096) != 0)           { RaceFinishDuration = reader.ReadSingle(); }
+        if ((dirtyBits & 8192) != 0)           { RaceFinishPosition = (int) reader.ReadPackedUInt32(); }
     }
 
     public override void PreStartClient() {
