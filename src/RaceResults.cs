@@ -60,18 +60,18 @@ public partial class RaceResults : MonoBehaviour {
         for (int slot = 0; slot < singleplayerRaceManager.FinishedVehicles.Count; slot++) {
             Debug.Log($"[RaceResults] (slot {slot})");
 
-            var p = Instantiate(PlayerVehiclePrefab, ResultSlots[slot].VehicleTransform);
-            ResultSlots[slot].PlayerVehicle = p;
+            var vehicle = Instantiate(PlayerVehiclePrefab, ResultSlots[slot].VehicleTransform);
+            ResultSlots[slot].PlayerVehicle = vehicle;
 
             ResultSlots[slot].PlayerNameText.text = singleplayerRaceManager.FinishedVehicles[slot].Name;
-            p.GetComponent<VehicleSkinSwapper>().SetSkin(singleplayerRaceManager.FinishedVehicles[slot].VehicleDesc.ID);
-            p.GetComponent<VehicleSkinSwapper>().SetColor(singleplayerRaceManager.FinishedVehicles[slot].VehicleColor);
+            vehicle.GetComponent<VehicleSkinSwapper>().SetSkin(singleplayerRaceManager.FinishedVehicles[slot].VehicleDesc.ID);
+            vehicle.GetComponent<VehicleSkinSwapper>().SetColor(singleplayerRaceManager.FinishedVehicles[slot].VehicleColor);
 
             // Stop from sending off vehicles at random velocities the frame it's instantiated.
-            var rb = p.GetComponent<Rigidbody>();
+            var rb = vehicle.GetComponent<Rigidbody>();
             rb.isKinematic = true;
-            p.transform.localPosition = Vector3.zero;
-            p.transform.localEulerAngles = Vector3.zero;
+            vehicle.transform.localPosition = Vector3.zero;
+            vehicle.transform.localEulerAngles = Vector3.zero;
             rb.isKinematic = false;
             rb.drag = 10f;
             rb.angularDrag = 10f;
@@ -169,18 +169,18 @@ public partial class RaceResults : MonoBehaviour {
         }
 
         // Instantiate car
-        var p = Instantiate(PlayerVehiclePrefab, resultSlot.VehicleTransform);
+        var vehicle = Instantiate(PlayerVehiclePrefab, resultSlot.VehicleTransform);
 
-        resultSlot.PlayerVehicle = p;
+        resultSlot.PlayerVehicle = vehicle;
 
-        p.GetComponent<VehicleSkinSwapper>().SetSkin(playerSlot.PlayerVehicleSkinID);
-        p.GetComponent<VehicleSkinSwapper>().SetColor(playerSlot.PlayerVehicleSkinColor);
+        vehicle.GetComponent<VehicleSkinSwapper>().SetSkin(playerSlot.PlayerVehicleSkinID);
+        vehicle.GetComponent<VehicleSkinSwapper>().SetColor(playerSlot.PlayerVehicleSkinColor);
 
         // Stop from sending off vehicles at random velocities the frame it's instantiated.
-        var rb = p.GetComponent<Rigidbody>();
+        var rb = vehicle.GetComponent<Rigidbody>();
         rb.isKinematic = true;
-        p.transform.localPosition = Vector3.zero;
-        p.transform.localEulerAngles = Vector3.zero;
+        vehicle.transform.localPosition = Vector3.zero;
+        vehicle.transform.localEulerAngles = Vector3.zero;
         rb.isKinematic = false;
         rb.drag = 10f;
         rb.angularDrag = 10f;
